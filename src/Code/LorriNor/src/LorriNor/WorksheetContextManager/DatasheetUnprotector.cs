@@ -1,0 +1,27 @@
+using System;
+using System.Collections.Generic;
+
+namespace LorriNor.WorksheetContextManager
+{
+    class DatasheetUnprotector : IDisposable
+    {
+        private List<WorksheetProtectionManager> _managers;
+
+        public DatasheetUnprotector(Datasheet datasheet)
+        {
+            _managers = new List<WorksheetProtectionManager>();
+            foreach (var page in datasheet.PAGES)
+            {
+                _managers.Add(new WorksheetUnprotector(page.WORKSHEET));
+            }
+        }
+
+        public void Dispose()
+        {
+            foreach (var manager in _managers)
+            {
+                manager.Dispose();
+            }
+        }
+    }
+}
