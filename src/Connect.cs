@@ -365,7 +365,7 @@ namespace LorriNor
             DatasheetFacade theDatasheetFacade = DatasheetFacade.GetInstance();
             //called everytime a button is enabled
             Datasheet currentDatasheet = theDatasheetFacade.getCurrentDatasheet();
-            var datasheetStatus = (currentDatasheet == null) ? "CURRENT" : currentDatasheet.STATUS;
+            var datasheetStatus = (currentDatasheet == null) ? DatasheetStatus.CURRENT : currentDatasheet.STATUS;
 
             if ((control.Tag != null) && control.Tag.Equals("mutable"))
             {

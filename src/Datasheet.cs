@@ -16,7 +16,6 @@ namespace LorriNor
     using System.Diagnostics;
     using System.Web;
     using System.Collections.Generic;
-    using UnitSystem;
     using System.Reflection;
     using System.Runtime.InteropServices;
 

@@ -1,5 +1,4 @@
 using Microsoft.Office.Interop.Excel;
-using Microsoft.Office.Tools.Ribbon;
 using System;
 
 namespace LorriNor

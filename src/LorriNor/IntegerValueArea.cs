@@ -10,7 +10,7 @@ using System.Windows.Forms;
 
 namespace LorriNor
 {
-    internal class IntegerValueArea : ValueArea
+    internal class IntegerValueArea : ValueArea, IArea, ICloneable
     {
         private string m_Prefix = string.Empty;
         private string m_Postfix = string.Empty;

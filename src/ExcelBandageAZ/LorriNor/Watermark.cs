@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using LorriNor.DatasheetPrinter;
 using Microsoft.Office.Interop.Excel;
+using Font = System.Drawing.Font;
 
 namespace LorriNor
 {

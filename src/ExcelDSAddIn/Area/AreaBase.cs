@@ -1,5 +1,3 @@
-using Excel;
-using ExcelHelper;
 using System;
 using System.Reflection;
 namespace LorriNor

@@ -1,12 +1,8 @@
 using Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Core;
-using Microsoft.Office.Tools;
 using System;
 using System.Windows.Forms;
 using ExcelBandage;
-using Spida;
-using WsdlService;
-using WMPProxy;
 
 namespace LorriNor
 {

@@ -13,7 +13,6 @@ using System.Reflection;
 
 namespace LorriNor
 {
-    using DatasheetRetrieval;
     using System.Runtime.InteropServices;
     using WorksheetContextManager;
 
@@ -69,21 +68,6 @@ namespace LorriNor
         }
 
 
-        struct MenuButtons {
-            public bool Pack;//Pack button
-            public bool Sort;//Sort button
-            public bool Filter;//Filter button
-            public bool Overspill;//Overspill button
-            public bool FieldProperties;//Properties button
-            public bool FieldStatus;//Status button
-            public bool FieldMethod;//Method button
-            public bool ObjectShow;//Show all fileds button
-            public bool ObjectDelete;//Delete Objects button
-            public bool ObjectHide;//Hide Objects button
-            public bool FieldHide;//Hide Fileds button
-            public bool FieldShow;//Show Fileds button
-            public bool FieldCopy;//Copy field
-        };
 
         private MenuButtons MenuButtonsStatus;
         string  m_ID;

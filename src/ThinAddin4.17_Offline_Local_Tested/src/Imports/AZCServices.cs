@@ -389,7 +389,6 @@ namespace AZClientTools
     public delegate void IAZWorkspaceEvents_OnKBDialogRequestEventHandler([MarshalAs(UnmanagedType.IDispatch)] object pKBDialogRequest);
 
     [ComEventInterface(typeof(IAZWorkspaceEvents), typeof(IAZWorkspaceEvents))]
-    [ComImport]
     public interface IAZWorkspaceEvents_Event
     {
         event IAZWorkspaceEvents_OnWarningMessageEventHandler OnWarningMessage;

@@ -22,6 +22,7 @@ namespace LorriNor
 
 	internal enum DatasheetStatus
 	{
+		DS_NEW = 0,
 		CURRENT = 1,
 		SUBMITTED = 2,
 		CHECKED = 3,

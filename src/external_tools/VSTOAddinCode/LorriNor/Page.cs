@@ -10,7 +10,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml.XPath;
 using Office = Microsoft.Office.Core;
-using MSForms = Microsoft.Vbe.Interop.Forms;
 using Range = Microsoft.Office.Interop.Excel.Range;
 using excel = Microsoft.Office.Interop.Excel;
 

@@ -1,4 +1,3 @@
-using LorriNor.XmlHelpers;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using System;

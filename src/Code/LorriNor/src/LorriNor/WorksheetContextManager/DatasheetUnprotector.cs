@@ -10,7 +10,7 @@ namespace LorriNor.WorksheetContextManager
         public DatasheetUnprotector(Datasheet datasheet)
         {
             _managers = new List<WorksheetProtectionManager>();
-            foreach (var page in datasheet.PAGES)
+            foreach (Page page in datasheet.PAGES)
             {
                 _managers.Add(new WorksheetUnprotector(page.WORKSHEET));
             }
