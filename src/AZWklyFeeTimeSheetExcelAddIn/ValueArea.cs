@@ -86,6 +86,12 @@ namespace LorriNor
        }
         public abstract string ParseDisplayText(XPathNavigator node);
 
+        // each field kind saves in its own way
+        public bool PerformSave()
+        {
+            return ((IArea)this).PerformSave();
+        }
+
         //ABIT-2375
         public override void dispose()
         {

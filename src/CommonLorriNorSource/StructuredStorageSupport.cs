@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using LorriNor;
+using IStream = System.Runtime.InteropServices.ComTypes.IStream;
 
 namespace LorriNor
 {

@@ -11,6 +11,9 @@ namespace LorriNor
 {
     class GlobalConfig
     {
+        // the order of GetColorsConfig
+        internal enum MarkupConfig { FieldColor, ModifiedFieldColor, MarkupFieldColor, SelectedColor, SelectedBgColor, ReadOnlyBgColor, DataBgColor }
+
         private static GlobalConfig globalConfig = null;//to make it singleton pattern
 
         string m_strTempPath;
@@ -403,6 +406,11 @@ namespace LorriNor
             keyToDo.SetValue(CommonUtil.ReadOnlyBgColour, ParseColorToString(m_readOnlyBgColour), RegistryValueKind.String);
   
         }
+
+       public bool GetConfigurationForOptionSetting(bool bPrint, int iMark)
+       {
+            return GetConfigurationForOptionSetting(bPrint, iMark, -1, -1);
+       }
 
        public bool GetConfigurationForOptionSetting(bool bPrint, int iMark, int iStatus, int iField)
        {

@@ -6,6 +6,8 @@ namespace LorriNor.ContextMenus
 {
 	internal class CellMenu : RightClickMenu
 	{
+		public static void Init() { CreateMenu<CellMenu>(); }
+
 		private static readonly string[] _buttonsToRemove = new string[4] { "Field Properties", "Copy Value", "Paste Value", "Save Sketch" };
 
 		private static CommandBarButton _copyButton;

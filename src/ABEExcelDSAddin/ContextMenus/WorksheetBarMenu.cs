@@ -6,6 +6,8 @@ namespace LorriNor.ContextMenus
 {
 	internal class WorksheetBarMenu : RightClickMenu
 	{
+		public static void Init() { CreateMenu<WorksheetBarMenu>(); }
+
 		private static readonly string[] _buttonsToRemove = new string[5]
 		{
 			"&Select All Sheets",

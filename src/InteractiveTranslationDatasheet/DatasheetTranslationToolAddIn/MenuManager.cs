@@ -34,8 +34,8 @@ namespace LorriNor
             menuItem.Caption = name;
             menuItem.Visible = true;
             menuItem.Enabled = bEnable;
-            ComAwareEventInfo info = new System.Runtime.InteropServices.ComAwareEventInfo(typeof(_CommandBarButtonEvents_Event), "Click");
-            info.AddEventHandler(menuItem, dele);
+            menuItem.Tag = "LorriNor.Menu." + iMenuItemId;
+            ((_CommandBarButtonEvents_Event)menuItem).Click += dele;
             if (bBeginGroup)
             {
                 menuItem.BeginGroup = true;
@@ -48,6 +48,93 @@ namespace LorriNor
         public static void InitInstance(Microsoft.Office.Interop.Excel.Application excelApp, DatasheetFacade datasheetFacade)
 		{
             menuManager = new MenuManager(excelApp, datasheetFacade);
+            menuManager.BuildMenu();
+        }
+
+        // The add-in's menu on Excel's menu bar; the ids are those that the enable helpers above use.
+        private void BuildMenu()
+        {
+            CommandBarControls bar = m_excelApp.CommandBars["Worksheet Menu Bar"].Controls;
+            foreach (CommandBarControl control in bar)
+            {
+                if (control.Caption == CommonUtil.PRODUCTNAME)
+                {
+                    control.Delete(true);
+                }
+            }
+            CommandBarPopup menu = (CommandBarPopup)bar.Add(MsoControlType.msoControlPopup, System.Type.Missing, System.Type.Missing, System.Type.Missing, true);
+            menu.Caption = CommonUtil.PRODUCTNAME;
+            AddMenuItem(menu, 0, "Open Workspace", true, OnOpenWorkSpace, false);
+            AddMenuItem(menu, 1, "Close Workspace", false, OnCloseWorkSpace, false);
+            AddMenuItem(menu, 2, "Create Object...", false, OnCreateObj, true);
+            CommandBarPopup open = AddSubMenu(menu, "Open Datasheet", false);
+            AddMenuItem(open, 42, "By Object...", false, OnOpenDatasheetByObject, false);
+            AddMenuItem(open, 43, "By Type...", false, OnOpenDatasheetByType, false);
+            AddMenuItem(open, 44, "Submitted...", false, OnOpenDatasheetBySubmitted, true);
+            AddMenuItem(open, 45, "Checked...", false, OnOpenDatasheetByChecked, false);
+            AddMenuItem(open, 46, "Issued...", false, OnOpenDatasheetByIssued, false);
+            CommandBarPopup workflow = AddSubMenu(menu, "Workflow", false);
+            AddMenuItem(workflow, 3, "Submit", false, OnSubmitDatasheet, false);
+            AddMenuItem(workflow, 4, "Check", false, OnCheckDatasheet, false);
+            AddMenuItem(workflow, 5, "Issue...", false, OnIssueDatasheet, false);
+            AddMenuItem(workflow, 6, "Withdraw", false, OnWithDrawDatasheet, false);
+            CommandBarPopup datasheet = AddSubMenu(menu, "Datasheet", false);
+            AddMenuItem(datasheet, 7, "Rename...", false, OnRenameDatasheet, false);
+            AddMenuItem(datasheet, 8, "Set Case...", false, OnSetCase, false);
+            AddMenuItem(datasheet, 39, "Dimension Set...", false, OnDimensionSet, true);
+            AddMenuItem(datasheet, 40, "Units...", false, OnDimensionUnits, false);
+            AddMenuItem(datasheet, 41, "Make Workspace Wide", false, OnMakeWksWide, true);
+            AddMenuItem(datasheet, 48, "Show Claimed", false, OnShowClaim, false);
+            AddMenuItem(datasheet, 9, "Annotate", false, OnAnnotate, true);
+            AddMenuItem(datasheet, 10, "Markup", false, OnMarkup, false);
+            CommandBarPopup pages = AddSubMenu(menu, "Pages", false);
+            AddMenuItem(pages, 27, "Insert Page...", false, OnInsertPage, false);
+            AddMenuItem(pages, 28, "Delete Page", false, OnDeletePage, false);
+            AddMenuItem(pages, 29, "Rename Page...", false, OnRenamePage, false);
+            AddMenuItem(pages, 30, "Move Page...", false, OnMovePage, false);
+            AddMenuItem(pages, 31, "Page Case...", false, OnSetCasePage, false);
+            CommandBarPopup objects = AddSubMenu(menu, "Objects", false);
+            AddMenuItem(objects, 11, "Select All", false, OnSelectAll, false);
+            AddMenuItem(objects, 12, "Sort Ascending", false, OnSortCLAscending, true);
+            AddMenuItem(objects, 13, "Sort Descending", false, OnSortCLDescending, false);
+            AddMenuItem(objects, 17, "Sort...", false, OnDoSort, false);
+            AddMenuItem(objects, 18, "Filter...", false, OnDoFilter, false);
+            AddMenuItem(objects, 19, "Pack", false, OnDoPack, false);
+            AddMenuItem(objects, 25, "Overspill", false, OnDoOverspill, false);
+            AddMenuItem(objects, 26, "Show Object...", false, OnObjectShow, true);
+            AddMenuItem(objects, 32, "Hide Object", false, OnObjectHide, false);
+            AddMenuItem(objects, 33, "Delete Object", false, OnObjectDelete, false);
+            CommandBarPopup fields = AddSubMenu(menu, "Fields", false);
+            AddMenuItem(fields, 14, "Properties...", false, OnProperties, false);
+            AddMenuItem(fields, 15, "Format...", false, OnFieldFormat, false);
+            AddMenuItem(fields, 16, "Save Sketch", false, OnSaveChangesOfOLEObjectToWorkspace, false);
+            AddMenuItem(fields, 20, "Show Case...", false, OnCaseShow, true);
+            AddMenuItem(fields, 21, "Hide Case", false, OnCaseHide, false);
+            AddMenuItem(fields, 22, "Copy Case...", false, OnCaseCopy, false);
+            AddMenuItem(fields, 23, "Run Method...", false, OnRunLocalMethod, true);
+            AddMenuItem(fields, 24, "Run Rule...", false, OnRunRule, false);
+            AddMenuItem(fields, 37, "Claim...", false, OnClaim, true);
+            AddMenuItem(fields, 38, "Unclaim...", false, OnUnclaim, false);
+            CommandBarPopup report = AddSubMenu(menu, "Report", false);
+            AddMenuItem(report, 34, "Add Fields", false, OnAddFields, false);
+            AddMenuItem(report, 35, "Remove Fields", false, OnRemoveFields, false);
+            AddMenuItem(report, 36, "Generate Report", false, OnGenerateReport, false);
+            AddMenuItem(menu, 49, "Create Copy for Print", false, OnCreateCdForPrint, true);
+            AddMenuItem(menu, 50, "Print...", false, OnPrint, false);
+            AddMenuItem(menu, 51, "Export...", false, OnExportCurrentWorkbook, false);
+            AddMenuItem(menu, 47, "Options...", false, OnSetOption, true);
+            CommandBarPopup framework = AddSubMenu(menu, "Framework", true);
+            AddMenuItem(framework, 53, "Publish", false, OnFrameworkPublish, false);
+            AddMenuItem(framework, 54, "Find Documents to Publish", false, OnFrameworkFindDocumentsToPublish, false);
+            AddMenuItem(framework, 55, "Retrieve", false, OnFrameworkRetrieve, false);
+            AddMenuItem(framework, 56, "To Do List", false, OnFrameworkToDoList, false);
+            AddMenuItem(framework, 57, "Browser", false, OnFrameworkBrowser, false);
+            CommandBarPopup help = AddSubMenu(menu, "Help", true);
+            AddMenuItem(help, 58, "Help", true, OnDatasheetHelp, false);
+            AddMenuItem(help, 59, "Training", true, OnDatasheetTraining, false);
+            AddMenuItem(help, 60, "Support", true, OnDatasheetSupport, false);
+            AddMenuItem(help, 61, "Contact Support", true, OnContactSupport, false);
+            AddMenuItem(help, 62, "About", true, OnAboutDlg, true);
         }
 
         public static MenuManager GetInstance()

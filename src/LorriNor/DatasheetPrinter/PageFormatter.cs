@@ -54,10 +54,10 @@ namespace LorriNor.DatasheetPrinter
                     int num2 = int.Parse(address.Substring(address.LastIndexOf('R') + 1, address.LastIndexOf('C') - address.LastIndexOf('R') - 1));
                     for (int index = num; index <= num2; ++index)
                     {
-                        var bandagedRange = (ExcelBandage.BandagedRange)keyValuePair.Key.Rows[index, Type.Missing];
+                        var bandagedRange = (Excel.Range)keyValuePair.Key.Rows[index, Type.Missing];
                         if (!(bool)bandagedRange.UseStandardHeight)
                         {
-                            var bandagedRange2 = (ExcelBandage.BandagedRange)keyValuePair.Value.Rows[index, Type.Missing];
+                            var bandagedRange2 = (Excel.Range)keyValuePair.Value.Rows[index, Type.Missing];
                             bandagedRange2.RowHeight = bandagedRange.RowHeight;
                         }
                     }
