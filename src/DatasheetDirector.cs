@@ -18,6 +18,18 @@ namespace LorriNor
 
         public Datasheet COPIEDDATASHEET { get; set; }
 
+        /// <summary>Closes a datasheet's workbook without saving; the datasheet closes with it.</summary>
+        public void CloseDatasheet(Datasheet datasheet)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>An update the server pushes for an open datasheet.</summary>
+        public void OnDSUpdateEvent(string header, string body)
+        {
+            throw new NotImplementedException();
+        }
+
         public void RecyclingIfOpenFailed(Datasheet datasheet)
         {
             throw new NotImplementedException();

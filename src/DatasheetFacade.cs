@@ -1,5 +1,8 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using LorriNor.ContextMenus;
 using System.Windows.Forms;
 using ExcelBandage;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -20,6 +23,9 @@ namespace LorriNor
         {
             m_application = (Excel.Application)application;
             m_instance = this;
+            // Excel shows the cell menu on a right-click and the sheet-tab menu for the active sheet
+            ((Excel.AppEvents_Event)m_application).SheetBeforeRightClick += delegate (object sh, Excel.Range target, ref bool cancel) { RightClickMenu.UpdateButtonStatus<CellMenu>(); };
+            ((Excel.AppEvents_Event)m_application).SheetActivate += delegate (object sh) { RightClickMenu.UpdateButtonStatus<WorksheetBarMenu>(); };
         }
 
         public static DatasheetFacade GetInstance()
@@ -37,15 +43,19 @@ namespace LorriNor
             get { return m_director; }
         }
 
-        public bool ENABLESAVESKETCH
-        {
-            get { throw new NotImplementedException(); }
-        }
+        // sketches are saved to the workspace when their datasheet or the workspace closes
+        public bool ENABLESAVESKETCH { get; set; } = true;
 
         // ---------- current datasheet and page ----------
         public Datasheet getCurrentDatasheet()
         {
-            throw new NotImplementedException();
+            Excel.Workbook active = m_application.ActiveWorkbook;
+            return active == null ? null : m_director.DATASHEETS.FirstOrDefault(ds => ds.WORKBOOK == active);
+        }
+
+        private Page CurrentPage
+        {
+            get { return getCurrentPage(getCurrentDatasheet()); }
         }
 
         public Page getCurrentPage(Datasheet datasheet)
@@ -68,14 +78,88 @@ namespace LorriNor
             MessageBox.Show(message, CommonUtil.PRODUCTNAME, MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
+        // the ribbon's controls whose state follows the page and its selected fields
+        private static readonly string[] PAGELINKEDBUTTONS = { "Pack", "Sort", "Filter", "Overspill", "FieldProperties", "FieldMethod", "ObjectShow", "ObjectDelete", "ObjectHide", "FieldHide", "FieldShow", "FieldCopy", "CLA", "CLD" };
+
         public void InvalidateContextSensitiveButtonsLinkedToPage()
         {
-            throw new NotImplementedException();
+            if (Connect.RibbonMgr != null && Connect.RibbonMgr.Ribbon != null)
+            {
+                foreach (string id in PAGELINKEDBUTTONS)
+                {
+                    Connect.RibbonMgr.Ribbon.InvalidateControl(id);
+                }
+            }
         }
 
         // ---------- workspace ----------
-        public void OpenWorkSpace() { throw new NotImplementedException(); }
-        public void CloseWorkSpace(bool bUserInitiated) { throw new NotImplementedException(); }
+        public void OpenWorkSpace()
+        {
+            try
+            {
+                if (RequestDelegate.GetInstance().IsConnected() || !RequestDelegate.GetInstance().OpenWorkspace(m_application, WorkspaceHandlers()))
+                {
+                    return;
+                }
+                AfterConnect();
+            }
+            catch (Exception ex)
+            {
+                ExceptionMessage.getInstance().ShowMsg("Failed to open the workspace", ex, m_application.Hwnd);
+            }
+        }
+
+        private List<object> WorkspaceHandlers()
+        {
+            return new List<object>
+            {
+                new AZClientTools.IAZWorkspaceEvents_OnDSUpdateEventEventHandler(m_director.OnDSUpdateEvent),
+                new AZClientTools.IAZWorkspaceEvents_OnErrorMessageEventHandler(ShowMessageBox),
+                new AZClientTools.IAZWorkspaceEvents_OnWarningMessageEventHandler(ShowMessageBox)
+            };
+        }
+
+        private void AfterConnect()
+        {
+            PrivilegeCheck.GetInstance();
+            m_application.StatusBar = RequestDelegate.GetInstance().GetStatusBarMessage();
+            MenuManager.GetInstance().UpdateMenusAfterConnect();
+        }
+
+        /// <summary>Connects to the workspace a caller names, unless connected already.</summary>
+        private void ConnectByMoniker(string workspaceMoniker)
+        {
+            bool wasConnected = RequestDelegate.GetInstance().IsConnected();
+            if (RequestDelegate.GetInstance().OpenWorkspace(m_application, WorkspaceHandlers(), workspaceMoniker) && !wasConnected)
+            {
+                AfterConnect();
+            }
+        }
+
+        /// <summary>Closes every open datasheet, then the workspace; bUserInitiated is false when Excel unloads the add-in.</summary>
+        public void CloseWorkSpace(bool bUserInitiated)
+        {
+            foreach (Datasheet datasheet in m_director.DATASHEETS.ToList())
+            {
+                datasheet.SaveSketchesBeforeCloseWorkspace();
+                m_director.CloseDatasheet(datasheet);
+            }
+            if (RequestDelegate.GetInstance().IsConnected())
+            {
+                RequestDelegate.GetInstance().CloseWorkspace();
+                PrivilegeCheck.DestroyInstance();
+            }
+            FileKeeper.GetInstance().Cleanup(true);
+            m_application.StatusBar = false;
+            if (MenuManager.GetInstance() != null)
+            {
+                MenuManager.GetInstance().UpdateMenusAfterDisConnect();
+            }
+            if (bUserInitiated && Connect.RibbonMgr.Ribbon != null)
+            {
+                Connect.RibbonMgr.Ribbon.Invalidate();
+            }
+        }
         public string getWorkspaceMoniker() { return RequestDelegate.GetInstance().getWorkspaceMoniker(); }
 
         // ---------- opening datasheets ----------
@@ -139,17 +223,46 @@ namespace LorriNor
         public void RunLocalMethod() { throw new NotImplementedException(); }
         public void RunRule() { throw new NotImplementedException(); }
         public void SelectAll() { throw new NotImplementedException(); }
-        public bool FieldPropertiesStatus() { throw new NotImplementedException(); }
+        public bool FieldPropertiesStatus()
+        {
+            Page page = CurrentPage;
+            return page != null && page.SelectedFieldsHaveProperties();
+        }
 
         // ---------- copy and paste, keyboard, sketches, annotations ----------
         public void KBCopyValueEventHandler() { throw new NotImplementedException(); }
         public void KBPasteValueEventHandler() { throw new NotImplementedException(); }
         public void ClearPasteCache() { throw new NotImplementedException(); }
-        public ArrayList GetCopiedFields() { throw new NotImplementedException(); }
-        public bool PasteValueMenuStatus() { throw new NotImplementedException(); }
+        public ArrayList GetCopiedFields()
+        {
+            Datasheet copied = m_director.COPIEDDATASHEET;
+            return copied == null || copied.COPIEDPAGE == null ? null : copied.COPIEDPAGE.COPIEDFIELDS;
+        }
+
+        public bool PasteValueMenuStatus()
+        {
+            Page page = CurrentPage;
+            if (page == null || page.STATUS != DatasheetStatus.CURRENT)
+            {
+                return false;
+            }
+            ArrayList copied = GetCopiedFields();
+            try
+            {
+                return (copied != null && copied.Count > 0) || Clipboard.ContainsText();
+            }
+            catch (Exception)
+            {
+                return copied != null && copied.Count > 0;
+            }
+        }
         public void UnhookKeyboard() { throw new NotImplementedException(); }
         public void SaveChangesOfOLEObjectToWorkspace() { throw new NotImplementedException(); }
-        public bool SketchStatus() { throw new NotImplementedException(); }
+        public bool SketchStatus()
+        {
+            Page page = CurrentPage;
+            return page != null && page.SelectedFields.OfType<ISketchArea>().Any();
+        }
         public void Annotate() { throw new NotImplementedException(); }
         public void Markup() { throw new NotImplementedException(); }
 

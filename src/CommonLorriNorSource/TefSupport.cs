@@ -11,7 +11,7 @@ namespace LorriNor
 
         private AZCIGEFrameworkSvcs.AZCIGEFClientServices m_framework;
 
-        private AZCGenericSvcs.Main m_genericServices = (AZCGenericSvcs.Main)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("38000201-A35F-4D89-960A-B075AD91A15F")));
+        private AZCGenericSvcs.Main m_genericServices = new AZCGenericSvcs.Main();
 
         private AZCGenericSvcs.EAZCTEFProjectStatus m_tefProjectStatus = AZCGenericSvcs.EAZCTEFProjectStatus.azTEFNotRegistered;
 
@@ -21,7 +21,7 @@ namespace LorriNor
             this.m_tefProjectStatus = this.m_genericServices.TEFProjectStatus(iWorkspace);
             if (this.isTefProject())
             {   //Framework: 38000201 7CAF 422A A2E2 AA314A11A2A9 [Framework]
-                m_framework = (AZCIGEFrameworkSvcs.AZCIGEFClientServices)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("38000201-7CAF-422A-A2E2-AA314A11A2A9")));
+                m_framework = new AZCIGEFrameworkSvcs.AZCIGEFClientServices();
                 m_framework.Initialize(iWorkspace);
             }
         }
@@ -90,7 +90,7 @@ namespace LorriNor
 
         internal void FrameworkToDoList(int hwnd)
         {
-            AZCIGEFrameworkSvcs.AZCTaskList tl = (AZCIGEFrameworkSvcs.AZCTaskList)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("38000212-7CAF-422A-A2E2-AA314A11A2A9")));
+            AZCIGEFrameworkSvcs.AZCTaskList tl = new AZCIGEFrameworkSvcs.AZCTaskList();
             tl.Initialize(this.m_iWorkspace);
             tl.Show(hwnd);
             tl = null;

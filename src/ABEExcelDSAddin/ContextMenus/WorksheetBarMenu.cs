@@ -38,8 +38,8 @@ namespace LorriNor.ContextMenus
 		protected override void SetButtonStatus()
 		{
 			Datasheet datasheet = Facade.getCurrentDatasheet();
-			bool num = Facade.Application.ActiveWorkbook.Worksheets.Count > 1 && datasheet.STATUS == DatasheetStatus.CURRENT;
-			_insertPageButton.Enabled = datasheet.STATUS == DatasheetStatus.CURRENT;
+			bool num = Facade.Application.ActiveWorkbook.Worksheets.Count > 1 && datasheet != null && datasheet.STATUS == DatasheetStatus.CURRENT;
+			_insertPageButton.Enabled = datasheet != null && datasheet.STATUS == DatasheetStatus.CURRENT;
 			_movePageButton.Enabled = num;
 			_deletePageButton.Enabled = num;
 		}

@@ -1,0 +1,34 @@
+using System;
+using System.Threading;
+
+namespace LorriNor.Host
+{
+    /// <summary>
+    /// The host example: plays Excel for the add-in and takes a user's commands on standard input, one a line
+    /// ("help" lists them). The workspace is a copy of the sample unless LORRINOR_WORKSPACE names a folder.
+    /// </summary>
+    public static class Program
+    {
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            Console.WriteLine("workspace folder: " + HostSession.PrepareWorkspace());
+            HostSession session = new HostSession(Console.Out);
+            session.Load();
+            Console.WriteLine("add-in loaded; type commands, one a line (help lists them)");
+            Thread reader = new Thread(delegate ()
+            {
+                string line;
+                while ((line = Console.In.ReadLine()) != null)
+                {
+                    session.Enqueue(line);
+                }
+                session.EndInput();
+            });
+            reader.IsBackground = true;
+            reader.Start();
+            session.Run();
+            return 0;
+        }
+    }
+}
