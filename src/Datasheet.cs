@@ -3456,6 +3456,22 @@ namespace LorriNor
 
 
         #endregion IDatasheetPagesOps Members
+        /// <summary>Listens to Excel for the datasheet's workbook: its sheets, its closing, and workbook switches.</summary>
+        internal void HookEvents(bool bHook)
+        {
+            Excel.WorkbookEvents_Event workbookEvents = (Excel.WorkbookEvents_Event)m_workbook;
+            Excel.AppEvents_Event appEvents = (Excel.AppEvents_Event)m_workbook.Application;
+            workbookEvents.SheetActivate -= SheetActivateEventHandler;
+            workbookEvents.BeforeClose -= Workbook_BeforeClose;
+            appEvents.WorkbookActivate -= ApplicationWorkbookActivateHandler;
+            if (bHook)
+            {
+                workbookEvents.SheetActivate += SheetActivateEventHandler;
+                workbookEvents.BeforeClose += Workbook_BeforeClose;
+                appEvents.WorkbookActivate += ApplicationWorkbookActivateHandler;
+            }
+        }
+
         public void BringToFront()
         {
             WORKBOOK.Application.ActiveWindow.Activate();

@@ -1,5 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.XPath;
+using ExcelBandage;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace LorriNor
 {
@@ -10,6 +15,7 @@ namespace LorriNor
     internal class DatasheetDirector
     {
         private readonly List<Datasheet> m_datasheets = new List<Datasheet>();
+        private readonly Queue<KeyValuePair<string, string>> m_unhandledMessages = new Queue<KeyValuePair<string, string>>();
 
         public List<Datasheet> DATASHEETS
         {
@@ -18,24 +24,130 @@ namespace LorriNor
 
         public Datasheet COPIEDDATASHEET { get; set; }
 
+        /// <summary>The open datasheet with this id, or null.</summary>
+        public Datasheet Find(string id)
+        {
+            return m_datasheets.FirstOrDefault(ds => ds.ID == id);
+        }
+
+        /// <summary>
+        /// Opens the datasheet that the server's OpenDocument answer describes as a workbook; every page is built when
+        /// bOpenAll or when it is not interactive (printing, saving), else the first. Undoes it all when it fails.
+        /// </summary>
+        public Datasheet Open(XPathDocument document, bool bInteractive, bool bOpenAll, string comparedDocID = null, string comparedDocStatus = null)
+        {
+            Excel.Application application = DatasheetFacade.GetInstance().Application;
+            Datasheet datasheet = new Datasheet { DATASHEETDIRECTOR = this, InteractiveMode = bInteractive };
+            if (comparedDocID != null)
+            {
+                datasheet.SetCompareInfo(comparedDocID, comparedDocStatus);
+            }
+            bool enableEvents = application.EnableEvents;
+            try
+            {
+                application.EnableEvents = false;
+                datasheet.Initialize(document, application.Workbooks);
+                m_datasheets.Add(datasheet);
+                datasheet.GeneratePages(document, bOpenAll);
+                datasheet.HookEvents(true);
+            }
+            catch (Exception)
+            {
+                application.EnableEvents = enableEvents;
+                RecyclingIfOpenFailed(datasheet);
+                throw;
+            }
+            application.EnableEvents = enableEvents;
+            if (bInteractive)
+            {
+                datasheet.BringToFront();
+                Connect.RibbonMgr.DimSet = datasheet.DimSet;
+            }
+            return datasheet;
+        }
+
         /// <summary>Closes a datasheet's workbook without saving; the datasheet closes with it.</summary>
         public void CloseDatasheet(Datasheet datasheet)
         {
-            throw new NotImplementedException();
+            Excel.Workbook workbook = datasheet.WORKBOOK;
+            if (workbook != null && !datasheet.IsClosing)
+            {
+                workbook.Saved = true;
+                ((Excel._Workbook)workbook).Close(false, Type.Missing, Type.Missing);
+            }
+            if (m_datasheets.Contains(datasheet))
+            {
+                // the workbook closed without telling the datasheet
+                datasheet.Close();
+                m_datasheets.Remove(datasheet);
+            }
+            Forget(datasheet);
         }
 
-        /// <summary>An update the server pushes for an open datasheet.</summary>
-        public void OnDSUpdateEvent(string header, string body)
+        private void Forget(Datasheet datasheet)
         {
-            throw new NotImplementedException();
+            if (COPIEDDATASHEET == datasheet)
+            {
+                COPIEDDATASHEET = null;
+            }
+            if (datasheet.WORKBOOK != null)
+            {
+                datasheet.HookEvents(false);
+            }
+            datasheet.Dispose();
         }
 
+        /// <summary>Undoes an open or a page build that failed: the half-open workbook goes, and the server forgets it.</summary>
         public void RecyclingIfOpenFailed(Datasheet datasheet)
         {
-            throw new NotImplementedException();
+            if (datasheet == null)
+            {
+                return;
+            }
+            try
+            {
+                Excel.Workbook workbook = datasheet.WORKBOOK;
+                if (workbook != null)
+                {
+                    datasheet.HookEvents(false);
+                    workbook.Saved = true;
+                    ((Excel._Workbook)workbook).Close(false, Type.Missing, Type.Missing);
+                }
+                if (!string.IsNullOrEmpty(datasheet.ID))
+                {
+                    datasheet.Close();
+                }
+            }
+            catch (Exception)
+            {
+            }
+            m_datasheets.Remove(datasheet);
+            Forget(datasheet);
         }
 
+        /// <summary>An update the server pushes for an open datasheet; it waits while no datasheet can take it.</summary>
+        public void OnDSUpdateEvent(string header, string body)
+        {
+            m_unhandledMessages.Enqueue(new KeyValuePair<string, string>(header, body));
+            ProcessUnhandledMessage();
+        }
+
+        /// <summary>Applies the server's updates that have not been applied yet.</summary>
         public void ProcessUnhandledMessage()
+        {
+            while (m_unhandledMessages.Count > 0)
+            {
+                KeyValuePair<string, string> message = m_unhandledMessages.Peek();
+                if (!ApplyUpdate(message.Key, message.Value))
+                {
+                    return;
+                }
+                m_unhandledMessages.Dequeue();
+            }
+        }
+
+        /// <summary>Hands an update to the datasheet and page it names; false when it has to wait.</summary>
+        private bool ApplyUpdate(string header, string body)
         {
             throw new NotImplementedException();
         }

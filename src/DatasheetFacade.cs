@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Text;
+using System.Xml.XPath;
 using System.Linq;
 using LorriNor.ContextMenus;
 using System.Windows.Forms;
@@ -163,7 +165,52 @@ namespace LorriNor
         public string getWorkspaceMoniker() { return RequestDelegate.GetInstance().getWorkspaceMoniker(); }
 
         // ---------- opening datasheets ----------
-        public void OpenDatasheetByObject() { throw new NotImplementedException(); }
+        public void OpenDatasheetByObject()
+        {
+            ArrayList oids = RequestDelegate.GetInstance().SelectObj(0);
+            if (oids == null || oids.Count == 0)
+            {
+                return;
+            }
+            int caseId = RequestDelegate.GetInstance().SelectCase(0, true, oids.Cast<int>().ToList());
+            if (caseId == CommonUtil.ERROR)
+            {
+                return;
+            }
+            foreach (int oid in oids)
+            {
+                StringBuilder response = new StringBuilder();
+                RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.RECASEDOCUMENT_REQUEST_METHOD,
+                    string.Format(CommonUtil.RECASEDOCUMENT_REQUEST, oid, caseId), response, true);
+                OpenDatasheet(oid, (int)DatasheetStatus.CURRENT, true);
+            }
+        }
+
+        /// <summary>
+        /// Opens a stored datasheet as a workbook, or brings it to the front when it is open already;
+        /// null when it could not be opened (the user has been told why).
+        /// </summary>
+        private Datasheet OpenDatasheet(int oid, int status, bool bInteractive, string comparedDocID = null, string comparedDocStatus = null)
+        {
+            try
+            {
+                XPathDocument document = RequestDelegate.DatasheetRequest(oid, status);
+                XPathNavigator node = document.CreateNavigator().SelectSingleNode(CommonUtil.DOCUMENT_NODE_PATH);
+                Datasheet open = node == null ? null : m_director.DATASHEETS.FirstOrDefault(ds =>
+                    ds.ID == node.GetAttribute(CommonUtil.DOCUMENTID, "") && ((int)ds.STATUS).ToString() == node.GetAttribute(CommonUtil.STATUS, "") && comparedDocID == null);
+                if (open != null)
+                {
+                    open.BringToFront();
+                    return open;
+                }
+                return m_director.Open(document, bInteractive, false, comparedDocID, comparedDocStatus);
+            }
+            catch (Exception ex)
+            {
+                ExceptionMessage.getInstance().ShowMsg(CommonUtil.ERR_OPEN_DATASHEET_FAILED, ex, m_application.Hwnd);
+                return null;
+            }
+        }
         public void OpenDatasheetByType() { throw new NotImplementedException(); }
         public void OpenDatasheetBySubmitted() { throw new NotImplementedException(); }
         public void OpenDatasheetByChecked() { throw new NotImplementedException(); }

@@ -137,6 +137,7 @@ internal static class CommonUtil {
   public const string SETINTEGERFIELD_REQUEST_CL = @"<XMLMessage TargetId=""{0}""><SetIntegerField PageId=""{1}"" FieldId=""{2}"" Value=""{3}"" Index=""{4}""{5}/></XMLMessage>";
   public const string SETBOOLFIELD_REQUEST = @"<XMLMessage TargetId=""{0}""><SetBoolField PageId=""{1}"" FieldId=""{2}"" Value=""{3}""{4}/></XMLMessage>";
   public const string SETBOOLFIELD_REQUEST_CL = @"<XMLMessage TargetId=""{0}""><SetBoolField PageId=""{1}"" FieldId=""{2}"" Value=""{3}"" Index=""{4}""{5}/></XMLMessage>";
+  public const string SETSTRINGFIELD_REQUEST = @"<XMLMessage TargetId=""{0}""><SetStringField PageId=""{1}"" FieldId=""{2}"" Value=""{3}""/></XMLMessage>";
   public const string SETSTRINGFIELD_REQUEST_CL = @"<XMLMessage TargetId=""{0}""><SetStringField PageId=""{1}"" FieldId=""{2}"" Value=""{3}"" Index=""{4}""/></XMLMessage>";
   public const string SETDATEFIELD_REQUEST = @"<XMLMessage TargetId=""{0}""><SetDateField PageId=""{1}"" FieldId=""{2}"" Value=""{3}""/></XMLMessage>";
   public const string SETUNIT_REQUEST = @"<XMLMessage TargetId=""{0}""><SetUnit PageId=""{1}"" UnitId=""{2}"" UnitIndex=""{3}""/></XMLMessage>";
@@ -223,6 +224,8 @@ internal static class CommonUtil {
   public const string CAN_MODIFY_SUMMARY = @"CanModifySummary";
   public const string CAN_CHANGEUNIT = @"CanChangeUnit";
   public const string IS_ROOT_PROJECT = @"IsRootProject";
+  public const string SHOWSTRINGFIELD = @"ShowStringField";
+  public const string SHOWREVISION = @"ShowRevision";
   public const string SHOWREALFIELD = @"ShowRealField";
   public const string SHOWINTFIELD = @"ShowIntegerField";
   public const string SHOWBOOLFIELD = @"ShowBoolField";
@@ -362,4 +365,11 @@ internal static class CommonUtil {
   public const string PROGID_AUTOCAD_DRAWING = "AutoCAD.Drawing";
   public const string PROGID_WORD_DOCUMENT = "Word.Document";
   public const string OFFICE_EXCEL_PROG_MAJOR = "Excel.";
+  // requests the add-in must send that had no constant (answered by the server stand-in, stubs/Server)
+  public const string LISTTEMPLATES_REQUEST_METHOD = @"ListTemplates";
+  public const string LISTTEMPLATES_REQUEST = @"<XMLMessage><ListTemplates ClassView=""{0}""/></XMLMessage>";
+  public const string LISTDOCUMENTS_REQUEST_METHOD = @"ListDocuments";
+  public const string LISTDOCUMENTS_REQUEST = @"<XMLMessage><ListDocuments TemplateId=""{0}"" Status=""{1}"" ObjectId=""{2}""/></XMLMessage>";
+  public const string CREATEDOCUMENT_REQUEST_METHOD = @"CreateDocument";
+  public const string CREATEDOCUMENT_REQUEST = @"<XMLMessage><CreateDocument TemplateId=""{0}"" ObjectId=""{1}"" Name=""{2}""/></XMLMessage>";
 }}

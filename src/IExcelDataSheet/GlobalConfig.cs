@@ -512,7 +512,7 @@ namespace LorriNor
                     Directory.CreateDirectory(m_strTempPath);
                 }
 
-                this.m_strTempPath += "\\";
+                this.m_strTempPath += Path.DirectorySeparatorChar;
                 LASTTEMPPATH = TEMPPATH;
             }
             else

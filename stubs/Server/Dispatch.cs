@@ -55,6 +55,8 @@ namespace AZServer
             string target = Store.A(Message, "TargetId");
             int id;
             if (int.TryParse(target, out id)) m_doc = Store.Document(id);
+            // a datasheet is also reached through the object it describes
+            if (m_doc == null) m_doc = Store.Documents.Values.FirstOrDefault(d => Store.A(d, "ObjectId") == target);
             if (m_doc != null)
             {
                 m_rev = Store.Revision(m_doc, Store.A(Message, "Status"));

@@ -43,7 +43,10 @@ namespace AZServer
         [ServerMethod(Svc.D, "CloseDocument")]
         static string CloseDocument(Request r)
         {
-            if (r.Doc != null) r.Workspace.OpenDocuments.Remove(A(r.Doc, "DocumentId") + ":" + A(r.Rev, "Status"));
+            if (r.Doc == null) return "";
+            r.Workspace.OpenDocuments.Remove(A(r.Doc, "DocumentId") + ":" + A(r.Rev, "Status"));
+            DropTemporaryFilters(r, r.Rev);
+            r.Store.Save(r.Doc);
             return "";
         }
 

@@ -199,7 +199,7 @@ namespace AZServer
         public string ObjectValue(int oid, string attribute)
         {
             XElement o = Object(oid);
-            XElement v = o == null ? null : o.Elements("Value").FirstOrDefault(x => A(x, "Attribute") == attribute);
+            XElement v = o == null ? null : o.Elements("Value").FirstOrDefault(x => A(x, "Attribute") == attribute && A(x, "CaseId") == "");
             return v == null ? "" : v.Value;
         }
 
@@ -207,7 +207,7 @@ namespace AZServer
         {
             XElement o = Object(oid);
             if (o == null) return;
-            XElement v = o.Elements("Value").FirstOrDefault(x => A(x, "Attribute") == attribute);
+            XElement v = o.Elements("Value").FirstOrDefault(x => A(x, "Attribute") == attribute && A(x, "CaseId") == "");
             if (v == null) o.Add(v = new XElement("Value", new XAttribute("Attribute", attribute)));
             v.Value = value ?? "";
             Save(Model);

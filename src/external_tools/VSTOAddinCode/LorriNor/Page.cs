@@ -92,7 +92,7 @@ namespace LorriNor
 		{
 			StringBuilder stringBuilder = new StringBuilder();
 			StringBuilder stringBuilder2 = new StringBuilder();
-			if (this.m_comparedDocID != null)
+			if (!string.IsNullOrEmpty(this.m_comparedDocID))
 			{
 				stringBuilder.AppendFormat(CommonUtil.COMPAREPAGE_REQUEST, new object[]
 				{
