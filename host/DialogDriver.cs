@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 
@@ -20,6 +21,12 @@ namespace LorriNor.Host
         public static string Describe(Form form)
         {
             StringBuilder text = new StringBuilder("dialog \"" + form.Text + "\" (" + form.Name + ")");
+            // a message box draws its text itself
+            FieldInfo message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (message != null)
+            {
+                text.Append("\n  message: " + message.GetValue(form));
+            }
             foreach (Control control in All(form))
             {
                 string what = control is ListBox ? "[" + string.Join(" | ", ((ListBox)control).Items.Cast<object>().Select((item, i) => item + (((ListBox)control).SelectedIndices.Contains(i) ? "*" : ""))) + "]"

@@ -148,7 +148,14 @@ namespace LorriNor.Host
             string line;
             if (!m_queue.TryDequeue(out line))
             {
-                if (m_inputEnded && m_depth == 0)
+                Form dialog = OpenDialog();
+                if (m_inputEnded && dialog != null)
+                {
+                    // no command is left to answer it: the user closes it
+                    m_out.WriteLine("closing the dialog that was left open: " + DialogDriver.Describe(dialog));
+                    dialog.DialogResult = DialogResult.Cancel;
+                }
+                else if (m_inputEnded && m_depth == 0)
                 {
                     Execute("quit");
                 }
@@ -191,7 +198,7 @@ namespace LorriNor.Host
                 {
                     inner = inner.InnerException;
                 }
-                m_out.WriteLine("error: " + inner.GetType().Name + ": " + inner.Message);
+                m_out.WriteLine("error: " + inner.GetType().Name + ": " + inner.Message + e);
             }
         }
 

@@ -123,6 +123,8 @@ namespace LorriNor
 
         private void AfterConnect()
         {
+            // closing the last workspace removed the folder of the templates
+            System.IO.Directory.CreateDirectory(GlobalConfig.GetInstance().TEMPPATH);
             PrivilegeCheck.GetInstance();
             m_application.StatusBar = RequestDelegate.GetInstance().GetStatusBarMessage();
             MenuManager.GetInstance().UpdateMenusAfterConnect();

@@ -11,9 +11,23 @@ namespace LorriNor.Tests
     {
         public static string Run(params string[] commands)
         {
+            NewWorkspace();
+            return RunAgain(commands);
+        }
+
+        /// <summary>A fresh copy of the sample workspace for the next run.</summary>
+        public static void NewWorkspace()
+        {
             Environment.SetEnvironmentVariable("LORRINOR_WORKSPACE", null);
             HostSession.PrepareWorkspace();
-            return HostSession.RunScript(commands);
+        }
+
+        /// <summary>Runs commands again on the workspace of the last run.</summary>
+        public static string RunAgain(params string[] commands)
+        {
+            string output = HostSession.RunScript(commands);
+            System.IO.File.AppendAllText("/tmp/lorrinor-last.txt", output + "\n=====\n");
+            return output;
         }
 
         /// <summary>The workspace folder of the last run.</summary>

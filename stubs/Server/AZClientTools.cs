@@ -41,7 +41,7 @@ namespace AZClientTools
 
         public void ShowErrorDialog(string Description, object Headline = null, object Title = null, int ParentHwnd = 0)
         {
-            MessageBox.Show(Description, Title as string ?? "AZ Data Server", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            MessageBox.Show((Headline as string ?? "") + "\n" + Description, Title as string ?? "AZ Data Server", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         public string GetWorkspaceMoniker(AZWorkspace pWSpace)

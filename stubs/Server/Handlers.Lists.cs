@@ -35,11 +35,18 @@ namespace AZServer
             return rows;
         }
 
-        /// <summary>A node for a field id of a new row: a copy of a row of the page, else built from the template Field/@Attribute.</summary>
+        /// <summary>An empty node for a field id of a new row: like a row of the page, else built from the template Field/@Attribute.</summary>
         static XElement Proto(Store s, XElement page, string fid)
         {
             XElement p = RowFields(page).FirstOrDefault(f => A(f, "FieldId") == fid);
-            if (p != null) return new XElement(p);
+            if (p != null)
+            {
+                p = new XElement(p);
+                foreach (string a in new[] { "HoldId", "CaseId", "ObjectId", "Index" }) p.SetAttributeValue(a, null);
+                p.SetAttributeValue("State", "0");
+                p.SetAttributeValue("Value", "");
+                return p;
+            }
             XElement sheet = s.TemplateSheet(page);
             string attr = sheet == null ? "" : A(sheet.Elements("Field").FirstOrDefault(x => A(x, "Id") == fid), "Attribute");
             return NewNode(A(page, "PageId"), fid, attr, s.Model.Elements("Class").SelectMany(c => c.Elements("Attribute")).FirstOrDefault(a => A(a, "Name") == attr));
@@ -75,13 +82,7 @@ namespace AZServer
                 {
                     XElement prev = old.FirstOrDefault(f => rows[i] > 0 && A(f, "FieldId") == id && Store.I(f, "ObjectId") == rows[i]), n = new XElement(prev ?? protos[id]);
                     n.SetAttributeValue("Index", i);
-                    if (prev == null)
-                    {
-                        foreach (string a in new[] { "HoldId", "CaseId", "ObjectId" }) n.SetAttributeValue(a, null);
-                        n.SetAttributeValue("State", "0");
-                        n.SetAttributeValue("Value", "");
-                        if (rows[i] > 0 && n.Attribute("Attribute") != null) n.SetAttributeValue("ObjectId", rows[i]);
-                    }
+                    if (prev == null && rows[i] > 0 && n.Attribute("Attribute") != null) n.SetAttributeValue("ObjectId", rows[i]);
                     nodes.Add(n);
                 }
             rev.Add(nodes);

@@ -189,8 +189,10 @@ namespace AZServer
         [ServerMethod(Svc.D, "GetOptions")]
         static string GetOptions(Request r)
         {
-            XElement f = NeedField(r);
-            XElement def = r.Store.ClassAttribute(Store.I(f, "ObjectId"), A(f, "Attribute"));
+            // an empty row of a continuous list has no node (or no object) yet: the options of the attribute its column shows
+            XElement f = Idx(r) != "" ? Store.Field(r.NeedRev(), r["PageId"], r["FieldId"], Idx(r)) ?? Proto(r.Store, NeedPage(r), r["FieldId"]) : NeedField(r);
+            XElement def = r.Store.ClassAttribute(Store.I(f, "ObjectId"), A(f, "Attribute"))
+                ?? r.Store.Model.Elements("Class").SelectMany(c => c.Elements("Attribute")).FirstOrDefault(a => A(a, "Name") == A(f, "Attribute") && A(a, "Method") == "");
             XElement options = new XElement("Options");
             if (A(def, "Method") != "")
                 options.Add(new XElement("Option", "ONCLIENTCALL"), new XElement("Option", A(f, "ObjectId")), new XElement("Option", A(def, "Method")));

@@ -25,8 +25,7 @@ namespace LorriNor
         {
             if (null == ExceptionMsg)
             {
-                Type m_globalsType = Type.GetTypeFromCLSID(new Guid("38000203-66B0-497D-8F84-D7113FBDFDA6"));
-                m_Globals = (Globals)Activator.CreateInstance(m_globalsType);
+                m_Globals = new Globals();
 
                 ExceptionMsg = new ExceptionMessage();
             }

@@ -71,6 +71,7 @@ namespace LorriNor.DatasheetPrinter
             Excel.Workbook workbook = null;
             
             var printOptions = PrePrintDialog.GetPrePrintOptions(formatter.TotalPageNumber);
+            if (printOptions == null) return false;
 
             try
             {
