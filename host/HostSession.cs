@@ -178,6 +178,8 @@ namespace LorriNor.Host
 
         // ---------- commands ----------
 
+        private static readonly string[] DIALOGCOMMANDS = { "dialog", "choose", "set", "press", "quit" };
+
         /// <summary>Runs one command and prints what it shows.</summary>
         public void Execute(string line)
         {
@@ -187,6 +189,13 @@ namespace LorriNor.Host
                 return;
             }
             m_out.WriteLine("> " + line);
+            Form dialog = OpenDialog();
+            if (dialog != null && !DIALOGCOMMANDS.Contains(words[0].ToLowerInvariant()))
+            {
+                // Excel takes nothing else while a dialog is open
+                m_out.WriteLine("answer the open dialog first: " + DialogDriver.Describe(dialog));
+                return;
+            }
             try
             {
                 Run(words[0].ToLowerInvariant(), words.Skip(1).ToList());
@@ -198,7 +207,11 @@ namespace LorriNor.Host
                 {
                     inner = inner.InnerException;
                 }
-                m_out.WriteLine("error: " + inner.GetType().Name + ": " + inner.Message + e);
+                m_out.WriteLine("error: " + inner.GetType().Name + ": " + inner.Message);
+                if (Environment.GetEnvironmentVariable("LORRINOR_TRACE") != null)
+                {
+                    m_out.WriteLine(e);
+                }
             }
         }
 
@@ -211,7 +224,7 @@ namespace LorriNor.Host
                 case "menus": ListBars(args.Count > 0 ? args[0] : null); break;
                 case "menu": ClickMenu(args[0], args[1]); break;
                 case "select": App.UserSelect(ParseRange(args[0])); break;
-                case "type": App.UserType(ParseRange(args[0]), args.Count > 1 ? string.Join(" ", args.Skip(1)) : ""); break;
+                case "type": TypeInto(ParseRange(args[0]), args.Count > 1 ? string.Join(" ", args.Skip(1)) : ""); break;
                 case "dblclick": m_out.WriteLine("cancel: " + App.UserDoubleClick(ParseRange(args[0]))); break;
                 case "rclick": App.UserRightClick(ParseRange(args[0])); ListBars("Cell"); break;
                 case "rclicktab": App.UserActivate(Sheet(args[0])); ListBars("Ply"); break;
@@ -316,6 +329,13 @@ namespace LorriNor.Host
                 return;
             }
             ((CommandBarButtonClass)found).Execute();
+        }
+
+        // a user selects the cell, then types into it
+        private void TypeInto(Excel.Range cell, string text)
+        {
+            App.UserSelect(cell);
+            App.UserType(cell, text);
         }
 
         private void PressKey(string key)

@@ -1482,13 +1482,13 @@ namespace LorriNor
                                                 switch (updateType)
                                                 {
                                                     case DSUpdateType.DataField:
-                                                        curPage.UpdateDatafieldValue(refreshedNodes);
+                                                        curPage.UpdateDatafieldValue(restNodes);
                                                         break;
                                                     case DSUpdateType.UnitField:
-                                                        curPage.UpdateUnitfieldValue(refreshedNodes);
+                                                        curPage.UpdateUnitfieldValue(restNodes);
                                                         break;
                                                     case DSUpdateType.Annotation:
-                                                        curPage.UpdateAnnotation(refreshedNodes);
+                                                        curPage.UpdateAnnotation(restNodes);
                                                         break;
                                                 }
                                             }

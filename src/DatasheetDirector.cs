@@ -149,7 +149,64 @@ namespace LorriNor
         /// <summary>Hands an update to the datasheet and page it names; false when it has to wait.</summary>
         private bool ApplyUpdate(string header, string body)
         {
-            throw new NotImplementedException();
+            // while the add-in itself works on the workbooks (opening, changing pages), the update waits
+            if (!DatasheetFacade.GetInstance().Application.EnableEvents)
+            {
+                return false;
+            }
+            XPathNavigator update = new XPathDocument(new StringReader(header)).CreateNavigator().SelectSingleNode("/DSUpdate");
+            string status = update.GetAttribute(CommonUtil.STATUS, CommonUtil.NOTHING);
+            Datasheet datasheet = m_datasheets.FirstOrDefault(ds => ds.ID == update.GetAttribute("TargetId", CommonUtil.NOTHING)
+                && (status.Length == 0 || ((int)ds.STATUS).ToString() == status));
+            if (datasheet == null || datasheet.IsClosing)
+            {
+                return true;
+            }
+            string pageId = update.GetAttribute(CommonUtil.PAGEID, CommonUtil.NOTHING);
+            XPathNavigator message = new XPathDocument(new StringReader(body)).CreateNavigator().SelectSingleNode("/XMLMessage");
+            List<XPathNavigator> nodes = new List<XPathNavigator>();
+            XPathNodeIterator children = message.SelectChildren(XPathNodeType.Element);
+            while (children.MoveNext())
+            {
+                nodes.Add(children.Current.Clone());
+            }
+            string type = update.GetAttribute("UpdateType", CommonUtil.NOTHING);
+            if (type == "Page")
+            {
+                datasheet.UpdatePage(pageId, nodes);
+            }
+            else if (type == "Document")
+            {
+                Reopen(datasheet, nodes);
+            }
+            else
+            {
+                datasheet.UpdateFieldValue(nodes, pageId, (DSUpdateType)Enum.Parse(typeof(DSUpdateType), type));
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Shows the datasheet again as the server now holds it (its pages, name or status changed), on the page
+        /// that was active, in the status that the update names when it names one.
+        /// </summary>
+        private void Reopen(Datasheet datasheet, List<XPathNavigator> nodes)
+        {
+            XPathNavigator document = nodes.FirstOrDefault(n => n.Name == "OpenDocument");
+            string status = document == null ? CommonUtil.NOTHING : document.GetAttribute(CommonUtil.STATUS, CommonUtil.NOTHING);
+            int newStatus = status.Length > 0 ? int.Parse(status) : (int)datasheet.STATUS;
+            string activePage = datasheet.GetCurrentPage() == null ? null : datasheet.GetCurrentPage().PAGENAME;
+            bool interactive = datasheet.InteractiveMode;
+            int oid = datasheet.Oid;
+            CloseDatasheet(datasheet);
+            Datasheet reopened = Open(RequestDelegate.DatasheetRequest(oid, newStatus), interactive, false);
+            foreach (Page page in reopened.PAGES)
+            {
+                if (page.PAGENAME == activePage)
+                {
+                    ((Excel._Worksheet)page.WORKSHEET).Activate();
+                }
+            }
         }
 
         public int getHWND()

@@ -15,7 +15,7 @@ namespace LorriNor
     /// The add-in's one entry for the ribbon, the menus, the context menus and the COM calls:
     /// each command finds the current datasheet and hands on to the worker that does the job.
     /// </summary>
-    internal class DatasheetFacade
+    internal partial class DatasheetFacade
     {
         private static DatasheetFacade m_instance;
         private readonly Excel.Application m_application;
@@ -72,7 +72,19 @@ namespace LorriNor
 
         public void ProtectWorkbook(bool bProtect)
         {
-            throw new NotImplementedException();
+            Datasheet datasheet = getCurrentDatasheet();
+            if (datasheet == null)
+            {
+                return;
+            }
+            if (bProtect)
+            {
+                new WorksheetContextManager.WorkbookProtector(datasheet.WORKBOOK);
+            }
+            else
+            {
+                new WorksheetContextManager.WorkbookUnprotector(datasheet.WORKBOOK);
+            }
         }
 
         public void ShowMessageBox(string message)
@@ -213,75 +225,19 @@ namespace LorriNor
                 return null;
             }
         }
-        public void OpenDatasheetByType() { throw new NotImplementedException(); }
-        public void OpenDatasheetBySubmitted() { throw new NotImplementedException(); }
-        public void OpenDatasheetByChecked() { throw new NotImplementedException(); }
-        public void OpenDatasheetByIssued() { throw new NotImplementedException(); }
-        public void LoadAzDatasheet(int oid, string workspaceMoniker, int status, bool bPrint) { throw new NotImplementedException(); }
-        public void LoadAzDatasheetA(int oid, int status) { throw new NotImplementedException(); }
-        public void OpenDatasheets(int[] oids, string workspaceMoniker, int status) { throw new NotImplementedException(); }
-        public void OpenWorksheetByWorkspaceType(string workspaceMoniker, string docType) { throw new NotImplementedException(); }
-        public void CompareDatasheets(string workspaceMoniker, int doc1Oid, int doc1Status, int doc2Oid, int doc2Status) { throw new NotImplementedException(); }
-        public void SaveDataheets(int[] oids, string workspaceMoniker, int status, string pathToSaveTo) { throw new NotImplementedException(); }
-        public string SaveDataheet(int oid, string workspaceMoniker, int status, string pathToSaveTo) { throw new NotImplementedException(); }
-        public void PrintDatasheets(int[] oids, string workspaceMoniker, int status) { throw new NotImplementedException(); }
 
         // ---------- COM calls of the templates' controls ----------
         public void UpdateRadioGroup(string strDatasheetID, string strGroupID, string strGroupValue) { throw new NotImplementedException(); }
         public void UpdateCheckBox(string strDatasheetID, string strFieldID, string strCheckValue) { throw new NotImplementedException(); }
         public void UpdateQualifierRadioGroup(string strDatasheetID, string strGroupID, string strGroupValue) { throw new NotImplementedException(); }
 
-        // ---------- workflow ----------
-        public void SubmitDatasheet() { throw new NotImplementedException(); }
-        public void CheckDatasheet() { throw new NotImplementedException(); }
-        public void IssueDatasheet() { throw new NotImplementedException(); }
-        public void WithDrawDatasheet() { throw new NotImplementedException(); }
-
-        // ---------- structure ----------
-        public void RenameDatasheet() { throw new NotImplementedException(); }
-        public void InsertPage() { throw new NotImplementedException(); }
-        public void DeletePage() { throw new NotImplementedException(); }
-        public void RenamePage() { throw new NotImplementedException(); }
-        public void MovePage() { throw new NotImplementedException(); }
-
-        // ---------- objects and cases ----------
-        public void ObjectShow() { throw new NotImplementedException(); }
-        public void ObjectHide() { throw new NotImplementedException(); }
-        public void ObjectDelete() { throw new NotImplementedException(); }
-        public void SetCase() { throw new NotImplementedException(); }
-        public void SetCasePage() { throw new NotImplementedException(); }
-        public void CaseShow() { throw new NotImplementedException(); }
-        public void CaseHide() { throw new NotImplementedException(); }
-        public void CaseCopy() { throw new NotImplementedException(); }
-        public void CreateObj() { throw new NotImplementedException(); }
-
-        // ---------- sort, filter, pack, overspill, summary ----------
-        public void DoSort() { throw new NotImplementedException(); }
-        public void SortCL(string direction) { throw new NotImplementedException(); }
-        public void DoFilter() { throw new NotImplementedException(); }
-        public void DoPack() { throw new NotImplementedException(); }
-        public void DoOverspill() { throw new NotImplementedException(); }
-        public void MakeWksWide() { throw new NotImplementedException(); }
-        public void ShowClaim() { throw new NotImplementedException(); }
-
-        // ---------- fields ----------
-        public void Properties() { throw new NotImplementedException(); }
-        public void FieldFormat() { throw new NotImplementedException(); }
-        public void Claim() { throw new NotImplementedException(); }
-        public void Unclaim() { throw new NotImplementedException(); }
-        public void RunLocalMethod() { throw new NotImplementedException(); }
-        public void RunRule() { throw new NotImplementedException(); }
-        public void SelectAll() { throw new NotImplementedException(); }
+        // ---------- context menus ----------
         public bool FieldPropertiesStatus()
         {
             Page page = CurrentPage;
             return page != null && page.SelectedFieldsHaveProperties();
         }
 
-        // ---------- copy and paste, keyboard, sketches, annotations ----------
-        public void KBCopyValueEventHandler() { throw new NotImplementedException(); }
-        public void KBPasteValueEventHandler() { throw new NotImplementedException(); }
-        public void ClearPasteCache() { throw new NotImplementedException(); }
         public ArrayList GetCopiedFields()
         {
             Datasheet copied = m_director.COPIEDDATASHEET;
@@ -305,38 +261,11 @@ namespace LorriNor
                 return copied != null && copied.Count > 0;
             }
         }
-        public void UnhookKeyboard() { throw new NotImplementedException(); }
-        public void SaveChangesOfOLEObjectToWorkspace() { throw new NotImplementedException(); }
         public bool SketchStatus()
         {
             Page page = CurrentPage;
             return page != null && page.SelectedFields.OfType<ISketchArea>().Any();
         }
-        public void Annotate() { throw new NotImplementedException(); }
-        public void Markup() { throw new NotImplementedException(); }
 
-        // ---------- report, print, export, options, units ----------
-        public void AddFields() { throw new NotImplementedException(); }
-        public void RemoveFields() { throw new NotImplementedException(); }
-        public void GenerateReport() { throw new NotImplementedException(); }
-        public void Print() { throw new NotImplementedException(); }
-        public void CreateCdForPrint() { throw new NotImplementedException(); }
-        public void ExportCurrentWorkbook() { throw new NotImplementedException(); }
-        public void SetOption() { throw new NotImplementedException(); }
-        public string DimensionSet() { throw new NotImplementedException(); }
-        public void DimensionUnits() { throw new NotImplementedException(); }
-
-        // ---------- help and framework ----------
-        public void DatasheetHelp() { throw new NotImplementedException(); }
-        public void OnlineDocs() { throw new NotImplementedException(); }
-        public void DatasheetTraining() { throw new NotImplementedException(); }
-        public void DatasheetSupport() { throw new NotImplementedException(); }
-        public void ContactSupport() { throw new NotImplementedException(); }
-        public void AboutDlg() { RequestDelegate.GetInstance().AboutDialog(); }
-        public void FrameworkPublish() { throw new NotImplementedException(); }
-        public void FrameworkFindDocumentsToPublish() { throw new NotImplementedException(); }
-        public void FrameworkRetrieve() { throw new NotImplementedException(); }
-        public void FrameworkToDoList() { throw new NotImplementedException(); }
-        public void FrameworkBrowser() { throw new NotImplementedException(); }
     }
 }

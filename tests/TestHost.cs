@@ -25,9 +25,7 @@ namespace LorriNor.Tests
         /// <summary>Runs commands again on the workspace of the last run.</summary>
         public static string RunAgain(params string[] commands)
         {
-            string output = HostSession.RunScript(commands);
-            System.IO.File.AppendAllText("/tmp/lorrinor-last.txt", output + "\n=====\n");
-            return output;
+            return HostSession.RunScript(commands);
         }
 
         /// <summary>The workspace folder of the last run.</summary>
