@@ -25,6 +25,7 @@ namespace LorriNor
         {
             m_application = (Excel.Application)application;
             m_instance = this;
+            KeyboardHook.Install();
             // Excel shows the cell menu on a right-click and the sheet-tab menu for the active sheet
             ((Excel.AppEvents_Event)m_application).SheetBeforeRightClick += delegate (object sh, Excel.Range target, ref bool cancel) { RightClickMenu.UpdateButtonStatus<CellMenu>(); };
             ((Excel.AppEvents_Event)m_application).SheetActivate += delegate (object sh) { RightClickMenu.UpdateButtonStatus<WorksheetBarMenu>(); };
@@ -227,9 +228,32 @@ namespace LorriNor
         }
 
         // ---------- COM calls of the templates' controls ----------
-        public void UpdateRadioGroup(string strDatasheetID, string strGroupID, string strGroupValue) { throw new NotImplementedException(); }
-        public void UpdateCheckBox(string strDatasheetID, string strFieldID, string strCheckValue) { throw new NotImplementedException(); }
-        public void UpdateQualifierRadioGroup(string strDatasheetID, string strGroupID, string strGroupValue) { throw new NotImplementedException(); }
+        public void UpdateRadioGroup(string strDatasheetID, string strGroupID, string strGroupValue)
+        {
+            Datasheet datasheet = m_director.Find(strDatasheetID);
+            if (datasheet != null)
+            {
+                datasheet.UpdateRadioGroup(strGroupID, strGroupValue);
+            }
+        }
+
+        public void UpdateCheckBox(string strDatasheetID, string strFieldID, string strCheckValue)
+        {
+            Datasheet datasheet = m_director.Find(strDatasheetID);
+            if (datasheet != null)
+            {
+                datasheet.UpdateCheckBox(strFieldID, strCheckValue);
+            }
+        }
+
+        public void UpdateQualifierRadioGroup(string strDatasheetID, string strGroupID, string strGroupValue)
+        {
+            Datasheet datasheet = m_director.Find(strDatasheetID);
+            if (datasheet != null)
+            {
+                datasheet.UpdateQualifierRadioGroup(strGroupID, strGroupValue);
+            }
+        }
 
         // ---------- context menus ----------
         public bool FieldPropertiesStatus()

@@ -59,7 +59,8 @@ namespace LorriNor
             }
             foreach (KeyValuePair<string, string> linked in m_linkedFields)
             {
-                m_page.UpdateRadioLinkField(linked.Key, linked.Value == m_value);
+                // the page hides the field when told true
+                m_page.UpdateRadioLinkField(linked.Key, linked.Value != m_value);
             }
             UpdateModifiableColor();
         }

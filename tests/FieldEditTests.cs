@@ -1,0 +1,92 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace LorriNor.Tests
+{
+    public class FieldEditTests
+    {
+        // the stored field node of document 1001, as the workspace keeps it
+        private static string Stored(string field)
+        {
+            return File.ReadAllLines(Path.Combine(TestHost.Workspace, "documents", "1001.xml"))
+                .First(l => l.Contains("Id=\"" + field + "\"") && l.Contains("PageId=\"5011\""));
+        }
+
+        private static string Edit(params string[] commands)
+        {
+            return TestHost.Run(OpenTests.Then(OpenTests.OpenP101, commands.Concat(new[] { "show Process" }).ToArray()));
+        }
+
+        [Fact]
+        public void AStringFieldIsStored()
+        {
+            Assert.Contains("B3=P-101A", Edit("type B3 P-101A"));
+            Assert.Contains("Value=\"P-101A\" State=\"256\"", Stored("Tag"));
+        }
+
+        [Fact]
+        public void AnEnumerationFieldTakesOnlyTheServersOptions()
+        {
+            string output = Edit("type B4 Boiler feed", "type B4 Fire water", "dialog", "press OK");
+            Assert.Contains("'Fire water' is not one of: Cooling water, Boiler feed", output);
+            Assert.Contains("Value=\"Boiler feed\"", Stored("Service"));
+        }
+
+        [Fact]
+        public void ARealFieldIsStoredAndTextIsRefused()
+        {
+            string output = Edit("type B5 130", "type B5 abc", "dialog", "press OK");
+            Assert.Contains("message: Invalid descriptive text!", output);
+            Assert.Contains("B5=130  C5=m3/h", output);
+            Assert.Contains("Value=\"130\"", Stored("Flow"));
+        }
+
+        [Fact]
+        public void AnIntegerFieldRefusesAFraction()
+        {
+            string output = Edit("type B7 3", "type B7 2.5", "dialog", "press OK");
+            Assert.Contains("B7=3", output);
+            Assert.Contains("Value=\"3\"", Stored("Stages"));
+        }
+
+        [Fact]
+        public void ABoolAndADateFieldAreStored()
+        {
+            Edit("type B8 No", "type B9 2026-04-01");
+            Assert.Contains("Value=\"0\"", Stored("Spare"));
+            Assert.Contains("Value=\"46113\"", Stored("DesignDate"));
+        }
+
+        [Fact]
+        public void ChangingAUnitShowsTheValueInIt()
+        {
+            Assert.Contains("B5=33.3  C5=l/s", Edit("type C5 l/s"));
+        }
+
+        [Fact]
+        public void TheTemplatesControlsSetCheckBoxRadioAndQualifier()
+        {
+            string output = Edit("call UpdateCheckBox 1001 FieldWitness 0", "call UpdateRadioGroup 1001 Driver Engine",
+                "call UpdateQualifierRadioGroup 1001 Duty Intermittent", "type B12 Diesel");
+            Assert.Contains("B10=[ ]", output);
+            Assert.Contains("B11=( ) Motor  C11=( ) Turbine  D11=(o) Engine", output);
+            Assert.Contains("B12=Diesel", output);
+            Assert.Contains("Value=\"Intermittent\"", Stored("Duty"));
+        }
+
+        [Fact]
+        public void AnUpdateForAPageNotShownYetIsThereWhenItIs()
+        {
+            string output = Edit("type B3 P-101X", "activate Nozzles", "show Nozzles");
+            Assert.Contains("A2=Pump tag  B2=P-101X", output);
+        }
+
+        [Fact]
+        public void ValuesAreKeptWhenTheDatasheetIsOpenedAgain()
+        {
+            string output = Edit("type B7 4", "close (P-101", "click OpenByObject", "choose list P-101", "press ok", "press ok");
+            Assert.Contains("B7=4", output.Substring(output.LastIndexOf("> show Process")));
+        }
+    }
+}
