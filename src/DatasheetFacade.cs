@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
+using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Linq;
 using LorriNor.ContextMenus;
@@ -28,7 +29,9 @@ namespace LorriNor
             KeyboardHook.Install();
             // Excel shows the cell menu on a right-click and the sheet-tab menu for the active sheet
             ((Excel.AppEvents_Event)m_application).SheetBeforeRightClick += delegate (object sh, Excel.Range target, ref bool cancel) { RightClickMenu.UpdateButtonStatus<CellMenu>(); };
-            ((Excel.AppEvents_Event)m_application).SheetActivate += delegate (object sh) { RightClickMenu.UpdateButtonStatus<WorksheetBarMenu>(); };
+            ((Excel.AppEvents_Event)m_application).SheetActivate += delegate (object sh) { RightClickMenu.UpdateButtonStatus<WorksheetBarMenu>(); UpdateMenus(); };
+            ((Excel.AppEvents_Event)m_application).SheetSelectionChange += delegate (object sh, Excel.Range target) { UpdateMenus(); };
+            ((Excel.AppEvents_Event)m_application).WorkbookActivate += delegate (Excel.Workbook wb) { UpdateMenus(); };
         }
 
         public static DatasheetFacade GetInstance()
@@ -95,6 +98,45 @@ namespace LorriNor
 
         // the ribbon's controls whose state follows the page and its selected fields
         private static readonly string[] PAGELINKEDBUTTONS = { "Pack", "Sort", "Filter", "Overspill", "FieldProperties", "FieldMethod", "ObjectShow", "ObjectDelete", "ObjectHide", "FieldHide", "FieldShow", "FieldCopy", "CLA", "CLD" };
+
+        // the add-in's menu items that are enabled as the ribbon's control of the same command is
+        private static readonly Dictionary<int, string> MENURIBBONCONTROLS = new Dictionary<int, string>
+        {
+            { 3, "Submit" }, { 4, "Check" }, { 5, "Issue" }, { 6, "Withdraw" }, { 7, "Rename" }, { 8, "DSCase" }, { 9, "Annotate" },
+            { 10, "Markup" }, { 11, "SelectAll" }, { 12, "CLA" }, { 13, "CLD" }, { 14, "FieldProperties" }, { 15, "FieldProperties" },
+            { 17, "Sort" }, { 18, "Filter" }, { 19, "Pack" }, { 20, "FieldShow" }, { 21, "FieldHide" }, { 22, "FieldCopy" },
+            { 23, "FieldMethod" }, { 24, "FieldMethod" }, { 25, "Overspill" }, { 26, "ObjectShow" }, { 27, "PageInsert" },
+            { 28, "PageDelete" }, { 29, "PageRename" }, { 30, "PageMove" }, { 31, "PGCase" }, { 32, "ObjectHide" },
+            { 33, "ObjectDelete" }, { 34, "FieldAdd" }, { 35, "FieldRemove" }, { 36, "GenReport" }, { 37, "FieldClaim" },
+            { 38, "FieldUnclaim" }, { 39, "SetDimensionSet" }, { 40, "SetUnit" }, { 41, "WrkSpaceWide" }, { 48, "ShowClaimed" },
+            { 49, "Print" }, { 50, "Print" }, { 51, "Export" }
+        };
+
+        /// <summary>Enables the add-in's menu items for the current datasheet, page and selection, as the ribbon's controls are.</summary>
+        private void UpdateMenus()
+        {
+            MenuManager menu = MenuManager.GetInstance();
+            if (menu == null || Connect.RibbonMgr == null || !RequestDelegate.GetInstance().IsConnected())
+            {
+                return;
+            }
+            XElement ribbon = XElement.Parse(LorriNor.Properties.Resources.Ribbon);
+            foreach (KeyValuePair<int, string> item in MENURIBBONCONTROLS)
+            {
+                XElement control = ribbon.Descendants().First(c => (string)c.Attribute("id") == item.Value);
+                string enabledBy = (string)control.Attribute("getEnabled");
+                menu.SetMenuItemStatus(item.Key, enabledBy == null || (bool)typeof(Connect).GetMethod(enabledBy).Invoke(Connect.RibbonMgr,
+                    new object[] { new MenuControl { Id = item.Value, Tag = (string)control.Attribute("tag") } }));
+            }
+            menu.SetMenuItemStatus(16, SketchStatus());
+        }
+
+        // a ribbon control as the ribbon's callbacks take it
+        private class MenuControl : Microsoft.Office.Core.IRibbonControl
+        {
+            public string Id { get; set; }
+            public string Tag { get; set; }
+        }
 
         public void InvalidateContextSensitiveButtonsLinkedToPage()
         {

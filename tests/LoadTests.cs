@@ -49,5 +49,15 @@ namespace LorriNor.Tests
             Assert.Contains("status bar: UserName: engineer Server: /srv/db/Projects/P1", output);
             Assert.DoesNotContain("error", output);
         }
+    
+        [Fact]
+        public void TheMenuOpensTheWorkspaceAndFollowsTheDatasheet()
+        {
+            string output = TestHost.Run(OpenTests.Then(new[] { "menu \"Worksheet Menu Bar\" \"Datasheet Editor/Open Workspace\"" },
+                OpenTests.OpenP101.Skip(1).Concat(new[] { "select B5", "menus \"Worksheet Menu Bar\"" }).ToArray()));
+            Assert.Contains("      Submit\n", output.Replace("\r", ""));
+            Assert.Contains("      Check (disabled)", output);
+            Assert.Contains("      Properties...\n", output.Replace("\r", ""));
+        }
     }
 }
