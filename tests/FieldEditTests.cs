@@ -88,5 +88,14 @@ namespace LorriNor.Tests
             string output = Edit("type B7 4", "close (P-101", "click OpenByObject", "choose list P-101", "press ok", "press ok");
             Assert.Contains("B7=4", output.Substring(output.LastIndexOf("> show Process")));
         }
+    
+        [Fact]
+        public void AValueInTheBlankListRowMakesAnObjectOfTheConfirmedClass()
+        {
+            string output = TestHost.Run(OpenTests.Then(OpenTests.OpenP101, "activate Nozzles", "type A9 N5", "type B10 80", "show Nozzles"));
+            Assert.Contains("A9=N5\n", output.Replace("\r", ""));
+            Assert.Contains("B10=80", output);
+            Assert.Contains("Class=\"Nozzle\" Name=\"P-101/N5\"", File.ReadAllText(Path.Combine(TestHost.Workspace, "model.xml")));
+        }
     }
 }
