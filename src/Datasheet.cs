@@ -562,7 +562,8 @@ namespace LorriNor
             var enumerator = m_tempIDcheckNumPairs.GetEnumerator();
             bool isFirst = false;
             string shortTitle;
-            string fullTitle = TruncateTitle(m_strTitle, out shortTitle);
+            // a stored revision is named by its status too, so that it can be open beside the current datasheet
+            string fullTitle = TruncateTitle(m_status == DatasheetStatus.CURRENT ? m_strTitle : m_strTitle + " " + new[] { "", "", CommonUtil.SUBMITTED, CommonUtil.CHECKED, CommonUtil.ISSUED }[(int)m_status], out shortTitle);
             this.FULLPATH = fullTitle;
 
             while (enumerator.MoveNext())
@@ -1147,7 +1148,7 @@ namespace LorriNor
                     shs.Release();
                     if (String.Compare(worksheet.Name, pagename, true) != 0)
                     {
-                        if (m_pageNames.Contains(pagename) || arrWS.Contains(pagename))
+                        if (m_pageNames.Contains(pagename) || WorksheetExist(pagename))
                         {
                             pagename = pagename + CommonUtil.LEFTBRACKET.ToString()
                                 + ds_pageId + CommonUtil.RIGHTBRACKET.ToString();
@@ -1164,12 +1165,17 @@ namespace LorriNor
                     lastpage.DATASHEET = this;
                     if (!InteractiveMode && worksheet != null)
                         worksheet.Activate();
+                    if (m_comparedDocID != null)
+                    {
+                        lastpage.SetCompareInfo(m_comparedDocID, m_comparedDocStatus);
+                    }
                     using (lastpage.UnprotectPage())
                     {
                         if (i == 0)
                         {
-                            //Loading first page - display page, data, sketch, whatever...
-                            lastpage.LoadPageData(xpathDoc, true);
+                            //Loading first page - display page, data, sketch, whatever... (a compared page comes from ComparePage)
+                            if (m_comparedDocID == null)
+                                lastpage.LoadPageData(xpathDoc, true);
                             lastpage.GenerateAreas();
                         }
                         else if (bOpenAll || !InteractiveMode)
@@ -1178,20 +1184,16 @@ namespace LorriNor
                             lastpage.GenerateAreas();
                         }
                     }
-                    if (m_comparedDocID != null)
-                    {
-                        lastpage.SetCompareInfo(m_comparedDocID, m_comparedDocStatus);
-                    }
                     m_pages.Add(lastpage);
                     retPgs.Add(lastpage);
                 }
 
                 arrWS.Clear();
 
+                //Select the first page as the active (a datasheet opened to print or save has one too)
+                m_curPage = (Page)m_pages[0];
                 if (InteractiveMode)
                 {
-                    //Select the first page as the active
-                    m_curPage = (Page)m_pages[0];
                     Excel._Worksheet firstsheet = m_workbook.Worksheets[1];
                     firstsheet.Activate();
                     if (m_curPage.RepeatDirection != CommonUtil.ERROR)
@@ -1637,7 +1639,7 @@ namespace LorriNor
             strBuild.AppendFormat(CommonUtil.RENAMEPAGE_REQUEST,
                  m_ID,
                  m_curPage.ID,
-                 HttpUtility.HtmlEncode(renamepgdlg.NAME));
+                 HttpUtility.HtmlEncode(newname));
             StringBuilder strBuildRes = new StringBuilder();
             RequestDelegate.GetInstance().PostRequest(
                         CommonUtil.AZDBDATASHEETSVCS_MAIN,
@@ -1707,6 +1709,17 @@ namespace LorriNor
                     else
                     {
                         m_curPage.WORKSHEET.Move(page.WORKSHEET, System.Reflection.Missing.Value);
+                    }
+                    // the pages' numbers follow the new order
+                    foreach (Page pg in m_pages)
+                    {
+                        if (pg.PageCell != null)
+                        {
+                            using (pg.UnprotectPage())
+                            {
+                                pg.PageCell.Value2 = pg.WORKSHEET.Index;
+                            }
+                        }
                     }
                 }
                 finally
@@ -2065,12 +2078,13 @@ namespace LorriNor
                     {
                         StringPair uomPair = (StringPair)nameArray[i];
                         string attr_name = uomPair.v1;
+                        int lineLength = data_line.Length;
 
                         for (int j = 0; j < pairArray.Count; j++)
                         {
                             StringTriple triple = (StringTriple)pairArray[j];
                             if ((String.Compare(triple.v1, row_name.ToString(), true) == 0) &&
-                                (String.Compare(triple.v2, attr_name.ToString(), true) == 0))
+                                (String.Compare(triple.v2, attr_name.ToString(), true) == 0) && data_line.Length == lineLength)
                             {
                                 data_line.Append(triple.v3);
                                 if (triple.v3.Length < (int)lengthList[i])
@@ -2083,6 +2097,11 @@ namespace LorriNor
                                 }
                                 data_line.Append(CommonUtil.TAB);
                             }
+                        }
+                        if (data_line.Length == lineLength)
+                        {
+                            // no value of this attribute for the row: an empty column keeps the others in place
+                            data_line.Insert(lineLength, CommonUtil.TAB, (int)lengthList[i] / CommonUtil.TABLENGTHFORREPORT + 1);
                         }
                     }
                     writer.WriteLine((Object)data_line);
@@ -3296,7 +3315,7 @@ namespace LorriNor
             if (RequestDelegate.GetInstance().tefSupport.isTefReviseSupported())
             {
                 string dsid = m_ID;
-                Close();
+                m_dataSheetDirector.CloseDatasheet(this);
                 RequestDelegate.GetInstance().tefSupport.FrameworkRevise(dsid);
                 return true;
             }

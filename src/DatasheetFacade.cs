@@ -31,7 +31,7 @@ namespace LorriNor
             ((Excel.AppEvents_Event)m_application).SheetBeforeRightClick += delegate (object sh, Excel.Range target, ref bool cancel) { RightClickMenu.UpdateButtonStatus<CellMenu>(); };
             ((Excel.AppEvents_Event)m_application).SheetActivate += delegate (object sh) { RightClickMenu.UpdateButtonStatus<WorksheetBarMenu>(); UpdateMenus(); };
             ((Excel.AppEvents_Event)m_application).SheetSelectionChange += delegate (object sh, Excel.Range target) { UpdateMenus(); };
-            ((Excel.AppEvents_Event)m_application).WorkbookActivate += delegate (Excel.Workbook wb) { UpdateMenus(); };
+            ((Excel.AppEvents_Event)m_application).WorkbookActivate += delegate (Excel.Workbook wb) { RightClickMenu.UpdateButtonStatus<WorksheetBarMenu>(); UpdateMenus(); };
         }
 
         public static DatasheetFacade GetInstance()
