@@ -13,6 +13,11 @@ namespace LorriNor.Host
         public static int Main(string[] args)
         {
             Console.WriteLine("workspace folder: " + HostSession.PrepareWorkspace());
+            // help and online documents are shown, not opened in a browser
+            if (Environment.GetEnvironmentVariable("LORRINOR_SHOW_INSTEAD_OF_OPEN") == null)
+            {
+                Environment.SetEnvironmentVariable("LORRINOR_SHOW_INSTEAD_OF_OPEN", "1");
+            }
             HostSession session = new HostSession(Console.Out);
             session.Load();
             Console.WriteLine("add-in loaded; type commands, one a line (help lists them)");

@@ -573,7 +573,7 @@ namespace LorriNor
                 else if ("SetUnit" == control.Id)
                     DatasheetFacade.GetInstance().DimensionUnits();
                 else if ("DatasheetHelp" == control.Id)
-                    System.Diagnostics.Process.Start(DatasheetFacade.GetInstance().getCurrentDatasheet().HelpUrl);
+                    DatasheetFacade.GetInstance().StartDocument(DatasheetFacade.GetInstance().getCurrentDatasheet().HelpUrl);
             }
             finally
             {

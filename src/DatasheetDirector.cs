@@ -195,17 +195,24 @@ namespace LorriNor
             XPathNavigator document = nodes.FirstOrDefault(n => n.Name == "OpenDocument");
             string status = document == null ? CommonUtil.NOTHING : document.GetAttribute(CommonUtil.STATUS, CommonUtil.NOTHING);
             int newStatus = status.Length > 0 ? int.Parse(status) : (int)datasheet.STATUS;
-            string activePage = datasheet.GetCurrentPage() == null ? null : datasheet.GetCurrentPage().PAGENAME;
+            int activePage = datasheet.PAGES.IndexOf(datasheet.GetCurrentPage());
             bool interactive = datasheet.InteractiveMode;
             int oid = datasheet.Oid;
-            CloseDatasheet(datasheet);
-            Datasheet reopened = Open(RequestDelegate.DatasheetRequest(oid, newStatus), interactive, false);
-            foreach (Page page in reopened.PAGES)
+            // the server holds the datasheet as it is now: a page it removed has no sketch to save
+            bool saveSketches = DatasheetFacade.GetInstance().ENABLESAVESKETCH;
+            DatasheetFacade.GetInstance().ENABLESAVESKETCH = false;
+            try
             {
-                if (page.PAGENAME == activePage)
-                {
-                    ((Excel._Worksheet)page.WORKSHEET).Activate();
-                }
+                CloseDatasheet(datasheet);
+            }
+            finally
+            {
+                DatasheetFacade.GetInstance().ENABLESAVESKETCH = saveSketches;
+            }
+            Datasheet reopened = Open(RequestDelegate.DatasheetRequest(oid, newStatus), interactive, false);
+            if (activePage > 0 && activePage < reopened.PAGES.Count)
+            {
+                ((Excel._Worksheet)((Page)reopened.PAGES[activePage]).WORKSHEET).Activate();
             }
         }
 

@@ -1,21 +1,201 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml.XPath;
 
 namespace LorriNor
 {
     // Other ways to open datasheets, and the calls of other programs.
     internal partial class DatasheetFacade
     {
-        public void OpenDatasheetByType() { throw new NotImplementedException(); }
-        public void OpenDatasheetBySubmitted() { throw new NotImplementedException(); }
-        public void OpenDatasheetByChecked() { throw new NotImplementedException(); }
-        public void OpenDatasheetByIssued() { throw new NotImplementedException(); }
-        public void LoadAzDatasheet(int oid, string workspaceMoniker, int status, bool bPrint) { throw new NotImplementedException(); }
-        public void LoadAzDatasheetA(int oid, int status) { throw new NotImplementedException(); }
-        public void OpenDatasheets(int[] oids, string workspaceMoniker, int status) { throw new NotImplementedException(); }
-        public void OpenWorksheetByWorkspaceType(string workspaceMoniker, string docType) { throw new NotImplementedException(); }
-        public void CompareDatasheets(string workspaceMoniker, int doc1Oid, int doc1Status, int doc2Oid, int doc2Status) { throw new NotImplementedException(); }
-        public void SaveDataheets(int[] oids, string workspaceMoniker, int status, string pathToSaveTo) { throw new NotImplementedException(); }
-        public string SaveDataheet(int oid, string workspaceMoniker, int status, string pathToSaveTo) { throw new NotImplementedException(); }
-        public void PrintDatasheets(int[] oids, string workspaceMoniker, int status) { throw new NotImplementedException(); }
+        // ---------- open by type ----------
+        public void OpenDatasheetByType()
+        {
+            XPathNavigator templates = PostGeneric(CommonUtil.LISTTEMPLATES_REQUEST_METHOD, string.Format(CommonUtil.LISTTEMPLATES_REQUEST, CommonUtil.NOTHING));
+            if (templates == null)
+            {
+                return;
+            }
+            ArrayList templateIds;
+            using (DatasheetTemplateDlg dlg = new DatasheetTemplateDlg())
+            {
+                dlg.InitTemplateDlg(templates.OuterXml);
+                dlg.ShowDialog();
+                templateIds = dlg.TEMPLATEIDS;
+            }
+            foreach (string templateId in templateIds)
+            {
+                OpenDatasheetOfType(templateId);
+            }
+        }
+
+        /// <summary>Opens the workspace's datasheet of a type (template), or creates it when there is none.</summary>
+        private Datasheet OpenDatasheetOfType(string templateId)
+        {
+            XPathNavigator found = PostGeneric(CommonUtil.LISTDOCUMENTS_REQUEST_METHOD,
+                string.Format(CommonUtil.LISTDOCUMENTS_REQUEST, System.Net.WebUtility.HtmlEncode(templateId), (int)DatasheetStatus.CURRENT, 0));
+            XPathNavigator document = found == null ? null : found.SelectSingleNode("//Document");
+            if (document == null && found != null)
+            {
+                StringBuilder response = new StringBuilder();
+                if (RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.CREATEDOCUMENT_REQUEST_METHOD,
+                    string.Format(CommonUtil.CREATEDOCUMENT_REQUEST, System.Net.WebUtility.HtmlEncode(templateId), 0, CommonUtil.NOTHING), response, true))
+                {
+                    document = new XPathDocument(new StringReader(response.ToString())).CreateNavigator().SelectSingleNode("//Document");
+                }
+            }
+            return document == null ? null : OpenDatasheet(Convert.ToInt32(document.GetAttribute(CommonUtil.DOCUMENTID, CommonUtil.NOTHING)), (int)DatasheetStatus.CURRENT, true);
+        }
+
+        /// <summary>A request to the generic service; its answer, or null when it failed (the user has been told).</summary>
+        private XPathNavigator PostGeneric(string method, string request)
+        {
+            StringBuilder response = new StringBuilder();
+            if (!RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBGENERICSVCS_MAIN, method, request, response, true))
+            {
+                return null;
+            }
+            return new XPathDocument(new StringReader(response.ToString())).CreateNavigator().SelectSingleNode("/XMLMessage");
+        }
+
+        // ---------- open a stored revision ----------
+        public void OpenDatasheetBySubmitted() { OpenStoredDatasheet(DatasheetStatus.SUBMITTED); }
+        public void OpenDatasheetByChecked() { OpenStoredDatasheet(DatasheetStatus.CHECKED); }
+        public void OpenDatasheetByIssued() { OpenStoredDatasheet(DatasheetStatus.ISSUED); }
+
+        /// <summary>The user picks a datasheet; its revision of that status opens read-only, with the status's watermark.</summary>
+        private void OpenStoredDatasheet(DatasheetStatus status)
+        {
+            AZCGenericSvcs.AZCSelectDatasheetDlg dlg = new AZCGenericSvcs.AZCSelectDatasheetDlg();
+            if (!dlg.ShowDialog(RequestDelegate.GetInstance().WORKSPACE, m_application.Hwnd))
+            {
+                return;
+            }
+            int oid = dlg[CommonUtil.ONE];
+            XPathNavigator found = PostGeneric(CommonUtil.LISTDOCUMENTS_REQUEST_METHOD,
+                string.Format(CommonUtil.LISTDOCUMENTS_REQUEST, CommonUtil.NOTHING, (int)status, CommonUtil.NOTHING));
+            if (found == null)
+            {
+                return;
+            }
+            if (found.SelectSingleNode("//Document[@DocumentId='" + oid + "']") == null)
+            {
+                ShowMessageBox("The datasheet has no " + status.ToString().ToLower() + " revision.");
+                return;
+            }
+            OpenDatasheet(oid, (int)status, true);
+        }
+
+        // ---------- calls of other programs ----------
+        public void LoadAzDatasheet(int oid, string workspaceMoniker, int status, bool bPrint)
+        {
+            ConnectByMoniker(workspaceMoniker);
+            if (bPrint)
+            {
+                WithDatasheets(new[] { oid }, status, datasheets => PrintDatasheets(datasheets));
+            }
+            else
+            {
+                OpenDatasheet(oid, status, true);
+            }
+        }
+
+        public void LoadAzDatasheetA(int oid, int status)
+        {
+            OpenDatasheet(oid, status, true);
+        }
+
+        public void OpenDatasheets(int[] oids, string workspaceMoniker, int status)
+        {
+            ConnectByMoniker(workspaceMoniker);
+            foreach (int oid in oids)
+            {
+                OpenDatasheet(oid, status, true);
+            }
+        }
+
+        public void OpenWorksheetByWorkspaceType(string workspaceMoniker, string docType)
+        {
+            ConnectByMoniker(workspaceMoniker);
+            OpenDatasheetOfType(docType);
+        }
+
+        /// <summary>Opens the first document with every page showing which of its values differ from the second's.</summary>
+        public void CompareDatasheets(string workspaceMoniker, int doc1Oid, int doc1Status, int doc2Oid, int doc2Status)
+        {
+            ConnectByMoniker(workspaceMoniker);
+            OpenDatasheet(doc1Oid, doc1Status, true, doc2Oid.ToString(), doc2Status.ToString());
+        }
+
+        public void SaveDataheets(int[] oids, string workspaceMoniker, int status, string pathToSaveTo)
+        {
+            ConnectByMoniker(workspaceMoniker);
+            WithDatasheets(oids, status, datasheets => datasheets.ForEach(ds => SaveCopy(ds, SavePath(ds, pathToSaveTo))));
+        }
+
+        /// <summary>Saves the datasheet as a disconnected workbook in the folder; the file written, or empty when it could not be opened.</summary>
+        public string SaveDataheet(int oid, string workspaceMoniker, int status, string pathToSaveTo)
+        {
+            string saved = CommonUtil.NOTHING;
+            ConnectByMoniker(workspaceMoniker);
+            WithDatasheets(new[] { oid }, status, datasheets => datasheets.ForEach(ds => SaveCopy(ds, saved = SavePath(ds, pathToSaveTo))));
+            return saved;
+        }
+
+        public void PrintDatasheets(int[] oids, string workspaceMoniker, int status)
+        {
+            ConnectByMoniker(workspaceMoniker);
+            WithDatasheets(oids, status, datasheets => PrintDatasheets(datasheets));
+        }
+
+        /// <summary>
+        /// Runs a job on the datasheets; those that were not open before are opened, every page built,
+        /// without showing them and closed after.
+        /// </summary>
+        private void WithDatasheets(int[] oids, int status, Action<List<Datasheet>> job)
+        {
+            List<Datasheet> datasheets = new List<Datasheet>();
+            List<Datasheet> opened = new List<Datasheet>();
+            try
+            {
+                foreach (int oid in oids)
+                {
+                    List<Datasheet> before = m_director.DATASHEETS.ToList();
+                    Datasheet datasheet = OpenDatasheet(oid, status, false);
+                    if (datasheet == null)
+                    {
+                        continue;
+                    }
+                    datasheets.Add(datasheet);
+                    if (!before.Contains(datasheet))
+                    {
+                        opened.Add(datasheet);
+                    }
+                }
+                if (datasheets.Count > 0)
+                {
+                    job(datasheets);
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionMessage.getInstance().ShowMsg(CommonUtil.PRODUCTNAME, ex, m_application.Hwnd);
+            }
+            finally
+            {
+                opened.ForEach(m_director.CloseDatasheet);
+            }
+        }
+
+        /// <summary>The file in the folder that a datasheet is saved to, named as its workbook.</summary>
+        private static string SavePath(Datasheet datasheet, string folder)
+        {
+            string fileName;
+            datasheet.TruncateTitle(datasheet.TITLE, out fileName);
+            return Path.Combine(folder, fileName);
+        }
     }
 }

@@ -372,4 +372,17 @@ internal static class CommonUtil {
   public const string LISTDOCUMENTS_REQUEST = @"<XMLMessage><ListDocuments TemplateId=""{0}"" Status=""{1}"" ObjectId=""{2}""/></XMLMessage>";
   public const string CREATEDOCUMENT_REQUEST_METHOD = @"CreateDocument";
   public const string CREATEDOCUMENT_REQUEST = @"<XMLMessage><CreateDocument TemplateId=""{0}"" ObjectId=""{1}"" Name=""{2}""/></XMLMessage>";
+  // help documents and addresses: registry values under HELPKEY, else the defaults; SHOWINSTEADOFOPEN (environment) shows them instead of starting them
+  public const string HELPKEY = @"Software\LorriNor\ExcelDatasheet\Help";
+  public const string HELP_PRODUCT = "Help";
+  public const string HELP_ONLINEDOCS = "OnlineDocs";
+  public const string HELP_TRAINING = "Training";
+  public const string HELP_SUPPORT = "Support";
+  public const string HELP_CONTACTSUPPORT = "ContactSupport";
+  public const string DEFAULT_HELP_PRODUCT = "https://docs.northwind-process.example/abe/" + BelneLia.ABEVersionInfo.DisplayVersionName + "/datasheet-editor/help.html";
+  public const string DEFAULT_HELP_ONLINEDOCS = "https://docs.northwind-process.example/abe/" + BelneLia.ABEVersionInfo.DisplayVersionName + "/datasheet-editor/";
+  public const string DEFAULT_HELP_TRAINING = "https://training.northwind-process.example/abe/" + BelneLia.ABEVersionInfo.DisplayVersionName + "/datasheet-editor/";
+  public const string DEFAULT_HELP_SUPPORT = "https://support.northwind-process.example/abe/";
+  public const string DEFAULT_HELP_CONTACTSUPPORT = "mailto:support@northwind-process.example?subject=Datasheet%20Editor%20" + BelneLia.ABEVersionInfo.FileVersion;
+  public const string SHOWINSTEADOFOPEN = "LORRINOR_SHOW_INSTEAD_OF_OPEN";
 }}
