@@ -1548,7 +1548,7 @@ namespace LorriNor
             int nAlignment;
             dlg.getAlignment(out nAlignment);
             bool bValidAlignment = nAlignment >= 0 && nAlignment < CommonUtil.ALIGNS.Length;
-            int nCurAlignment = m_sAlignment.Length > 0 ? int.Parse(m_sAlignment) : -1;
+            int nCurAlignment = !string.IsNullOrEmpty(m_sAlignment) ? int.Parse(m_sAlignment) : -1;
 
             if (bValidAlignment && nCurAlignment != nAlignment )
             {

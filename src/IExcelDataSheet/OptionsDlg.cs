@@ -88,10 +88,8 @@ namespace LorriNor
             {
                 if (i % 2 == 0) y += 26;
                 int x = 20 + (i % 2) * 190;
-                Add(new Label { Text = COLOURTEXTS[i] }, COLOURS[i] + "Label", x, y + 3, 75);
-                TextBox box = m_colourBoxes[i] = Add(new TextBox(), COLOURS[i], x + 75, y, 75);
-                Button pick = Add(new Button { Text = "..." }, COLOURS[i] + "Pick", x + 152, y - 1, 26);
-                pick.Click += delegate { PickColour(box); };
+                Add(new Label { Text = COLOURTEXTS[i] }, COLOURS[i] + "Label", x, y + 3, 80);
+                m_colourBoxes[i] = Add(new TextBox(), COLOURS[i], x + 80, y, 90);
             }
 
             y += 40;
@@ -181,19 +179,6 @@ namespace LorriNor
             }
             DialogResult = DialogResult.OK;
             Close();
-        }
-
-        private void PickColour(TextBox box)
-        {
-            using (ColorDialog cd = new ColorDialog())
-            {
-                Color c;
-                if (ParseColour(box.Text, out c)) cd.Color = c;
-                if (cd.ShowDialog(this) == DialogResult.OK)
-                {
-                    box.Text = cd.Color.R + " " + cd.Color.G + " " + cd.Color.B;
-                }
-            }
         }
 
         private static bool ParseColour(string s, out Color c)

@@ -159,7 +159,10 @@ namespace LorriNor
             {
                 Range band = m_worksheet.Range[m_worksheet.Cells[m_Top, m_Left], m_worksheet.Cells[m_Bottom, m_Right]];
                 UnregisterValueChangeEvent();
+                // as in Excel, the inserted range moves on with the cells it pushed away: copy into the new cells
+                string address = target.Address[false, false];
                 target.Insert(shift, Missing.Value);
+                target = m_worksheet.Range[address];
                 RegisterValueChangeEvent();
                 m_worksheet.Application.CopyObjectsWithCells = false;
                 UnregisterValueChangeEvent();

@@ -145,6 +145,9 @@ public class ApplicationClass : Application
         var r = (RangeClass)cell;
         var m = r.S.MergeAt(r.Row, r.Column);
         int rr = m?[0] ?? r.Row, cc = m?[1] ?? r.Column;
+        // Excel refuses a locked cell of a protected sheet
+        if (r.S.ProtectContents && Equals(new RangeClass(r.S, new[] { rr, cc, rr, cc }).Locked, true))
+            throw Xl.Err("The cell or chart that you are trying to change is on a protected sheet.");
         r.SetCell(rr, cc, text);
         r.S.Changed(new RangeClass(r.S, m != null ? (int[])m.Clone() : new[] { rr, cc, rr, cc }));
     }

@@ -50,7 +50,7 @@ internal static class XlFile
             var ws = new WorksheetClass(wb, sh.Name?.Value ?? "Sheet" + (bySheetIndex.Count + 1));
             if (sh.State?.Value == S.SheetStateValues.Hidden) ws.Visible = (XlSheetVisibility)0;
             else if (sh.State?.Value == S.SheetStateValues.VeryHidden) ws.Visible = XlSheetVisibility.xlSheetVeryHidden;
-            ReadSheet(wsp, ws, sst);
+            ReadSheet(wsp, ws, sst, Unlocked(doc));
             wb.m_sheets.Add(ws);
             bySheetIndex.Add(ws);
         }
@@ -86,7 +86,14 @@ internal static class XlFile
     static string ItemText(S.SharedStringItem i) =>
         i.Text != null ? i.Text.Text : string.Concat(i.Elements<S.Run>().Select(r => r.Text?.Text));
 
-    static void ReadSheet(WorksheetPart wsp, WorksheetClass ws, List<string> sst)
+    // the cell formats that unlock their cells
+    static HashSet<uint> Unlocked(SpreadsheetDocument doc)
+    {
+        var formats = doc.WorkbookPart.WorkbookStylesPart?.Stylesheet?.CellFormats?.Elements<S.CellFormat>().ToList() ?? new List<S.CellFormat>();
+        return new HashSet<uint>(Enumerable.Range(0, formats.Count).Where(i => formats[i].Protection?.Locked?.Value == false).Select(i => (uint)i));
+    }
+
+    static void ReadSheet(WorksheetPart wsp, WorksheetClass ws, List<string> sst, HashSet<uint> unlocked)
     {
         var x = wsp.Worksheet;
         var fmt = x.GetFirstChild<S.SheetFormatProperties>();
@@ -131,6 +138,7 @@ internal static class XlFile
                     if (!string.IsNullOrEmpty(ft)) xc.Formula = "=" + ft;
                 }
                 if (xc.Value is string s && s.Length == 0 && xc.Formula == null) xc.Value = null;
+                if (cell.StyleIndex != null && unlocked.Contains(cell.StyleIndex.Value)) xc.Fmt = new Dictionary<string, object> { ["Locked"] = false };
                 if (!xc.IsEmpty) ws.Put(rowNo, colNo, xc);
             }
         }

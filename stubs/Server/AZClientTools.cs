@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using AZServer;
@@ -23,6 +24,11 @@ namespace AZClientTools
             using (Form f = new Form { Name = "AZAboutDlg", Text = "About AZ Data Server", Width = 360, Height = 160, StartPosition = FormStartPosition.CenterScreen })
             {
                 f.Controls.Add(new Label { Name = "text", Text = "AZ Data Server client " + Version, Left = 12, Top = 12, Width = 320 });
+                // the suite's version, as the calling program carries it (its BelneLia.ABEVersionInfo)
+                Type suite = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("BelneLia.ABEVersionInfo")).FirstOrDefault(t => t != null);
+                if (suite != null)
+                    f.Controls.Add(new Label { Name = "product", Left = 12, Top = 40, Width = 320, Height = 36,
+                        Text = suite.GetField("ProductName").GetRawConstantValue() + " version " + suite.GetField("FileVersion").GetRawConstantValue() });
                 Button ok = new Button { Name = "ok", Text = "OK", DialogResult = DialogResult.OK, Left = 250, Top = 80 };
                 f.Controls.Add(ok); f.AcceptButton = ok; f.CancelButton = ok;
                 f.ShowDialog();
@@ -91,7 +97,10 @@ namespace AZClientTools
             Store = new Store(Folder);
             OpenDocuments.Clear();
             NotificationsEnabled = true;
+            m_poster.CreateControl();
         }
+
+        private readonly System.Windows.Forms.Control m_poster = new System.Windows.Forms.Control();
 
         public void Close()
         {
@@ -118,8 +127,8 @@ namespace AZClientTools
         internal void ScheduleUpdates()
         {
             if (m_updates.Count == 0) return;
-            SynchronizationContext ctx = SynchronizationContext.Current;
-            if (ctx != null && System.Windows.Forms.Application.MessageLoop) ctx.Post(_ => RaiseUpdates(), null);
+            // after the call has returned, through the message loop of the thread that connected
+            if (m_poster.IsHandleCreated && System.Windows.Forms.Application.MessageLoop) m_poster.BeginInvoke((Action)RaiseUpdates);
             else RaiseUpdates();
         }
 

@@ -61,7 +61,8 @@ namespace AZServer
         {
             XElement page = NeedPage(r), f = Store.Field(r.Rev, r["PageId"], r["FieldId"], Idx(r));
             string attr = f != null && A(f, "Attribute") != "" ? A(f, "Attribute") : A(Proto(r.Store, page, r["FieldId"]), "Attribute");
-            var cands = r.Store.Model.Elements("Object").Where(o => attr == "" || r.Store.Class(A(o, "Class"))?.Elements("Attribute").Any(a => A(a, "Name") == attr) == true).ToList();
+            // a field that shows no object attribute has no object to show
+            var cands = r.Store.Model.Elements("Object").Where(o => attr != "" && r.Store.Class(A(o, "Class"))?.Elements("Attribute").Any(a => A(a, "Name") == attr) == true).ToList();
             if (r.Body.Attribute("ObjectId") == null)
                 return cands.Count == 0 ? "" : Answer.Xml(new XElement("Objects", cands.Select(o => new XElement("Object", o.Attribute("ObjectId"), o.Attribute("Name"), o.Attribute("Class")))));
             int oid = Store.I(r.Body, "ObjectId"), i;

@@ -10,11 +10,11 @@ namespace AZServer
 {
     public static partial class Handlers
     {
-        /// <summary>Queues a Document update (Document DocumentId Name Title Status) for the revision, under its status.</summary>
+        /// <summary>Queues a Document update (OpenDocument DocumentId Name Title Status: the status to reopen in) for the revision, under its status.</summary>
         static void PushDocument(Request r, XElement rev = null, string status = null)
         {
             rev = rev ?? r.Rev;
-            Dispatcher.Push(r.Workspace, rev, "Document", "", new[] { new XElement("Document", r.Doc.Attribute("DocumentId"), r.Doc.Attribute("Name"),
+            Dispatcher.Push(r.Workspace, rev, "Document", "", new[] { new XElement("OpenDocument", r.Doc.Attribute("DocumentId"), r.Doc.Attribute("Name"),
                 r.Doc.Attribute("Title"), new XAttribute("Status", status ?? A(rev, "Status"))) });
         }
 
@@ -121,7 +121,7 @@ namespace AZServer
         static string InsertPages(Request r)
         {
             XElement rev = r.NeedRev(), at = PageOf(rev, r["PageId"]) ?? rev.Elements("Page").Last();
-            foreach (XElement q in r.Body.Elements("Page").Reverse())
+            foreach (XElement q in r["Before"] == "1" ? r.Body.Elements("Page") : r.Body.Elements("Page").Reverse())
             {
                 XElement t = r.Store.Template(A(q, "TemplateId"), null), sheet = t?.Elements("Sheet").ElementAtOrDefault(Store.I(q, "TemplatePageId"))
                     ?? throw Answer.Error("There is no page " + A(q, "TemplatePageId") + " in template " + A(q, "TemplateId") + ".");

@@ -171,7 +171,7 @@ namespace AZServer
         static string SetFieldStatus(Request r)
         {
             var fields = r.Body.Elements("FieldId").Select(x => Store.Field(r.NeedRev(), r["PageId"], A(x, "ID"), A(x, "Index"))).Where(x => x != null).ToList();
-            string hold = r["HoldId"] == "-1" ? "" : r["HoldId"];
+            string hold = Store.I(r.Body, "HoldId") <= 0 ? "" : r["HoldId"]; // -1 or 0: no hold chosen
             if (r["IsHeld"] == "1" && hold == "" && fields.Any(f => A(f, "HoldId") == "")) return Answer.Alert("Choose a hold for the held fields.");
             foreach (XElement f in fields)
             {

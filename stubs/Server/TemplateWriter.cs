@@ -73,6 +73,12 @@ namespace AZServer
                             int c1, r1, c2, r2; Area(a(f, "Ref"), out c1, out r1, out c2, out r2);
                             for (int r = r1; r <= r2; r++) for (int c = c1; c <= c2; c++) cellAt(r, c).StyleIndex = 1;
                         }
+                        // field and named cells (units, qualifier values) are unlocked: the sheet is protected
+                        foreach (XElement nm in sh.Elements("Name"))
+                        {
+                            int c1, r1, c2, r2; Area(a(nm, "Ref"), out c1, out r1, out c2, out r2);
+                            for (int r = r1; r <= r2; r++) for (int c = c1; c <= c2; c++) if (cellAt(r, c).StyleIndex == null) cellAt(r, c).StyleIndex = 3;
+                        }
                         foreach (XElement ce in sh.Elements("Cell"))
                         {
                             int c1, r1, c2, r2; Area(a(ce, "Ref"), out c1, out r1, out c2, out r2);
@@ -178,8 +184,9 @@ namespace AZServer
                                        new BottomBorder { Style = BorderStyleValues.Thin }, new DiagonalBorder())) { Count = 2 },
                 new CellStyleFormats(new CellFormat { FontId = 0, FillId = 0, BorderId = 0 }) { Count = 1 },
                 new CellFormats(new CellFormat { FontId = 0, FillId = 0, BorderId = 0, FormatId = 0 },
-                                new CellFormat { FontId = 0, FillId = 0, BorderId = 1, FormatId = 0, ApplyBorder = true },
-                                new CellFormat { FontId = 1, FillId = 0, BorderId = 0, FormatId = 0, ApplyFont = true }) { Count = 3 },
+                                new CellFormat(new Protection { Locked = false }) { FontId = 0, FillId = 0, BorderId = 1, FormatId = 0, ApplyBorder = true, ApplyProtection = true },
+                                new CellFormat { FontId = 1, FillId = 0, BorderId = 0, FormatId = 0, ApplyFont = true },
+                                new CellFormat(new Protection { Locked = false }) { FontId = 0, FillId = 0, BorderId = 0, FormatId = 0, ApplyProtection = true }) { Count = 4 },
                 new CellStyles(new CellStyle { Name = "Normal", FormatId = 0, BuiltinId = 0 }) { Count = 1 });
         }
 

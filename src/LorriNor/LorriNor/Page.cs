@@ -582,6 +582,7 @@ namespace LorriNor
 
                 });
 
+                m_selectedFields.Clear();
                 m_selectedFields.AddRange(m_valueAreas.getArrayList());
 
 

@@ -12,7 +12,6 @@ namespace LorriNor
     /// On OK each selected field reads its new properties back through the getters (IArea.SetProperties).</summary>
     internal class PropertyDlgUniformSelection : Form
     {
-        private Datasheet m_datasheet;
         private ArrayList m_selectedFields; // ValueAreas of one kind
         private FieldPropertyModel m_model;  // the first field's properties
         private FieldStatusModel m_statusTab;
@@ -29,7 +28,6 @@ namespace LorriNor
 
         internal PropertyDlgUniformSelection(Datasheet datasheet, ArrayList fields)
         {
-            m_datasheet = datasheet;
             m_selectedFields = fields;
             object first = fields[0];
             m_type = first is RealValueArea ? "Real" : first is IntegerValueArea ? "Integer" : first is BoolValueArea ? "Boolean" : first is DateValueArea ? "Date" : "String";
@@ -44,10 +42,12 @@ namespace LorriNor
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.CenterScreen;
 
+            int day;
+            string issued = m_type == "Date" && int.TryParse(m_model.IssuedValue, out day) ? RequestDelegate.GetInstance().FormatDateField(day, m_model.Format) : m_model.IssuedValue;
             Label info = Put(new Label(), "info", 10, 360);
             info.Height = 44;
             info.Text = string.Format("Class: {0}   Attribute: {1}\nCase: {2}   Units: {3}\nIssued value: {4}",
-                m_model.ClassName, m_model.AttributeName, m_model.CaseName, m_model.ActualUnits, m_model.IssuedValue);
+                m_model.ClassName, m_model.AttributeName, m_model.CaseName, m_model.ActualUnits, issued);
             m_y += 22;
 
             Row("alignmentLabel", "Alignment:");
@@ -55,32 +55,30 @@ namespace LorriNor
             Lbl("verticalAlignmentLabel", "Vertical:", 205);
             m_vertical = List("verticalAlignment", 260, 100, Enum.GetNames(typeof(FieldPropertyModel.VerticalAlignmentEnum)), (int)m_model.VerticalAlignmentIndex);
 
+            string f = m_model.Format ?? "";
             if (m_type == "Real")
             {
                 FormatDescriptor fd = m_model.FormatDescriptor;
-                int idx = fd.format == RealValueArea.Formats.Decimal ? 1 : fd.format == RealValueArea.Formats.Scientific ? 2 : fd.format == RealValueArea.Formats.Engineering ? 3 : 0;
                 Row("formatLabel", "Format:");
-                m_format = List("format", 100, 90, CommonUtil.REALFORMATS, idx);
+                m_format = List("format", 100, 90, CommonUtil.REALFORMATS, f.IndexOf(CommonUtil.F) > 0 ? 1 : f.IndexOf(CommonUtil.E) > 0 ? 2 : f.IndexOf(CommonUtil.H) > 0 ? 3 : 0);
                 Lbl("precisionLabel", "Precision:", 205);
                 m_precision = Put(new TextBox { Text = fd.precision.ToString() }, "precision", 265, 30);
                 Lbl("exponentLabel", "Exp.:", 300);
                 m_exponent = Put(new TextBox { Text = (fd.exponent > 0 ? fd.exponent : 2).ToString() }, "exponent", 335, 25);
-                m_format.SelectedIndexChanged += delegate { EnableRealGroup(); };
-                EnableRealGroup();
+                EventHandler enable = delegate { m_precision.Enabled = m_format.SelectedIndex > 0; m_exponent.Enabled = m_format.SelectedIndex == 2; };
+                m_format.SelectedIndexChanged += enable;
+                enable(null, null);
             }
             else if (m_type == "Boolean")
             {
-                string f = m_model.Format ?? "";
-                int idx = f.Contains("Y") ? 1 : f.ToLower().Contains("t") ? 2 : f.ToLower().Contains("o") ? 3 : 0;
+                // %y Yes/No, %Y Y/N, %t True/False, %o On/Off (BoolValueArea.SetProperties)
                 Row("formatLabel", "Format:");
-                m_format = List("format", 100, 150, CommonUtil.BOOLFORMATS, idx);
+                m_format = List("format", 100, 150, CommonUtil.BOOLFORMATS, f.Contains("Y") ? 1 : f.ToLower().Contains("t") ? 2 : f.ToLower().Contains("o") ? 3 : 0);
             }
             else if (m_type == "Date")
             {
-                string f = string.IsNullOrEmpty(m_model.Format) ? "%Y-%m-%d" : m_model.Format;
-                int idx = Math.Max(Array.IndexOf(CommonUtil.DATEFORMATS1, f), Array.FindIndex(CommonUtil.DATEFORMATS, s => string.Equals(s, f, StringComparison.OrdinalIgnoreCase)));
                 Row("formatLabel", "Format:");
-                m_format = List("format", 100, 150, CommonUtil.DATEFORMATS, Math.Max(0, idx));
+                m_format = List("format", 100, 150, CommonUtil.DATEFORMATS, Array.IndexOf(CommonUtil.DATEFORMATS1, f.Length == 0 ? "%Y-%m-%d" : f));
             }
 
             if (number)
@@ -144,14 +142,11 @@ namespace LorriNor
             foreach (Control c in Controls) m_initial[c] = State(c);
         }
 
-        #region getters read by the areas' SetProperties
+        // ---------- read by the areas' SetProperties ----------
 
-        public bool ValueChanged
-        {
-            get { return m_type == "Date" && IsValueChanged() && GetApplyDescriptiveTextAndStatus(); }
-        }
+        public bool ValueChanged { get { return m_type == "Date" && IsValueChanged() && GetApplyDescriptiveTextAndStatus(); } }
 
-        /// <summary>The new date as an OLE-automation day number ("" clears it); set when OK is pressed.</summary>
+        /// <summary>The new date as an OLE-automation day number ("" clears it).</summary>
         public string NewDateValue { get; private set; }
 
         /// <summary>One of CommonUtil.ALIGNS; true if the horizontal or vertical alignment changed.</summary>
@@ -162,10 +157,7 @@ namespace LorriNor
         }
 
         /// <summary>0 bottom, 1 centre, 2 top.</summary>
-        public int GetVerticalAlignment()
-        {
-            return Math.Max(0, m_vertical.SelectedIndex);
-        }
+        public int GetVerticalAlignment() { return Math.Max(0, m_vertical.SelectedIndex); }
 
         /// <summary>Boolean: one of BOOLFORMATS; Date: one of DATEFORMATS.</summary>
         public bool GetFormat(ref string format)
@@ -209,12 +201,7 @@ namespace LorriNor
         }
 
         /// <summary>True for the first field, and for the others if "apply to all" is ticked.</summary>
-        public bool GetApplyDescriptiveTextAndStatus()
-        {
-            return m_current == 0 || m_applyAll.Checked;
-        }
-
-        #endregion
+        public bool GetApplyDescriptiveTextAndStatus() { return m_current == 0 || m_applyAll.Checked; }
 
         private void ok_Click(object sender, EventArgs e)
         {
@@ -311,22 +298,13 @@ namespace LorriNor
             return false;
         }
 
-        private void EnableRealGroup()
-        {
-            m_precision.Enabled = m_format.SelectedIndex > 0;
-            m_exponent.Enabled = m_format.SelectedIndex == 2;
-        }
-
         private string[] BoolValues()
         {
             string[][] byFormat = { CommonUtil.BOOLVALUES1, CommonUtil.BOOLVALUES4, CommonUtil.BOOLVALUES3, CommonUtil.BOOLVALUES2 };
             return byFormat[Math.Max(0, m_format.SelectedIndex)];
         }
 
-        private bool IsValueChanged()
-        {
-            return m_boolValue != null ? m_boolValue.SelectedIndex != m_boolValue0 : Changed(m_value);
-        }
+        private bool IsValueChanged() { return m_boolValue != null ? m_boolValue.SelectedIndex != m_boolValue0 : Changed(m_value); }
 
         private bool Changed(params Control[] controls)
         {
@@ -337,17 +315,11 @@ namespace LorriNor
             return false;
         }
 
-        private static string State(Control c)
-        {
-            return c is CheckBox ? ((CheckBox)c).CheckState.ToString() : c.Text;
-        }
+        private static string State(Control c) { return c is CheckBox ? ((CheckBox)c).CheckState.ToString() : c.Text; }
 
-        private static int StateOf(CheckBox c)
-        {
-            return c.CheckState == CheckState.Unchecked ? 0 : c.CheckState == CheckState.Checked ? 1 : 2;
-        }
+        private static int StateOf(CheckBox c) { return c.CheckState == CheckState.Unchecked ? 0 : c.CheckState == CheckState.Checked ? 1 : 2; }
 
-        #region layout
+        // ---------- layout ----------
 
         private T Put<T>(T c, string name, int x, int width) where T : Control
         {
@@ -363,11 +335,7 @@ namespace LorriNor
             Put(new Label { Text = text, AutoSize = true }, name, x, 80).Top += 3;
         }
 
-        private void Row(string name, string text)
-        {
-            m_y += 28;
-            Lbl(name, text, 10);
-        }
+        private void Row(string name, string text) { m_y += 28; Lbl(name, text, 10); }
 
         private ComboBox List(string name, int x, int width, string[] items, int selected)
         {
@@ -380,10 +348,7 @@ namespace LorriNor
         private ComboBox Edit(string name, string[] items, string text)
         {
             ComboBox c = Put(new ComboBox(), name, 100, 260);
-            if (items != null)
-            {
-                foreach (string s in items) if (s != null) c.Items.Add(s);
-            }
+            foreach (string s in items ?? new string[0]) if (s != null) c.Items.Add(s);
             c.Text = text ?? "";
             return c;
         }
@@ -394,7 +359,5 @@ namespace LorriNor
             c.CheckState = state == 0 ? CheckState.Unchecked : state == 1 ? CheckState.Checked : CheckState.Indeterminate;
             return c;
         }
-
-        #endregion
     }
 }

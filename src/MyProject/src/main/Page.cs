@@ -374,7 +374,7 @@ namespace LorriNor
 
         public bool SelectedFieldsHaveProperties()
         {
-            ArrayList selectedList = GetSelectedFields();
+            ArrayList selectedList = m_selectedFields;
             foreach (Object obj1 in selectedList)
             {
                 if (obj1 is RealValueArea  ||
@@ -409,8 +409,10 @@ namespace LorriNor
                 if (!bEnableSortForWBS && m_datasheet.ISSUMMARY && PrivilegeCheck.GetInstance().CANMODIFYSUMMARY)//can edit Summary template
                     bEnableSortForWBS = true;
                 bool bEnableObjects = bEnableSort | bEnableSortForWBS;
+                // the server sorts, filters, packs and overspills the objects of a continuous list only
+                bool bList = this.m_repeatType > -1;
 
-                this.MenuButtonsStatus.Sort = bEnableObjects;
+                this.MenuButtonsStatus.Sort = bEnableObjects && bList;
                 if (this.m_repeatType > -1 && bEnableSort)
                 {
                     this.MenuButtonsStatus.Filter = true;
@@ -418,13 +420,13 @@ namespace LorriNor
                 }
                 else
                 {
-                    this.MenuButtonsStatus.Filter = bEnableSortForWBS;
-                    this.MenuButtonsStatus.Overspill = !m_datasheet.CONTINUOUS;
+                    this.MenuButtonsStatus.Filter = bEnableSortForWBS && bList;
+                    this.MenuButtonsStatus.Overspill = !m_datasheet.CONTINUOUS && bList;
                 }
                 this.MenuButtonsStatus.ObjectHide = bEnableObjects;
                 this.MenuButtonsStatus.ObjectShow = bEnableObjects;
                 this.MenuButtonsStatus.ObjectDelete = bEnableObjects;
-                if (this.m_repeatType > -1)
+                if (!bList)
                     bEnableObjects = false;
                 this.MenuButtonsStatus.Pack = bEnableObjects;
             }
