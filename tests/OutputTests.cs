@@ -66,8 +66,7 @@ namespace LorriNor.Tests
         [Fact]
         public void TheCopyForPrintIsAWorkbookOfThePrintablePages()
         {
-            string output = RunWatched(session => MenuManager.GetInstance().SetMenuItemStatus(49, true),
-                Then(OpenP101, "menu \"Worksheet Menu Bar\" \"Datasheet Editor/Create Copy for Print\"", "workbooks", "show Sheet2", "show Sheet3"));
+            string output = TestHost.Run(Then(OpenP101, "select Process!A1", "menu \"Worksheet Menu Bar\" \"Datasheet Editor/Create Copy for Print\"", "workbooks", "show Sheet2", "show Sheet3"));
             Assert.Contains("* Book2: Sheet2, Sheet3, Sheet4", output);
             Assert.Contains("B5=120  C5=m3/h", output);
             Assert.Contains("A8=N4  B8=50", output);

@@ -97,10 +97,7 @@ namespace AZClientTools
             Store = new Store(Folder);
             OpenDocuments.Clear();
             NotificationsEnabled = true;
-            m_poster.CreateControl();
         }
-
-        private readonly System.Windows.Forms.Control m_poster = new System.Windows.Forms.Control();
 
         public void Close()
         {
@@ -122,14 +119,12 @@ namespace AZClientTools
         /// <summary>Queues an update (header, body); it is raised after the current request has returned.</summary>
         public void QueueUpdate(string header, string body) { m_updates.Enqueue(new[] { header, body }); }
 
-        /// <summary>Raises the queued updates: posted to the UI thread's message loop when there is one (so after
-        /// Execute has returned), else at once. Called at the end of every request.</summary>
+        /// <summary>Raises the queued updates once the request has been answered, at the end of every request.
+        /// (Posting them to the message loop loses them on Mono.)</summary>
         internal void ScheduleUpdates()
         {
             if (m_updates.Count == 0) return;
-            // after the call has returned, through the message loop of the thread that connected
-            if (m_poster.IsHandleCreated && System.Windows.Forms.Application.MessageLoop) m_poster.BeginInvoke((Action)RaiseUpdates);
-            else RaiseUpdates();
+            RaiseUpdates();
         }
 
         /// <summary>Raises every queued OnDSUpdateEvent now (only while notifications are enabled).</summary>

@@ -318,6 +318,11 @@ namespace LorriNor
 			{
 				sketchArea.Init(node, bProcessValueAndLabel);
 			}
+			// the attachment beside a picture is read too, as SetValue reads it
+			if (this.m_SketchAreas[1] != null && sketchArea != this.m_SketchAreas[1])
+			{
+				this.m_SketchAreas[1].SetValue(node, false);
+			}
 		}
 
 		public bool SetValue(XPathNavigator node, bool bInit)

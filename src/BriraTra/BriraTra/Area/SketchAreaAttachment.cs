@@ -85,6 +85,10 @@ namespace LorriNor
 
         public void InsertObject()
         {
+            using (this.MyPage.UnprotectPage())
+            {
+                RANGE.Value2 = this.FileName;
+            }
         }
 
         public bool DeleteObject()

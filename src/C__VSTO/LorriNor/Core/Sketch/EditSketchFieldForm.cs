@@ -56,17 +56,20 @@ namespace LorriNor
         public bool InsertObjectOle { get; private set; }
 
         // the file's full path; its name is taken from the path unless it was given with a path kept as it was
-        public string PreviewFilePath { get { return m_preview.Text; } set { m_preview.Text = value ?? ""; } }
+        // (a sketch read from the server is kept in a temporary file under another name)
+        private string m_previewName, m_previewNamePath, m_attachmentName, m_attachmentNamePath;
+
+        public string PreviewFilePath { get { return m_preview.Text; } set { m_preview.Text = m_previewNamePath = value ?? ""; } }
         public string PreviewFileName
         {
-            get { return m_preview.Text.Length == 0 ? "" : Path.GetFileName(m_preview.Text); }
-            set { }
+            get { return m_preview.Text.Length == 0 ? "" : m_preview.Text == m_previewNamePath && !string.IsNullOrEmpty(m_previewName) ? m_previewName : Path.GetFileName(m_preview.Text); }
+            set { m_previewName = value; }
         }
-        public string AttachmentFilePath { get { return m_attachment.Text; } set { m_attachment.Text = value ?? ""; } }
+        public string AttachmentFilePath { get { return m_attachment.Text; } set { m_attachment.Text = m_attachmentNamePath = value ?? ""; } }
         public string AttachmentFileName
         {
-            get { return m_attachment.Text.Length == 0 ? "" : Path.GetFileName(m_attachment.Text); }
-            set { }
+            get { return m_attachment.Text.Length == 0 ? "" : m_attachment.Text == m_attachmentNamePath && !string.IsNullOrEmpty(m_attachmentName) ? m_attachmentName : Path.GetFileName(m_attachment.Text); }
+            set { m_attachmentName = value; }
         }
     }
 }
