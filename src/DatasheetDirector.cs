@@ -62,6 +62,7 @@ namespace LorriNor
             {
                 datasheet.BringToFront();
                 Connect.RibbonMgr.DimSet = datasheet.DimSet;
+                DatasheetFacade.GetInstance().UpdateMenus();
             }
             return datasheet;
         }

@@ -29,9 +29,9 @@ namespace LorriNor
             KeyboardHook.Install();
             // Excel shows the cell menu on a right-click and the sheet-tab menu for the active sheet
             ((Excel.AppEvents_Event)m_application).SheetBeforeRightClick += delegate (object sh, Excel.Range target, ref bool cancel) { RightClickMenu.UpdateButtonStatus<CellMenu>(); };
-            ((Excel.AppEvents_Event)m_application).SheetActivate += delegate (object sh) { RightClickMenu.UpdateButtonStatus<WorksheetBarMenu>(); UpdateMenus(); };
+            ((Excel.AppEvents_Event)m_application).SheetActivate += delegate (object sh) { UpdateMenus(); };
             ((Excel.AppEvents_Event)m_application).SheetSelectionChange += delegate (object sh, Excel.Range target) { UpdateMenus(); };
-            ((Excel.AppEvents_Event)m_application).WorkbookActivate += delegate (Excel.Workbook wb) { RightClickMenu.UpdateButtonStatus<WorksheetBarMenu>(); UpdateMenus(); };
+            ((Excel.AppEvents_Event)m_application).WorkbookActivate += delegate (Excel.Workbook wb) { UpdateMenus(); };
         }
 
         public static DatasheetFacade GetInstance()
@@ -112,9 +112,11 @@ namespace LorriNor
             { 49, "Print" }, { 50, "Print" }, { 51, "Export" }
         };
 
-        /// <summary>Enables the add-in's menu items for the current datasheet, page and selection, as the ribbon's controls are.</summary>
-        private void UpdateMenus()
+        /// <summary>Enables the add-in's menu items for the current datasheet, page and selection, as the ribbon's controls are,
+        /// and the sheet-tab menu's buttons.</summary>
+        internal void UpdateMenus()
         {
+            RightClickMenu.UpdateButtonStatus<WorksheetBarMenu>();
             MenuManager menu = MenuManager.GetInstance();
             if (menu == null || Connect.RibbonMgr == null || !RequestDelegate.GetInstance().IsConnected())
             {
