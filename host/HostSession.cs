@@ -236,13 +236,16 @@ namespace LorriNor.Host
                 case "show": ShowSheet(args.Count > 0 ? Sheet(args[0]) : (Excel.Worksheet)App.ActiveSheet); break;
                 case "workbooks": ListWorkbooks(); break;
                 case "status": m_out.WriteLine("status bar: " + App.StatusBar); break;
+                case "clipboard": Clipboard.SetText(string.Join(" ", args).Replace("\\t", "\t").Replace("\\n", "\r\n")); break;
+                case "shapes": ListShapes((Excel.Worksheet)App.ActiveSheet); break;
+                case "textbox": ChangeTextBox(args[0], args[1], args.Skip(2).ToList()); break;
                 case "printed": App.PrintLog.ForEach(m_out.WriteLine); break;
                 case "dialog": DescribeDialog(); break;
                 case "choose": DialogDriver.Choose(NeedDialog(), args[0], args.Skip(1).ToArray()); break;
                 case "set": DialogDriver.Set(NeedDialog(), args[0], args.Count > 1 ? string.Join(" ", args.Skip(1)) : ""); break;
                 case "press": DialogDriver.Press(NeedDialog(), args[0]); break;
                 case "quit": Quit(); break;
-                default: m_out.WriteLine("unknown command; commands: ribbon, click, menus, menu, select, type, dblclick, rclick, rclicktab, activate, workbook, close, key, call, show, workbooks, status, printed, dialog, choose, set, press, quit"); break;
+                default: m_out.WriteLine("unknown command; commands: ribbon, click, menus, menu, select, type, dblclick, rclick, rclicktab, activate, workbook, close, key, call, show, workbooks, status, printed, clipboard, shapes, textbox, dialog, choose, set, press, quit"); break;
             }
         }
 
@@ -362,6 +365,40 @@ namespace LorriNor.Host
             if (method.ReturnType != typeof(void))
             {
                 m_out.WriteLine("returned: " + result);
+            }
+        }
+
+        // the pictures and text boxes (annotations, markups) of a sheet
+        private void ListShapes(Excel.Worksheet sheet)
+        {
+            for (int p = 1; p <= sheet.Shapes.Count; p++)
+            {
+                Excel.Shape shape = sheet.Shapes.Item(p);
+                m_out.WriteLine(string.Format("picture {0} at {1},{2}", shape.Name, shape.Left, shape.Top));
+            }
+            int i = 0;
+            foreach (Excel.TextBox box in TextBoxes(sheet))
+            {
+                m_out.WriteLine(string.Format("textbox {0} at {1},{2}: {3}", ++i, box.Left, box.Top, box.Text));
+            }
+        }
+
+        private static Excel.TextBox[] TextBoxes(Excel.Worksheet sheet)
+        {
+            Excel.TextBoxes boxes = (Excel.TextBoxes)sheet.TextBoxes(Type.Missing);
+            return Enumerable.Range(1, boxes.Count).Select(i => (Excel.TextBox)boxes.Item(i)).ToArray();
+        }
+
+        /// <summary>What a user does to a text box (its number in "shapes", or "last"): types its text, drags it, deletes it.</summary>
+        private void ChangeTextBox(string which, string action, List<string> args)
+        {
+            Excel.TextBox[] boxes = TextBoxes((Excel.Worksheet)App.ActiveSheet);
+            Excel.TextBox box = which == "last" ? boxes.Last() : boxes[int.Parse(which) - 1];
+            switch (action)
+            {
+                case "text": box.Text = string.Join(" ", args); break;
+                case "move": box.Left += double.Parse(args[0]); box.Top += double.Parse(args[1]); break;
+                case "delete": box.Delete(); break;
             }
         }
 

@@ -116,6 +116,12 @@ namespace LorriNor
 							FileName = EditSketchFieldForm.PreviewFileName
 						};
 					}
+					else if (this.m_SketchAreas[0] != null)
+					{
+						// the user emptied the image: it goes
+						this.m_SketchAreas[0].DeleteObject();
+						this.m_SketchAreas[0] = null;
+					}
 					if (!string.IsNullOrEmpty(EditSketchFieldForm.AttachmentFilePath))
 					{
 						this.m_SketchAreas[1] = new SketchAreaAttachment(this)
@@ -123,6 +129,11 @@ namespace LorriNor
 							FilePath = EditSketchFieldForm.AttachmentFilePath,
 							FileName = EditSketchFieldForm.AttachmentFileName
 						};
+					}
+					else if (this.m_SketchAreas[1] != null)
+					{
+						this.m_SketchAreas[1].DeleteObject();
+						this.m_SketchAreas[1] = null;
 					}
 					ISketchArea sketchArea = this.GetSketchArea();
 					if (sketchArea != null)
@@ -295,6 +306,12 @@ namespace LorriNor
 
 		public void Init(XPathNavigator node, bool bProcessValueAndLabel)
 		{
+			// the rectangle that the server keeps goes again with every save of the field
+			int nPos;
+			if (int.TryParse(XPathHelper.GetInstance().GetAttrValueFromNode(node, "TLX"), out nPos)) this.Left = nPos;
+			if (int.TryParse(XPathHelper.GetInstance().GetAttrValueFromNode(node, "TLY"), out nPos)) this.Top = nPos;
+			if (int.TryParse(XPathHelper.GetInstance().GetAttrValueFromNode(node, "BRX"), out nPos)) this.Right = nPos;
+			if (int.TryParse(XPathHelper.GetInstance().GetAttrValueFromNode(node, "BRY"), out nPos)) this.Bottom = nPos;
 			string attrValueFromNode = XPathHelper.GetInstance().GetAttrValueFromNode(node, CommonUtil.VALUE);
 			if (string.IsNullOrEmpty(attrValueFromNode))
 			{

@@ -94,7 +94,8 @@ namespace LorriNor
         public bool DeleteObject()
         {
             this.RANGE.Value2 = String.Empty;
-            if (File.Exists(FilePath))
+            // only the add-in's own copy goes: a file the user has just attached stays where it is
+            if (File.Exists(FilePath) && FilePath.StartsWith(GlobalConfig.GetInstance().TEMPPATH))
                 File.Delete(FilePath);
 
             return true;
