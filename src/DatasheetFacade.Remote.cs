@@ -32,17 +32,44 @@ namespace LorriNor
             }
         }
 
-        /// <summary>Opens the workspace's datasheet of a type (template), or creates it when there is none.</summary>
-        private Datasheet OpenDatasheetOfType(string templateId)
+        /// <summary>Whether the object has a datasheet, in any status.</summary>
+        private bool HasDatasheet(int oid)
         {
             XPathNavigator found = PostGeneric(CommonUtil.LISTDOCUMENTS_REQUEST_METHOD,
-                string.Format(CommonUtil.LISTDOCUMENTS_REQUEST, System.Net.WebUtility.HtmlEncode(templateId), (int)DatasheetStatus.CURRENT, 0));
+                string.Format(CommonUtil.LISTDOCUMENTS_REQUEST, CommonUtil.NOTHING, CommonUtil.NOTHING, oid));
+            return found == null || found.SelectSingleNode("//Document") != null;
+        }
+
+        /// <summary>Asks for the type of the object's new datasheet, then creates and opens it.</summary>
+        private void OpenDatasheetOfType(int oid)
+        {
+            XPathNavigator templates = PostGeneric(CommonUtil.LISTTEMPLATES_REQUEST_METHOD, string.Format(CommonUtil.LISTTEMPLATES_REQUEST, CommonUtil.NOTHING));
+            if (templates == null)
+            {
+                return;
+            }
+            using (DatasheetTemplateDlg dlg = new DatasheetTemplateDlg())
+            {
+                dlg.InitTemplateDlg(templates.OuterXml);
+                dlg.ShowDialog();
+                foreach (string templateId in dlg.TEMPLATEIDS)
+                {
+                    OpenDatasheetOfType(templateId, oid);
+                }
+            }
+        }
+
+        /// <summary>Opens the workspace's datasheet of a type (template) for an object (0: none), or creates it when there is none.</summary>
+        private Datasheet OpenDatasheetOfType(string templateId, int oid = 0)
+        {
+            XPathNavigator found = PostGeneric(CommonUtil.LISTDOCUMENTS_REQUEST_METHOD,
+                string.Format(CommonUtil.LISTDOCUMENTS_REQUEST, System.Net.WebUtility.HtmlEncode(templateId), (int)DatasheetStatus.CURRENT, oid));
             XPathNavigator document = found == null ? null : found.SelectSingleNode("//Document");
             if (document == null && found != null)
             {
                 StringBuilder response = new StringBuilder();
                 if (RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.CREATEDOCUMENT_REQUEST_METHOD,
-                    string.Format(CommonUtil.CREATEDOCUMENT_REQUEST, System.Net.WebUtility.HtmlEncode(templateId), 0, CommonUtil.NOTHING), response, true))
+                    string.Format(CommonUtil.CREATEDOCUMENT_REQUEST, System.Net.WebUtility.HtmlEncode(templateId), oid, CommonUtil.NOTHING), response, true))
                 {
                     document = new XPathDocument(new StringReader(response.ToString())).CreateNavigator().SelectSingleNode("//Document");
                 }

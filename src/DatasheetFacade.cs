@@ -231,16 +231,22 @@ namespace LorriNor
             {
                 return;
             }
+            // no case chosen keeps the datasheets' own case
             int caseId = RequestDelegate.GetInstance().SelectCase(0, true, oids.Cast<int>().ToList());
-            if (caseId == CommonUtil.ERROR)
-            {
-                return;
-            }
             foreach (int oid in oids)
             {
-                StringBuilder response = new StringBuilder();
-                RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.RECASEDOCUMENT_REQUEST_METHOD,
-                    string.Format(CommonUtil.RECASEDOCUMENT_REQUEST, oid, caseId), response, true);
+                if (!HasDatasheet(oid))
+                {
+                    // an object without a datasheet gets one of the type the user chooses
+                    OpenDatasheetOfType(oid);
+                    continue;
+                }
+                if (caseId != CommonUtil.ERROR)
+                {
+                    StringBuilder response = new StringBuilder();
+                    RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.RECASEDOCUMENT_REQUEST_METHOD,
+                        string.Format(CommonUtil.RECASEDOCUMENT_REQUEST, oid, caseId), response, true);
+                }
                 OpenDatasheet(oid, (int)DatasheetStatus.CURRENT, true);
             }
         }

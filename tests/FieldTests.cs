@@ -128,12 +128,14 @@ namespace LorriNor.Tests
         public void CreatingAnObjectAddsItToTheWorkspace()
         {
             string output = TestHost.Run("click OpenWorkspace", "menu \"Worksheet Menu Bar\" \"Datasheet Editor/Create Object...\"", "dialog",
-                "choose list ReciprocatingPump", "press ok", "dialog", "press OK", "click OpenByObject", "dialog", "press cancel");
+                "choose list ReciprocatingPump", "press ok", "dialog", "press OK", "click OpenByObject", "dialog", "choose list ReciprocatingPump",
+                "press ok", "press ok", "choose listBox1 Centrifugal", "press OK", "workbooks");
             Assert.Contains("dialog \"Select Class\" (AZCSelectClassDlg)", output);
             Assert.Contains("message: Created the object ReciprocatingPump-", output);
             XElement created = XElement.Load(Path.Combine(TestHost.Workspace, "model.xml")).Elements("Object").Last();
             Assert.Equal("ReciprocatingPump", (string)created.Attribute("Class"));
             Assert.Contains((string)created.Attribute("Name") + " (Reciprocating pump)", output);
+            Assert.Contains("* (" + (string)created.Attribute("Name") + " Centrifugal pump datasheet(DatasheetID=1007)).xlsm: Process", output);
         }
     }
 }

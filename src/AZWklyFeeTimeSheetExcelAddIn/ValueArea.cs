@@ -1247,6 +1247,8 @@ namespace LorriNor
                         }
                     }
 
+                    if (this is BoolValueArea)
+                        return CopyFrom(sRange, bShowErrMessage);
                     m_range.Value2 = sRange;
                 }
                 catch (Exception) 
