@@ -509,12 +509,11 @@ namespace LorriNor.Host
         }
     }
 
-    /// <summary>The ribbon as the add-in sees it: it records what the add-in asks to refresh.</summary>
+    /// <summary>The ribbon as the add-in sees it: the host asks for the controls' states each time it lists them, so a refresh has nothing to do.</summary>
     public class RibbonUI : IRibbonUI
     {
-        public readonly List<string> Invalidated = new List<string>();
-        public void Invalidate() { Invalidated.Add("*"); }
-        public void InvalidateControl(string ControlID) { Invalidated.Add(ControlID); }
+        public void Invalidate() { }
+        public void InvalidateControl(string ControlID) { }
     }
 
     /// <summary>A ribbon control handed to the add-in's callbacks.</summary>

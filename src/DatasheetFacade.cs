@@ -44,11 +44,6 @@ namespace LorriNor
             get { return m_application; }
         }
 
-        internal DatasheetDirector DIRECTOR
-        {
-            get { return m_director; }
-        }
-
         // sketches are saved to the workspace when their datasheet or the workspace closes
         public bool ENABLESAVESKETCH { get; set; } = true;
 

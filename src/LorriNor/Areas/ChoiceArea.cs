@@ -27,12 +27,6 @@ namespace LorriNor
             m_id = id;
         }
 
-        /// <summary>The server's value of the field.</summary>
-        public string VALUE
-        {
-            get { return m_value; }
-        }
-
         /// <summary>Read-only as the field's state marks it, or when the datasheet is not the current revision.</summary>
         public bool READONLY
         {

@@ -7,13 +7,8 @@ namespace LorriNor
     /// <summary>A revision field: shows a revision of the datasheet and cannot be edited.</summary>
     class RevisionArea : ValueArea, IArea, ICloneable
     {
-        public RevisionArea(string fieldName, string id, Range range, string targetId, Page page, int idx) : base(id, range, targetId, page, idx)
-        {
-            FIELDNAME = fieldName;
-        }
-
-        /// <summary>The field's name in the template (its range name without "Field").</summary>
-        public string FIELDNAME { get; private set; }
+        // the field's name in the template is not needed: updates find a revision by its id
+        public RevisionArea(string fieldName, string id, Range range, string targetId, Page page, int idx) : base(id, range, targetId, page, idx) { }
 
         public override void Init(XPathNavigator messageNode, bool bProcessValueAndLabel)
         {
