@@ -68,7 +68,11 @@ namespace LorriNor.Host
             Control control = Named(form, name);
             if (control is CheckBox)
             {
-                ((CheckBox)control).Checked = value != "off";
+                // a user's click: Click, and the tick changes with it (CheckedChanged)
+                if (((CheckBox)control).Checked != (value != "off"))
+                {
+                    typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+                }
             }
             else if (control is RadioButton)
             {

@@ -141,7 +141,9 @@ namespace LorriNor.Host
             {
                 return;
             }
-            if (m_depth > 0 && OpenDialog() == null)
+            // a command runs inside the loop of the dialog that the command below it opened: once that dialog is closed,
+            // its loop has to end (and that command go on) before the next command runs
+            if (Application.OpenForms.Cast<Form>().Count(f => f.Visible && f.Modal) < m_depth)
             {
                 return;
             }

@@ -182,7 +182,25 @@ namespace LorriNor
             }
             else
             {
-                datasheet.UpdateFieldValue(nodes, pageId, (DSUpdateType)Enum.Parse(typeof(DSUpdateType), type));
+                // the pages that the update activates are the add-in's business: the user stays on the sheet and page they had
+                Excel.Application application = DatasheetFacade.GetInstance().Application;
+                Excel._Worksheet activeSheet = application.ActiveSheet as Excel._Worksheet;
+                Page currentPage = datasheet.GetCurrentPage();
+                application.EnableEvents = false;
+                try
+                {
+                    datasheet.UpdateFieldValue(nodes, pageId, (DSUpdateType)Enum.Parse(typeof(DSUpdateType), type));
+                }
+                finally
+                {
+                    if (activeSheet != null)
+                    {
+                        ((Excel._Workbook)activeSheet.Parent).Activate();
+                        activeSheet.Activate();
+                    }
+                    datasheet.SetCurrentPage(currentPage);
+                    application.EnableEvents = true;
+                }
             }
             return true;
         }

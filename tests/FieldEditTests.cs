@@ -26,10 +26,14 @@ namespace LorriNor.Tests
         }
 
         [Fact]
-        public void AnEnumerationFieldTakesOnlyTheServersOptions()
+        public void AnEnumerationFieldAndAUnitTakeOnlyTheServersOptions()
         {
-            string output = Edit("type B4 Boiler feed", "type B4 Fire water", "dialog", "press OK");
-            Assert.Contains("'Fire water' is not one of: Cooling water, Boiler feed", output);
+            // Excel refuses what the cell's list (the server's options) does not hold, and the cell stays as it was
+            string output = Edit("type B4 Boiler feed", "type B4 Fire water", "type C5 furlong/h");
+            Assert.Contains("error: COMException: Entered value is not part of option list.", output);
+            Assert.Contains("error: COMException: Entered unit of measure does not agree with defined quantity type.", output);
+            Assert.Contains("B4=Boiler feed", output);
+            Assert.Contains("B5=120  C5=m3/h", output);
             Assert.Contains("Value=\"Boiler feed\"", Stored("Service"));
         }
 
@@ -40,6 +44,26 @@ namespace LorriNor.Tests
             Assert.Contains("message: Invalid descriptive text!", output);
             Assert.Contains("B5=130  C5=m3/h", output);
             Assert.Contains("Value=\"130\"", Stored("Flow"));
+        }
+
+        [Fact]
+        public void ALockedFieldIsRefusedOnceAndKeepsItsValue()
+        {
+            string output = Edit("select Process!B6", "click FieldProperties", "set lock on", "press ok", "type B6 77", "dialog", "press OK");
+            Assert.Single(output.Split('\n'), l => l.Contains("The field Head is locked or read-only."));
+            Assert.Contains("B6=45", output);
+        }
+
+        [Fact]
+        public void UpdatesFromTheServerLeaveTheUserOnTheirWorkbookAndSheet()
+        {
+            string output = Edit("activate Nozzles", "activate Process", "call LoadWorksheet 1005 1", "workbook (P-101",
+                "type B3 P-101Z", "type B5 100", "call UpdateCheckBox 1001 FieldWitness 0");
+            output = output.Substring(output.LastIndexOf("> show"));
+            Assert.Contains("(DatasheetID=1001)).xlsm]Process:", output);
+            Assert.Contains("B3=P-101Z", output);
+            Assert.Contains("B5=100", output);
+            Assert.Contains("B10=[ ]", output);
         }
 
         [Fact]

@@ -48,8 +48,9 @@ namespace LorriNor.Tests
         public void ALockedAndHeldFieldIsShownSoAfterReopening()
         {
             string output = TestHost.Run(Then(OpenP101, "select Process!B6", "click FieldProperties", "set lock on", "set hold on", "press ok",
-                "dialog", "choose list VENDOR", "press ok"));
+                "dialog", "choose list VENDOR", "press ok", "dialog"));
             Assert.Contains("dialog \"Associate Hold\" (AZCAssocHoldDlg)", output);
+            Assert.EndsWith("> dialog\nno dialog is open\n> quit\nadd-in unloaded", output.Replace("\r", "").Trim());
             Assert.Equal("5", (string)Field("Head").Attribute("State"));
             Assert.Equal("1", (string)Field("Head").Attribute("HoldId"));
             output = TestHost.RunAgain(Then(OpenP101, "select Process!B6", "click FieldProperties", "dialog", "press cancel"));
@@ -58,11 +59,12 @@ namespace LorriNor.Tests
         }
 
         [Fact]
-        public void SeveralKindsOfFieldsOpenTheStatusDialog()
+        public void SeveralKindsOfFieldsAreLockedAndSecuredTogether()
         {
-            string output = TestHost.Run(Then(OpenP101, "select Process!B5:B8", "click FieldProperties", "dialog", "press cancel"));
+            string output = TestHost.Run(Then(OpenP101, "select Process!B5:B8", "click FieldProperties", "dialog", "set groupBoxStatusLocked on",
+                "set groupBoxStatusSecured on", "set checkBoxApplyToAllSelectedFields on", "press button1"));
             Assert.Contains("dialog \"Properties\" (PropertyDlgNonUniformSelection)", output);
-            Assert.Contains("groupBoxStatusLocked: [ ] Locked", output);
+            Assert.All(new[] { "Flow", "Head", "Stages", "Spare" }, id => Assert.Equal(3, (int)Field(id).Attribute("State") & 3));
         }
 
         [Fact]

@@ -101,7 +101,7 @@ namespace LorriNor
         {
             if (InteractiveMode && m_bEventsHooked && ++registeredCount == 1)
             {
-                ((DocEvents_Event)m_worksheet).Change += ValueChangeHandler;
+                ((DocEvents_Event)m_worksheet).Change += UserChangeHandler;
             }
         }
 
@@ -110,7 +110,21 @@ namespace LorriNor
         {
             if (InteractiveMode && m_bEventsHooked && registeredCount-- == 1)
             {
-                ((DocEvents_Event)m_worksheet).Change -= ValueChangeHandler;
+                ((DocEvents_Event)m_worksheet).Change -= UserChangeHandler;
+            }
+        }
+
+        /// <summary>Saves what the user changed; what the areas write back meanwhile (a refused value's old one) is no change of the user's.</summary>
+        private void UserChangeHandler(Range Target)
+        {
+            UnregisterValueChangeEvent();
+            try
+            {
+                ValueChangeHandler(Target);
+            }
+            finally
+            {
+                RegisterValueChangeEvent();
             }
         }
 

@@ -148,8 +148,20 @@ public class ApplicationClass : Application
         // Excel refuses a locked cell of a protected sheet
         if (r.S.ProtectContents && Equals(new RangeClass(r.S, new[] { rr, cc, rr, cc }).Locked, true))
             throw Xl.Err("The cell or chart that you are trying to change is on a protected sheet.");
+        // Excel refuses a value that the cell's list validation (stop style, the only one here) does not list
+        var v = r.S.Get(rr, cc)?.Val;
+        if (v != null && v.Type == (int)XlDVType.xlValidateList && text.Length > 0 && !ListItems(r.S, v.Formula1).Contains(text.Trim(), StringComparer.OrdinalIgnoreCase))
+            throw Xl.Err(v.ErrorMessage.Length > 0 ? v.ErrorMessage : "This value doesn't match the data validation restrictions defined for this cell.");
         r.SetCell(rr, cc, text);
         r.S.Changed(new RangeClass(r.S, m != null ? (int[])m.Clone() : new[] { rr, cc, rr, cc }));
+    }
+
+    // the items of a list validation: its own comma-separated list, or the cells that "=reference" names
+    static IEnumerable<string> ListItems(WorksheetClass ws, string formula)
+    {
+        var a = formula.StartsWith("=") ? ws.FindName(formula.Substring(1))?.A ?? Xl.ParseArea(formula.Substring(1)) : null;
+        if (a == null) return formula.Split(',').Select(i => i.Trim());
+        return Enumerable.Range(a[0], a[2] - a[0] + 1).SelectMany(row => Enumerable.Range(a[1], a[3] - a[1] + 1).Select(col => Xl.Text(ws.Get(row, col)?.Value)));
     }
 
     RangeClass Click(Range target, bool keepIfInside)
