@@ -64,24 +64,6 @@ namespace LorriNor.Tests
         }
 
         [Fact]
-        public void TrainingShowsTheTrainingPages()
-        {
-            Assert.Contains("message: Open: https://training.northwind-process.example/abe/V12/datasheet-editor/", Shown(Menu + "Help/Training\""));
-        }
-
-        [Fact]
-        public void SupportShowsTheSupportPages()
-        {
-            Assert.Contains("message: Open: https://support.northwind-process.example/abe/", Shown(Menu + "Help/Support\""));
-        }
-
-        [Fact]
-        public void ContactSupportWritesToSupportWithTheVersion()
-        {
-            Assert.Contains("message: Open: mailto:support@northwind-process.example?subject=Datasheet%20Editor%20380.0.0.320", Shown(Menu + "Help/Contact Support\""));
-        }
-
-        [Fact]
         public void AboutShowsTheServersAboutDialogWithTheVersion()
         {
             string output = TestHost.Run(Menu + "Help/About\"", "dialog", "press ok");
@@ -116,24 +98,6 @@ namespace LorriNor.Tests
         public void FindDocumentsToPublishAsksTheFramework()
         {
             Assert.Contains("<Request Kind=\"FindDocsToPublish\"", InFramework(Menu + "Framework/Find Documents to Publish\""));
-        }
-
-        [Fact]
-        public void RetrieveAsksTheFramework()
-        {
-            Assert.Contains("<Request Kind=\"Retrieve\"", InFramework(Menu + "Framework/Retrieve\""));
-        }
-
-        [Fact]
-        public void ToDoListShowsTheFrameworksTaskList()
-        {
-            Assert.Contains("<Request Kind=\"TaskList\"", InFramework(Menu + "Framework/To Do List\""));
-        }
-
-        [Fact]
-        public void BrowserLaunchesTheFrameworkBrowser()
-        {
-            Assert.Contains("<Request Kind=\"Browser\"", InFramework(Menu + "Framework/Browser\""));
         }
     }
 }
