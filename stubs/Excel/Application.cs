@@ -36,7 +36,6 @@ public class ApplicationClass : Application
     public bool EnableEvents { get; set; } = true;
     public bool EnableAnimations { get; set; } = true;
     public bool CopyObjectsWithCells { get; set; } = true;
-    public bool Interactive { get; set; } = true;
     public XlCalculation Calculation { get; set; } = (XlCalculation)(-4105);
     public dynamic StatusBar { get; set; } = false;
     public string Version => "16.0";
@@ -76,7 +75,6 @@ public class ApplicationClass : Application
     public bool InsertObjectDialogResult { get; set; }
     public string ClipboardText { get; set; } = "";
     public static bool UseSystemClipboard = true;
-    public dynamic CutCopyMode { get => CopyBuffer != null; set { if (!Convert.ToBoolean(value)) CopyBuffer = null; } }
 
     internal void SetCopyBuffer(RangeClass r)
     {

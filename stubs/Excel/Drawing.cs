@@ -23,7 +23,6 @@ public abstract class DrawingBase
     public bool Visible { get; set; } = true;
     public bool Locked { get; set; } = true;
     public string FileName { get; internal set; }
-    public int ZOrder => Ws.Drawings.IndexOf(this) + 1;
     internal void Remove() { Chk(); Ws.Drawings.Remove(this); Deleted = true; }
     public dynamic BringToFront() { Chk(); Ws.Drawings.Remove(this); Ws.Drawings.Add(this); return true; }
     internal virtual DrawingBase CloneFor(WorksheetClass w) { var d = (DrawingBase)MemberwiseClone(); d.Ws = w; return d; }

@@ -254,11 +254,9 @@ public interface Range : IEnumerable
     dynamic AutoFit();
     OffsetIndexer Offset { get; }
     Range get_Offset([Optional] object RowOffset, [Optional] object ColumnOffset);
-    Range get_Resize([Optional] object RowSize, [Optional] object ColumnSize);
     void Merge([Optional] object Across);
     void UnMerge();
     dynamic Delete([Optional] object Shift);
-    dynamic ClearContents();
     dynamic Text { get; }
 }
 

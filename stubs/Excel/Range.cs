@@ -63,8 +63,6 @@ public class RangeClass : Range
         if (A[0] + dr < 1 || A[1] + dc < 1 || A[2] + dr > Xl.MAXR || A[3] + dc > Xl.MAXC) throw Xl.Err("Offset out of the sheet");
         return New(A[0] + dr, A[1] + dc, A[2] + dr, A[3] + dc, Kind);
     }
-    public Range get_Resize(object RowSize = null, object ColumnSize = null) =>
-        New(A[0], A[1], A[0] + (Xl.Given(RowSize) ? Int(RowSize) : H) - 1, A[1] + (Xl.Given(ColumnSize) ? Int(ColumnSize) : W) - 1, Kind);
 
     public AddressIndexer Address => new AddressIndexerClass(this);
     public string get_Address(object RowAbsolute = null, object ColumnAbsolute = null, XlReferenceStyle ReferenceStyle = XlReferenceStyle.xlA1,
@@ -194,12 +192,6 @@ public class RangeClass : Range
         }
     }
     public dynamic Text => Xl.Text(S.Get(A[0], A[1])?.Value);
-    public dynamic ClearContents()
-    {
-        foreach (var k in Keys().ToList()) if (S.Grid.TryGetValue(k, out var x)) { x.Value = null; x.Formula = null; S.Tidy(Xl.KR(k), Xl.KC(k)); }
-        S.Changed(this);
-        return true;
-    }
 
     // formula references are not followed here: no cell depends on another
     public Range Dependents => throw Xl.Err("No cells were found.");

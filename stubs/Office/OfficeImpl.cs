@@ -10,7 +10,6 @@ namespace Microsoft.Office.Core;
 public class COMAddInClass : COMAddIn
 {
     public dynamic Object { get; set; }
-    public string ProgId { get; set; } = "AZ380ExcelAddin.DatasheetEditor";
 }
 
 public class CommandBarsClass : CommandBars
