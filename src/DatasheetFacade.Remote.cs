@@ -101,19 +101,7 @@ namespace LorriNor
             {
                 return;
             }
-            int oid = dlg[CommonUtil.ONE];
-            XPathNavigator found = PostGeneric(CommonUtil.LISTDOCUMENTS_REQUEST_METHOD,
-                string.Format(CommonUtil.LISTDOCUMENTS_REQUEST, CommonUtil.NOTHING, (int)status, CommonUtil.NOTHING));
-            if (found == null)
-            {
-                return;
-            }
-            if (found.SelectSingleNode("//Document[@DocumentId='" + oid + "']") == null)
-            {
-                ShowMessageBox("The datasheet has no " + status.ToString().ToLower() + " revision.");
-                return;
-            }
-            OpenDatasheet(oid, (int)status, true);
+            OpenDatasheet(dlg[CommonUtil.ONE], (int)status, true);
         }
 
         // ---------- calls of other programs ----------

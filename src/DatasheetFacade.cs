@@ -254,7 +254,15 @@ namespace LorriNor
         {
             try
             {
-                XPathDocument document = RequestDelegate.DatasheetRequest(oid, status);
+                XPathDocument document;
+                try
+                {
+                    document = RequestDelegate.DatasheetRequest(oid, status);
+                }
+                catch (ApplicationException)
+                {
+                    return null;   // the server's answer has been shown
+                }
                 XPathNavigator node = document.CreateNavigator().SelectSingleNode(CommonUtil.DOCUMENT_NODE_PATH);
                 Datasheet open = node == null ? null : m_director.DATASHEETS.FirstOrDefault(ds =>
                     ds.ID == node.GetAttribute(CommonUtil.DOCUMENTID, "") && ((int)ds.STATUS).ToString() == node.GetAttribute(CommonUtil.STATUS, "") && comparedDocID == null);

@@ -43,7 +43,7 @@ namespace LorriNor.Tests
             Assert.Contains("Submit           disabled", submitted);
             Assert.Contains("Check            enabled", submitted);
             Assert.Contains("Rename           disabled", submitted);
-            Assert.Contains("message: The datasheet has no checked revision.", output);
+            Assert.Contains("message: The datasheet P-101 has no checked revision.", output);
             Assert.Contains("Withdraw         disabled", After(output, "ribbon"));
             Assert.Contains("A2=Revision  B2=A", After(output, "show Process"));
             string books = After(output, "workbooks");
@@ -127,11 +127,13 @@ namespace LorriNor.Tests
         }
 
         [Fact]
-        public void AnObjectIdTheWorkspaceDoesNotHoldIsReported()
+        public void ADatasheetOrRevisionTheWorkspaceDoesNotHoldIsReportedOnce()
         {
-            string output = TestHost.RunAgain("call OpenWorksheet 9999 " + NewMoniker() + " 1 0", "dialog", "press OK", "dialog", "press OK", "workbooks");
+            string output = TestHost.RunAgain("call OpenWorksheet 9999 " + NewMoniker() + " 1 0", "dialog", "press OK",
+                "call LoadWorksheet 1004 3", "dialog", "press OK", "dialog", "workbooks");
             Assert.Contains("message: There is no datasheet 9999.", output);
-            Assert.Contains("Failed to open the datasheet", output);
+            Assert.Contains("message: The datasheet P-104 has no checked revision.", output);
+            Assert.DoesNotContain("Failed to open the datasheet", output);
             Assert.DoesNotContain("DatasheetID", After(output, "workbooks"));
         }
     }

@@ -59,8 +59,8 @@ namespace AZServer
             if (m_doc == null) m_doc = Store.Documents.Values.FirstOrDefault(d => Store.A(d, "ObjectId") == target);
             if (m_doc != null)
             {
-                m_rev = Store.Revision(m_doc, Store.A(Message, "Status"));
-                if (m_rev == null) m_rev = Store.Revision(m_doc, "");
+                // status 1 (current) or none: the working revision, else the latest issued one
+                m_rev = Store.Revision(m_doc, Store.I(Message, "Status") > 1 ? Store.A(Message, "Status") : "");
             }
             else
             {
@@ -73,7 +73,8 @@ namespace AZServer
         /// <summary>The document and revision by id, or an error.</summary>
         public XElement NeedRev()
         {
-            if (Rev == null) throw Answer.Error("The datasheet " + Store.A(Message, "TargetId") + " has no such revision.");
+            string status = new[] { "", "current", "submitted", "checked", "issued" }.ElementAtOrDefault(Store.I(Message, "Status")) ?? "such";
+            if (Rev == null) throw Answer.Error("The datasheet " + Store.A(Doc, "Name") + " has no " + status + " revision.");
             return Rev;
         }
 

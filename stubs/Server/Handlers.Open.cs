@@ -43,9 +43,10 @@ namespace AZServer
         [ServerMethod(Svc.D, "CloseDocument")]
         static string CloseDocument(Request r)
         {
-            if (r.Doc == null) return "";
-            r.Workspace.OpenDocuments.Remove(A(r.Doc, "DocumentId") + ":" + A(r.Rev, "Status"));
-            DropTemporaryFilters(r, r.Rev);
+            XElement rev = r.Rev ?? r.Store.WorkingRevision(r.Doc);   // a workflow step has just given it another status
+            if (rev == null) return "";
+            r.Workspace.OpenDocuments.Remove(A(r.Doc, "DocumentId") + ":" + A(rev, "Status"));
+            DropTemporaryFilters(r, rev);
             r.Store.Save(r.Doc);
             return "";
         }
