@@ -93,23 +93,24 @@ namespace LorriNor.Tests
         }
 
         [Fact]
-        public void RunningAFieldsMethodShowsTheValueItSets()
+        public void RunningAFieldsMethodComputesItFromTheObjectsValuesInTheFieldsCase()
         {
-            string output = TestHost.Run(Then(OpenP101, "select Process!B15", "click FieldMethod", "dialog", "choose list CalcPower", "press ok", "show Process"));
+            string output = TestHost.Run(Then(OpenP101, "click DSCase", "choose list \"P-101: Rated\"", "press ok", "type Process!B5 140",
+                "select Process!B15", "click FieldMethod", "dialog", "choose list CalcPower", "press ok", "show Process"));
             Assert.Contains("dialog \"Select Method\" (AZCSelectKBDlg)", output);
-            Assert.Contains("B15=55  C15=kW", output);
-            Assert.Equal("55", (string)Field("Power").Attribute("Value"));
+            Assert.Contains("B15=24.7  C15=kW", output);   // 140 m3/h and the Rated case's 42 m
+            Assert.Equal("22.5", (string)Object("P-101").Elements("Value").First(v => (string)v.Attribute("Attribute") == "Power"));
         }
 
         [Fact]
-        public void RunningARuleRecordsItForTheDatasheet()
+        public void RunningARuleRunsItsMethodsOnEveryObjectOfItsClass()
         {
             string output = TestHost.Run(Then(OpenP101, "select Process!B5", "menu \"Worksheet Menu Bar\" \"Datasheet Editor/Fields/Run Rule...\"",
-                "dialog", "choose list NumberNozzles", "press ok"));
+                "dialog", "choose list CheckAllPumps", "press ok", "show Process"));
             Assert.Contains("dialog \"Select Rule\" (AZCSelectKBDlg)", output);
-            XElement run = XElement.Load(Path.Combine(TestHost.Workspace, "knowledge.xml")).Elements("RuleRun").Single();
-            Assert.Equal("NumberNozzles", (string)run.Attribute("Name"));
-            Assert.Equal("1001", (string)run.Attribute("DocumentId"));
+            Assert.Contains("B15=22.6  C15=kW", output);
+            Assert.Equal("40.24615385", (string)Object("P-102").Elements("Value").First(v => (string)v.Attribute("Attribute") == "Power"));
+            Assert.Equal("15", (string)Object("P-201").Elements("Value").First(v => (string)v.Attribute("Attribute") == "Power"));
         }
 
         [Fact]

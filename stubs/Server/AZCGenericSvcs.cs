@@ -227,25 +227,26 @@ namespace AZCGenericSvcs
             return true;
         }
 
-        /// <summary>Runs a rule: recorded in knowledge.xml.</summary>
+        /// <summary>Runs a rule: each of its Methods on every object of its Class in the workspace.</summary>
         public object RunRule(string bstrName, object pWorkspace, int lParentHWnd, bool bInteractiveAllowed)
         {
             Store s = ListDlg.StoreOf(pWorkspace);
-            if (!s.Knowledge.Elements("Rule").Any(r => ListDlg.A(r, "Name") == bstrName)) throw new Exception("AZServerError: There is no rule " + bstrName + ".");
-            s.Knowledge.Add(new XElement("RuleRun", new XAttribute("Name", bstrName), new XAttribute("DocumentId", DocumentOID)));
-            s.Save(s.Knowledge);
+            XElement rule = s.Knowledge.Elements("Rule").FirstOrDefault(r => ListDlg.A(r, "Name") == bstrName);
+            if (rule == null) throw new Exception("AZServerError: There is no rule " + bstrName + ".");
+            foreach (XElement o in s.Model.Elements("Object").Where(o => ListDlg.A(o, "Class") == ListDlg.A(rule, "Class")).ToList())
+                foreach (string m in ListDlg.A(rule, "Methods").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                    RunMethod(m.Trim(), Store.I(o, "ObjectId"), pWorkspace, lParentHWnd, bInteractiveAllowed);
             return true;
         }
 
-        /// <summary>Runs a method on an object: sets the method's attribute to its value on the object and on every
-        /// current field that shows it, and pushes the changed fields to the open datasheets.</summary>
+        /// <summary>Runs a method of the object's class on the object (Handlers.RunMethod).</summary>
         public object RunMethod(string bstrName, int nOID, object pWorkspace, int lParentHWnd, bool bInteractiveAllowed)
         {
             Store s = ListDlg.StoreOf(pWorkspace);
             string cls = ListDlg.A(s.Object(nOID), "Class");
             XElement m = s.Knowledge.Elements("Method").FirstOrDefault(x => string.Equals(ListDlg.A(x, "Name"), bstrName, StringComparison.OrdinalIgnoreCase) && ListDlg.A(x, "Class") == cls);
             if (m == null) throw new Exception("AZServerError: There is no method " + bstrName + " for object " + nOID + ".");
-            Handlers.SetObjectAttribute((AZClientTools.AZWorkspace)pWorkspace, nOID, ListDlg.A(m, "Attribute"), ListDlg.A(m, "Value"));
+            Handlers.RunMethod((AZClientTools.AZWorkspace)pWorkspace, m, nOID, DocumentOID);
             return true;
         }
     }
