@@ -111,6 +111,7 @@ namespace LorriNor.Tests
                 "dialog", "choose list CheckAllPumps", "press ok", "show Process"));
             Assert.Contains("dialog \"Select Rule\" (AZCSelectKBDlg)", output);
             Assert.Contains("B15=22.6  C15=kW", output);
+            Assert.Contains("B20=132", output);   // the design flow: 120 m3/h x 1.1
             Assert.Equal("40.24615385", (string)Object("P-102").Elements("Value").First(v => (string)v.Attribute("Attribute") == "Power"));
             Assert.Equal("15", (string)Object("P-201").Elements("Value").First(v => (string)v.Attribute("Attribute") == "Power"));
         }
