@@ -66,11 +66,12 @@ namespace AZServer
         }
 
         /// <summary>The page of the datasheet, with State bit 256 on every field whose value differs from the compared
-        /// datasheet's page of the same template page. The client sends Status = status + 1 (protocol.md §6.3).</summary>
+        /// datasheet's page of the same template page. The client sends Status = status + 1: the page is taken from the
+        /// datasheet's revision of that status less one.</summary>
         [ServerMethod(Svc.T, "ComparePage")]
         static string ComparePage(Request r)
         {
-            XElement page = r.Store.Page(r["PageId"]);
+            XElement page = PageOf(r.Store.Revision(r.Doc, (Store.I(r.Message, "Status") - 1).ToString()), r["PageId"]);
             if (page == null) throw Answer.Error("There is no page " + r["PageId"] + ".");
             XElement other = r.Store.Document(Store.I(r.Body, "CompareTargetId"));
             int cs = Store.I(r.Body, "CompareStatus");

@@ -97,7 +97,7 @@ namespace LorriNor
 				stringBuilder.AppendFormat(CommonUtil.COMPAREPAGE_REQUEST, new object[]
 				{
 					this.m_datasheetID,
-					((int)this.m_status).ToString(),
+					((int)this.m_status + 1).ToString(),
 					pageID,
 					this.m_comparedDocID,
 					this.m_comparedDocStatus
