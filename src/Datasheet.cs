@@ -1639,7 +1639,7 @@ namespace LorriNor
             strBuild.AppendFormat(CommonUtil.RENAMEPAGE_REQUEST,
                  m_ID,
                  m_curPage.ID,
-                 HttpUtility.HtmlEncode(newname));
+                 HttpUtility.HtmlEncode(renamepgdlg.NAME));
             StringBuilder strBuildRes = new StringBuilder();
             RequestDelegate.GetInstance().PostRequest(
                         CommonUtil.AZDBDATASHEETSVCS_MAIN,

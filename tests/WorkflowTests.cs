@@ -104,9 +104,9 @@ namespace LorriNor.Tests
         [Fact]
         public void RenamingAPageRenamesItsSheet()
         {
-            string output = TestHost.Run(Then(OpenP101, "click PageRename", "set name Design data", "press ok", "workbooks"));
-            Assert.Contains(".xlsm: Design data, Nozzles, Arrangement", output);
-            Assert.Equal("Design data, Nozzles, Arrangement", Pages(1001));
+            string output = TestHost.Run(Then(OpenP101, "activate Nozzles", "click PageRename", "set name Pipe ends %d", "press ok", "workbooks"));
+            Assert.Contains(".xlsm: Process, Pipe ends 2, Arrangement", output);
+            Assert.Equal("Process, Pipe ends 2, Arrangement", Pages(1001));
         }
 
         [Fact]
