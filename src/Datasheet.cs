@@ -1710,17 +1710,6 @@ namespace LorriNor
                     {
                         m_curPage.WORKSHEET.Move(page.WORKSHEET, System.Reflection.Missing.Value);
                     }
-                    // the pages' numbers follow the new order
-                    foreach (Page pg in m_pages)
-                    {
-                        if (pg.PageCell != null)
-                        {
-                            using (pg.UnprotectPage())
-                            {
-                                pg.PageCell.Value2 = pg.WORKSHEET.Index;
-                            }
-                        }
-                    }
                 }
                 finally
                 {

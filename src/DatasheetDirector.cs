@@ -196,7 +196,7 @@ namespace LorriNor
             XPathNavigator document = nodes.FirstOrDefault(n => n.Name == "OpenDocument");
             string status = document == null ? CommonUtil.NOTHING : document.GetAttribute(CommonUtil.STATUS, CommonUtil.NOTHING);
             int newStatus = status.Length > 0 ? int.Parse(status) : (int)datasheet.STATUS;
-            int activePage = datasheet.PAGES.IndexOf(datasheet.GetCurrentPage());
+            string activePage = datasheet.GetCurrentPage() == null ? null : datasheet.GetCurrentPage().ID;
             bool interactive = datasheet.InteractiveMode;
             int oid = datasheet.Oid;
             // the server holds the datasheet as it is now: a page it removed has no sketch to save
@@ -211,9 +211,11 @@ namespace LorriNor
                 DatasheetFacade.GetInstance().ENABLESAVESKETCH = saveSketches;
             }
             Datasheet reopened = Open(RequestDelegate.DatasheetRequest(oid, newStatus), interactive, false);
-            if (activePage > 0 && activePage < reopened.PAGES.Count)
+            // the active page by its id: a moved or inserted page changes the others' places
+            Page active = reopened.PAGES.Cast<Page>().FirstOrDefault(p => p.ID == activePage);
+            if (active != null && active != reopened.PAGES[0])
             {
-                ((Excel._Worksheet)((Page)reopened.PAGES[activePage]).WORKSHEET).Activate();
+                ((Excel._Worksheet)active.WORKSHEET).Activate();
             }
         }
 

@@ -163,7 +163,7 @@ namespace AZServer
             return "";
         }
 
-        /// <summary>Places the page after (Before="0") or before RelativeToPageId. The client has already moved the sheet: no push.</summary>
+        /// <summary>Places the page after (Before="0") or before RelativeToPageId; pushes Document.</summary>
         [ServerMethod(Svc.D, "MovePage")]
         static string MovePage(Request r)
         {
@@ -172,6 +172,7 @@ namespace AZServer
             page.Remove();
             if (r["Before"] == "1") rel.AddBeforeSelf(page); else rel.AddAfterSelf(page);
             r.Store.Save(rel);
+            PushDocument(r);
             return "";
         }
 
