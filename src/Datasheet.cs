@@ -1148,6 +1148,11 @@ namespace LorriNor
                     shs.Release();
                     if (String.Compare(worksheet.Name, pagename, true) != 0)
                     {
+                        // a later page's sheet may still have its template or Excel's copy name: it gives the name up
+                        // and takes its own page's name in its turn
+                        Excel.Worksheet later = GetWorkSheetFromWorkBook(pagename);
+                        if (later != null && later.Index > i + 1)
+                            later.Name = ds_pageId;
                         if (m_pageNames.Contains(pagename) || WorksheetExist(pagename))
                         {
                             pagename = pagename + CommonUtil.LEFTBRACKET.ToString()

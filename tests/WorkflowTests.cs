@@ -88,7 +88,7 @@ namespace LorriNor.Tests
         public void InsertingAPageAfterTheCurrentOneBuildsItFromItsTemplatePage()
         {
             string output = TestHost.Run(Then(OpenP101, "click PageInsert", "choose list Arrangement", "press ok", "workbooks"));
-            Assert.Contains(".xlsm: Process, Arrangement (2)", output);
+            Assert.Contains(".xlsm: Process, Arrangement (2), Nozzles, Arrangement", output);
             Assert.Equal("Process, Arrangement (2), Nozzles, Arrangement", Pages(1001));
         }
 
