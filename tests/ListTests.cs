@@ -6,7 +6,8 @@ using static LorriNor.Tests.OpenTests;
 
 namespace LorriNor.Tests
 {
-    // Objects and cases on a datasheet; sort, filter, pack and overspill of the Nozzles list of P-101; the summary datasheet.
+    // Objects and cases on a datasheet; sort, filter and overspill of the Nozzles list of P-101; the summary datasheet and the pack of its
+    // standby pumps.
     public class ListTests
     {
         private static string[] Nozzles(params string[] more)
@@ -43,16 +44,19 @@ namespace LorriNor.Tests
             return TestHost.RunAgain(Then(new[] { "click OpenWorkspace", "click OpenByType", "choose listBox1 \"Pump summary\"", "press button1" }, more));
         }
 
+        // on or off for Sort, CLA, Filter, Pack and Overspill in a ribbon listing
+        private static string ListCommands(string[] ribbon)
+        {
+            return string.Join(" ", new[] { "Sort ", "CLA ", "Filter ", "Pack ", "Overspill " }.Select(id => ribbon.First(l => l.StartsWith(id)).Contains(" enabled") ? "on" : "off"));
+        }
+
         [Fact]
-        public void TheListCommandsAreEnabledOnListPagesOnly()
+        public void PackIsOfferedOnObjectPagesAndFilterOnListPages()
         {
             string output = TestHost.Run(Then(OpenP101, "ribbon", "activate Nozzles", "ribbon"));
             string[] process = output.Substring(0, output.IndexOf("> activate")).Split('\n'), nozzles = output.Substring(output.IndexOf("> activate")).Split('\n');
-            foreach (string id in new[] { "Sort ", "CLA ", "Filter ", "Pack ", "Overspill " })
-            {
-                Assert.Contains(process, l => l.StartsWith(id) && l.Contains("disabled"));
-                Assert.Contains(nozzles, l => l.StartsWith(id) && l.Contains(" enabled"));
-            }
+            Assert.Equal("on off off on on", ListCommands(process));
+            Assert.Equal("on on on off on", ListCommands(nozzles));
             Assert.Contains(nozzles, l => l.StartsWith("WrkSpaceWide") && l.Contains("disabled"));
             Assert.Contains(process, l => l.StartsWith("ObjectShow") && l.Contains(" enabled"));
         }
@@ -170,12 +174,12 @@ namespace LorriNor.Tests
         }
 
         [Fact]
-        public void PackingRemovesTheEmptyRows()
+        public void PackingClosesUpTheEmptyObjectRows()
         {
-            string output = TestHost.Run(Nozzles("select Nozzles!A6", "click ObjectHide", "press Yes", "click Pack", "dialog", "press OK", "show Nozzles"));
-            Assert.Contains("message: 1 empty row(s) removed.", output);
-            Assert.Contains("A6=N3  B6=25", output.Substring(output.LastIndexOf("> show")));
-            Assert.Equal("7101,7103,7104", Rows());
+            string output = Summary("activate Standby", "select Standby!B6", "click Pack", "dialog", "press OK", "show Standby");
+            Assert.Contains("message: 1 empty row(s) closed up.", output);
+            Assert.Contains("A5=2  B5=P-103  C5=Condensate\nA6=3\n", output.Replace("\r", ""));
+            Assert.Equal("7003", (string)Store("documents/1005.xml").Descendants().First(f => (string)f.Attribute("FieldId") == "SbTag2").Attribute("ObjectId"));
         }
 
         [Fact]

@@ -227,10 +227,33 @@ namespace AZServer
         [ServerMethod(Svc.D, "Pack")]
         static string Pack(Request r)
         {
-            XElement page = NeedPage(r, true);
+            XElement page = NeedPage(r);
+            if (!IsCL(r.Store, page)) return PackRows(r, page);
             int gaps = Rows(page).Count(o => o <= 0);
             if (gaps > 0) Change(r, page, rows => rows.Where(o => o > 0).ToList());
             return Answer.Info(gaps + " empty row(s) removed.");
+        }
+
+        /// <summary>Packs a page whose objects stand in fixed rows (template Field/@Row): each object moves up into the empty rows
+        /// before it, the fields of a row showing its object's attributes; pushes the changed fields.</summary>
+        static string PackRows(Request r, XElement page)
+        {
+            var rows = (r.Store.TemplateSheet(page)?.Elements("Field") ?? Enumerable.Empty<XElement>()).Where(f => A(f, "Row") != "").GroupBy(f => Store.I(f, "Row")).OrderBy(g => g.Key)
+                .Select(g => g.Select(f => new { Attr = A(f, "Attribute"), Node = Store.Field(page.Parent, A(page, "PageId"), A(f, "Id"), null) }).Where(x => x.Node != null).ToList()).ToList();
+            var objs = rows.Select(row => row.Select(x => Store.I(x.Node, "ObjectId")).FirstOrDefault(o => o > 0)).ToList();
+            var packed = objs.Where(o => o > 0).Concat(objs.Where(o => o <= 0)).ToList();
+            var changed = new List<XElement>();
+            for (int i = 0; i < rows.Count; i++)
+                foreach (var x in rows[i].Where(x => packed[i] != objs[i]))
+                {
+                    x.Node.SetAttributeValue("ObjectId", packed[i] > 0 ? (object)packed[i] : null);
+                    x.Node.SetAttributeValue("Attribute", x.Attr);
+                    x.Node.SetAttributeValue("Value", packed[i] > 0 ? Shown(r.Store, x.Node) : "");
+                    changed.Add(x.Node);
+                }
+            r.Store.Save(page);
+            PushFields(r, changed);
+            return Answer.Info(objs.Take(objs.FindLastIndex(o => o > 0) + 1).Count(o => o <= 0) + " empty row(s) closed up.");
         }
 
         /// <summary>Moves the rows past the template sheet's MaxRows to a new page of the same template page (after it); pushes Document.</summary>

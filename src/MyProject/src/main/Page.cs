@@ -409,10 +409,8 @@ namespace LorriNor
                 if (!bEnableSortForWBS && m_datasheet.ISSUMMARY && PrivilegeCheck.GetInstance().CANMODIFYSUMMARY)//can edit Summary template
                     bEnableSortForWBS = true;
                 bool bEnableObjects = bEnableSort | bEnableSortForWBS;
-                // the server sorts, filters, packs and overspills the objects of a continuous list only
-                bool bList = this.m_repeatType > -1;
 
-                this.MenuButtonsStatus.Sort = bEnableObjects && bList;
+                this.MenuButtonsStatus.Sort = bEnableObjects;
                 if (this.m_repeatType > -1 && bEnableSort)
                 {
                     this.MenuButtonsStatus.Filter = true;
@@ -420,13 +418,13 @@ namespace LorriNor
                 }
                 else
                 {
-                    this.MenuButtonsStatus.Filter = bEnableSortForWBS && bList;
-                    this.MenuButtonsStatus.Overspill = !m_datasheet.CONTINUOUS && bList;
+                    this.MenuButtonsStatus.Filter = bEnableSortForWBS;
+                    this.MenuButtonsStatus.Overspill = !m_datasheet.CONTINUOUS;
                 }
                 this.MenuButtonsStatus.ObjectHide = bEnableObjects;
                 this.MenuButtonsStatus.ObjectShow = bEnableObjects;
                 this.MenuButtonsStatus.ObjectDelete = bEnableObjects;
-                if (!bList)
+                if (this.m_repeatType > -1)
                     bEnableObjects = false;
                 this.MenuButtonsStatus.Pack = bEnableObjects;
             }
