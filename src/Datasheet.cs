@@ -1148,6 +1148,11 @@ namespace LorriNor
                     shs.Release();
                     if (String.Compare(worksheet.Name, pagename, true) != 0)
                     {
+                        // a later page's sheet may still have its template or Excel's copy name: it gives the name up
+                        // and takes its own page's name in its turn
+                        Excel.Worksheet later = GetWorkSheetFromWorkBook(pagename);
+                        if (later != null && later.Index > i + 1)
+                            later.Name = ds_pageId;
                         if (m_pageNames.Contains(pagename) || WorksheetExist(pagename))
                         {
                             pagename = pagename + CommonUtil.LEFTBRACKET.ToString()
@@ -1639,7 +1644,7 @@ namespace LorriNor
             strBuild.AppendFormat(CommonUtil.RENAMEPAGE_REQUEST,
                  m_ID,
                  m_curPage.ID,
-                 HttpUtility.HtmlEncode(newname));
+                 HttpUtility.HtmlEncode(renamepgdlg.NAME));
             StringBuilder strBuildRes = new StringBuilder();
             RequestDelegate.GetInstance().PostRequest(
                         CommonUtil.AZDBDATASHEETSVCS_MAIN,
@@ -1709,17 +1714,6 @@ namespace LorriNor
                     else
                     {
                         m_curPage.WORKSHEET.Move(page.WORKSHEET, System.Reflection.Missing.Value);
-                    }
-                    // the pages' numbers follow the new order
-                    foreach (Page pg in m_pages)
-                    {
-                        if (pg.PageCell != null)
-                        {
-                            using (pg.UnprotectPage())
-                            {
-                                pg.PageCell.Value2 = pg.WORKSHEET.Index;
-                            }
-                        }
                     }
                 }
                 finally
