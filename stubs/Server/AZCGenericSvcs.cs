@@ -379,7 +379,7 @@ namespace AZCGenericSvcs
         }
     }
 
-    /// <summary>Formats and reads back field values (shared/notes/protocol.md §3.5): real "%[*][+](g|.Pf|.P,Xe|.Ph)",
+    /// <summary>Formats and reads back field values: real "%[*][+](g|.Pf|.P,Xe|.Ph)",
     /// integer "%[*][+]d", bool "%y|%Y|%t|%o", date "%d/%m/%Y"-like codes. '*' (or an empty real format) shows the
     /// descriptive texts: prefix and postfix around the number, or the substitution instead of it. Numbers use the
     /// current culture.</summary>

@@ -136,10 +136,6 @@ namespace AZClientTools
                 if (NotificationsEnabled && OnDSUpdateEvent != null) OnDSUpdateEvent(u[0], u[1]);
             }
         }
-
-        public void RaiseWarning(string message) { if (OnWarningMessage != null) OnWarningMessage(message); }
-        public void RaiseError(string message) { if (OnErrorMessage != null) OnErrorMessage(message); }
-        public void RaiseKBDialogRequest(object request) { if (OnKBDialogRequest != null) OnKBDialogRequest(request); }
     }
 
     public class AZDataServiceCall

@@ -78,7 +78,7 @@ namespace AZServer
             return Rev;
         }
 
-        /// <summary>Queues a server-pushed update (protocol.md §4.2) for the request's document.</summary>
+        /// <summary>Queues a server-pushed update (OnDSUpdateEvent: a DSUpdate header and an XMLMessage body) for the request's document.</summary>
         public void Push(string updateType, string pageId, IEnumerable<XElement> nodes)
         {
             Dispatcher.Push(Workspace, Rev ?? Store.Page(pageId).Parent, updateType, pageId, nodes);
@@ -133,8 +133,6 @@ namespace AZServer
                 (nodes ?? new XElement[0]).Select(n => new XElement(n))).ToString(SaveOptions.DisableFormatting);
             ws.QueueUpdate(header, body);
         }
-
-        public static bool Knows(string service, string method) { return s_handlers.ContainsKey(service + "/" + method); }
 
         public static string Execute(AZClientTools.AZWorkspace ws, string service, string method, string command)
         {

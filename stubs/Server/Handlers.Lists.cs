@@ -1,7 +1,7 @@
 // Stand-in for the server's continuous lists (CL pages: template sheets with CLRepeatRange). A CL page is a list of
 // rows, one object per row (0 = an empty row); its field nodes carry Index. Sort, filter, pack, overspill, claimed
 // objects, project-wide lists and new rows rewrite the rows and push a Page update (every row, then RemoveRow for the
-// rows that went; protocol.md §4.2). Page/@AllRows keeps the unfiltered rows while a filter (Page/@Filter,
+// rows that went). Page/@AllRows keeps the unfiltered rows while a filter (Page/@Filter,
 // @FilterPermanent) or hidden claimed objects (Document/@ShowClaimed="0") hide some.
 using System;
 using System.Collections.Generic;
@@ -191,7 +191,7 @@ namespace AZServer
         }
 
         /// <summary>Filter = a knowledge.xml Filter name ("" removes it), Attached = keep it after the datasheet is closed.
-        /// With ShowClaimed (SHOW/HIDECLAIM_REQUEST use this method name, protocol.md §6.10) it shows or hides the claimed
+        /// With ShowClaimed (SHOW/HIDECLAIM_REQUEST use this method name) it shows or hides the claimed
         /// objects; that answer always carries a Message.</summary>
         [ServerMethod(Svc.D, "ApplyFilter")]
         static string ApplyFilter(Request r)

@@ -1,5 +1,5 @@
 // Stand-in for the data server's answers to opening a datasheet: configuration, open/compare/close document and page,
-// template source and version, bitmaps, units, options and field formats (shared/notes/protocol.md §2.1-2.3, 2.8-2.10, §3).
+// template source and version, bitmaps, units, options and field formats.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,6 +1,6 @@
 // Stand-in for the server's workflow (status 1 current -> 2 submitted -> 3 checked -> 4 issued; withdraw back to 1) and
 // datasheet structure (rename, pages from the template, delete, rename, move). Changes that the client cannot apply
-// in place push a Document update (protocol.md §4.4): the client reopens the datasheet.
+// in place push a Document update (UpdateType "Document", with the OpenDocument answer): the client reopens the datasheet.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -125,16 +125,6 @@ namespace AZServer
                 && (!string.IsNullOrEmpty(index) || A(f, "Index") == "" || A(f, "Index") == "0"));
         }
 
-        /// <summary>Sets a field's value, marks it modified since issue (State bit 256), and writes the linked object attribute.</summary>
-        public void SetFieldValue(XElement field, string value)
-        {
-            field.SetAttributeValue("Value", value);
-            int state = Math.Max(0, I(field, "State"));
-            field.SetAttributeValue("State", (state | 256).ToString());
-            int oid = I(field, "ObjectId");
-            if (oid > 0 && A(field, "Attribute") != "") SetObjectValue(oid, A(field, "Attribute"), value);
-        }
-
         // ---- templates and bitmaps ----
         /// <summary>templates/&lt;id&gt;_&lt;check&gt;.xml when that version is kept, else templates/&lt;id&gt;.xml.</summary>
         public XElement Template(string templateId, string checkNumber)
@@ -201,16 +191,6 @@ namespace AZServer
             XElement o = Object(oid);
             XElement v = o == null ? null : o.Elements("Value").FirstOrDefault(x => A(x, "Attribute") == attribute && A(x, "CaseId") == "");
             return v == null ? "" : v.Value;
-        }
-
-        public void SetObjectValue(int oid, string attribute, string value)
-        {
-            XElement o = Object(oid);
-            if (o == null) return;
-            XElement v = o.Elements("Value").FirstOrDefault(x => A(x, "Attribute") == attribute && A(x, "CaseId") == "");
-            if (v == null) o.Add(v = new XElement("Value", new XAttribute("Attribute", attribute)));
-            v.Value = value ?? "";
-            Save(Model);
         }
 
         public IEnumerable<XElement> CasesOf(int oid) { return Model.Elements("Case").Where(c => I(c, "ObjectId") == oid); }
