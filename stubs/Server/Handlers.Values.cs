@@ -181,14 +181,14 @@ namespace AZServer
             return Done(r, fields);
         }
 
-        /// <summary>Keeps the sketch data text and its rectangle (TargetId is the page id, protocol.md §6.2). No push: the client drew it.</summary>
+        /// <summary>Keeps the sketch data text and its rectangle (TargetId is the page id) and pushes the field's update, which draws it.</summary>
         [ServerMethod(Svc.D, "SetSketchField")]
         static string SetSketchField(Request r)
         {
             XElement f = Store.Field(r.NeedRev(), r["PageId"], r["FieldId"], null) ?? throw Answer.Error("There is no sketch field " + r["FieldId"] + ".");
             Take(r, f, "TLX", "TLY", "BRX", "BRY", "Value");
             AddState(f, 256);
-            return Done(r, new XElement[0]);
+            return Done(r, new[] { f });
         }
 
         // ---- annotations: ShowAnnotationField PageId FieldId X Y Value State Markup; pushed as Annotation updates ----

@@ -108,6 +108,12 @@ namespace LorriNor
 				}
 				else
 				{
+					if (this.m_SketchAreas[0] != null)
+					{
+						// the picture shown goes: the field's update draws the one chosen now
+						this.m_SketchAreas[0].DeleteObject();
+						this.m_SketchAreas[0] = null;
+					}
 					if (!string.IsNullOrEmpty(EditSketchFieldForm.PreviewFilePath))
 					{
 						this.m_SketchAreas[0] = new SketchAreaPicture(this)
@@ -115,12 +121,6 @@ namespace LorriNor
 							FilePath = EditSketchFieldForm.PreviewFilePath,
 							FileName = EditSketchFieldForm.PreviewFileName
 						};
-					}
-					else if (this.m_SketchAreas[0] != null)
-					{
-						// the user emptied the image: it goes
-						this.m_SketchAreas[0].DeleteObject();
-						this.m_SketchAreas[0] = null;
 					}
 					if (!string.IsNullOrEmpty(EditSketchFieldForm.AttachmentFilePath))
 					{
@@ -306,12 +306,6 @@ namespace LorriNor
 
 		public void Init(XPathNavigator node, bool bProcessValueAndLabel)
 		{
-			// the rectangle that the server keeps goes again with every save of the field
-			int nPos;
-			if (int.TryParse(XPathHelper.GetInstance().GetAttrValueFromNode(node, "TLX"), out nPos)) this.Left = nPos;
-			if (int.TryParse(XPathHelper.GetInstance().GetAttrValueFromNode(node, "TLY"), out nPos)) this.Top = nPos;
-			if (int.TryParse(XPathHelper.GetInstance().GetAttrValueFromNode(node, "BRX"), out nPos)) this.Right = nPos;
-			if (int.TryParse(XPathHelper.GetInstance().GetAttrValueFromNode(node, "BRY"), out nPos)) this.Bottom = nPos;
 			string attrValueFromNode = XPathHelper.GetInstance().GetAttrValueFromNode(node, CommonUtil.VALUE);
 			if (string.IsNullOrEmpty(attrValueFromNode))
 			{

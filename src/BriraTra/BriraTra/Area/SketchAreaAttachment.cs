@@ -85,17 +85,12 @@ namespace LorriNor
 
         public void InsertObject()
         {
-            using (this.MyPage.UnprotectPage())
-            {
-                RANGE.Value2 = this.FileName;
-            }
         }
 
         public bool DeleteObject()
         {
             this.RANGE.Value2 = String.Empty;
-            // only the add-in's own copy goes: a file the user has just attached stays where it is
-            if (File.Exists(FilePath) && FilePath.StartsWith(GlobalConfig.GetInstance().TEMPPATH))
+            if (File.Exists(FilePath))
                 File.Delete(FilePath);
 
             return true;

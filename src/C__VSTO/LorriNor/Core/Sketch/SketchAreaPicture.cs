@@ -263,33 +263,7 @@ namespace LorriNor
         /// </summary>
         public void InsertObject()
         {
-            using (MyPage.UnprotectPage())
-            {
-                // the field shows one picture, as large as the field lets it be: the one it showed before makes way
-                Shapes shps = RANGE.Worksheet.Shapes;
-                for (int i = shps.Count; i > 0; i--)
-                {
-                    Shape old = shps.Item(i);
-                    if (Math.Abs(old.Left - ((double)RANGE.Left + 6)) < CommonUtil.TOLERANCE && Math.Abs(old.Top - ((double)RANGE.Top + 6)) < CommonUtil.TOLERANCE)
-                    {
-                        old.Delete();
-                    }
-                }
-                double width = RANGE.Width, height = RANGE.Height;
-                using (System.Drawing.Image img = System.Drawing.Image.FromFile(FilePath))
-                {
-                    if (img.Height > img.Width)
-                        width = width * img.Width / img.Height;
-                    else
-                        height = height * img.Height / img.Width;
-                }
-                Shape shp = shps.AddPicture(FilePath, MsoTriState.msoFalse, MsoTriState.msoTrue, (float)(double)RANGE.Left + 6, (float)(double)RANGE.Top + 6,
-                                            (float)Math.Max(1, width - 12), (float)Math.Max(1, height - 12));
-                shp.LockAspectRatio = MsoTriState.msoTrue;
-                shp.Placement = XlPlacement.xlMoveAndSize;
-                shp.ControlFormat.PrintObject = true;
-                shp.Name = FilePath;
-            }
+
         }
 
         /// <summary>
