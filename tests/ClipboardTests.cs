@@ -58,11 +58,12 @@ namespace LorriNor.Tests
         public void TextPastedIntoTheBlankRecordAsksForTheClass()
         {
             string output = TestHost.Run(OpenTests.Then(OpenTests.OpenP101, "clipboard N9\\t80\\t600\\nN10\\t90\\t900", "activate Nozzles", "select Nozzles!A9", "key ctrl+v", "press No",
-                "dialog", "choose list Centrifugal", "set applyToAll on", "press ok", "dialog", "show Nozzles"));
-            Assert.Contains("Select Class", output);
+                "dialog", "choose list Nozzle", "set applyToAll on", "press ok", "dialog", "show Nozzles"));
+            Assert.Contains("list: [Nozzle*]", output);
             Assert.Contains("A9=N9  B9=80  C9=600", output);
             Assert.Contains("A10=N10  B10=90  C10=900", output);
             Assert.Contains("A13=End of nozzle schedule", output);
+            Assert.Contains("Class=\"Nozzle\" Name=\"P-101/N10\"", File.ReadAllText(Path.Combine(TestHost.Workspace, "model.xml")));
         }
 
         [Fact]
