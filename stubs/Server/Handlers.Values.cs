@@ -1,7 +1,7 @@
 // Stand-in for the server's field-value model: object values are kept in the base unit of their dimension (the first
 // unit of units.xml) and per case (Value/@CaseId, else the case-less value); a field shows its object attribute for its
 // case (Field/@CaseId, else Page/@CaseId) in the unit of the page's unit field of that dimension. Every change of an
-// object value refreshes every current (status 1) field that shows it and pushes DataField updates (protocol.md §4).
+// object value refreshes every current (status 1) field that shows it and pushes DataField updates.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
