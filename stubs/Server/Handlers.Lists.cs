@@ -1,5 +1,5 @@
 // Stand-in for the server's continuous lists (CL pages: template sheets with CLRepeatRange). A CL page is a list of
-// rows, one object per row (0 = an empty row); its field nodes carry Index. Sort, filter, pack, overspill, claimed
+// rows, one object per row (0 = an empty row); its field nodes carry Index. Sort, filter, overspill, claimed
 // objects, project-wide lists and new rows rewrite the rows and push a Page update (every row, then RemoveRow for the
 // rows that went). Page/@AllRows keeps the unfiltered rows while a filter (Page/@Filter,
 // @FilterPermanent) or hidden claimed objects (Document/@ShowClaimed="0") hide some.
@@ -224,20 +224,13 @@ namespace AZServer
             }
         }
 
+        /// <summary>Packs a page whose objects stand in fixed rows (template Field/@Row; the client offers Pack on no continuous
+        /// list): each object moves up into the empty rows before it, the fields of a row showing its object's attributes;
+        /// pushes the changed fields.</summary>
         [ServerMethod(Svc.D, "Pack")]
         static string Pack(Request r)
         {
             XElement page = NeedPage(r);
-            if (!IsCL(r.Store, page)) return PackRows(r, page);
-            int gaps = Rows(page).Count(o => o <= 0);
-            if (gaps > 0) Change(r, page, rows => rows.Where(o => o > 0).ToList());
-            return Answer.Info(gaps + " empty row(s) removed.");
-        }
-
-        /// <summary>Packs a page whose objects stand in fixed rows (template Field/@Row): each object moves up into the empty rows
-        /// before it, the fields of a row showing its object's attributes; pushes the changed fields.</summary>
-        static string PackRows(Request r, XElement page)
-        {
             var rows = (r.Store.TemplateSheet(page)?.Elements("Field") ?? Enumerable.Empty<XElement>()).Where(f => A(f, "Row") != "").GroupBy(f => Store.I(f, "Row")).OrderBy(g => g.Key)
                 .Select(g => g.Select(f => new { Attr = A(f, "Attribute"), Node = Store.Field(page.Parent, A(page, "PageId"), A(f, "Id"), null) }).Where(x => x.Node != null).ToList()).ToList();
             var objs = rows.Select(row => row.Select(x => Store.I(x.Node, "ObjectId")).FirstOrDefault(o => o > 0)).ToList();
