@@ -253,6 +253,18 @@ namespace LorriNor.Host
 
         private void Quit()
         {
+            Form dialog = OpenDialog();
+            if (dialog != null)
+            {
+                // the dialogs close first, and what opened them ends; then the add-in unloads, as when the input ends
+                string rest;
+                while (m_queue.TryDequeue(out rest))
+                {
+                }
+                m_inputEnded = true;
+                dialog.DialogResult = DialogResult.Cancel;
+                return;
+            }
             m_quit = true;
             Unload();
             m_out.WriteLine("add-in unloaded");
