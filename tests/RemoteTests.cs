@@ -104,6 +104,14 @@ namespace LorriNor.Tests
         }
 
         [Fact]
+        public void CompareDatasheetsRefusesARevisionTheComparedDatasheetDoesNotHave()
+        {
+            string output = TestHost.RunAgain("call CompareDatasheets " + NewMoniker() + " 1001 1 1003 4", "dialog", "press OK", "dialog");
+            Assert.Contains("message: The datasheet P-103 has no issued revision.", output);
+            Assert.Contains("no dialog is open", After(output, "dialog"));
+        }
+
+        [Fact]
         public void SaveDataheetAndSaveDataheetsWriteDisconnectedWorkbooks()
         {
             string m = NewMoniker();

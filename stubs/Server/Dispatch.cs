@@ -73,9 +73,15 @@ namespace AZServer
         /// <summary>The document and revision by id, or an error.</summary>
         public XElement NeedRev()
         {
-            string status = new[] { "", "current", "submitted", "checked", "issued" }.ElementAtOrDefault(Store.I(Message, "Status")) ?? "such";
-            if (Rev == null) throw Answer.Error("The datasheet " + Store.A(Doc, "Name") + " has no " + status + " revision.");
+            if (Rev == null) throw NoRevision(Doc, Store.I(Message, "Status"));
             return Rev;
+        }
+
+        /// <summary>The error for a datasheet that has no revision of the status (1..4).</summary>
+        public static Exception NoRevision(XElement doc, int status)
+        {
+            string name = new[] { "", "current", "submitted", "checked", "issued" }.ElementAtOrDefault(status) ?? "such";
+            return Answer.Error("The datasheet " + Store.A(doc, "Name") + " has no " + name + " revision.");
         }
 
         /// <summary>Queues a server-pushed update (OnDSUpdateEvent: a DSUpdate header and an XMLMessage body) for the request's document.</summary>

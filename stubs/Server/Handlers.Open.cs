@@ -75,9 +75,10 @@ namespace AZServer
             XElement page = PageOf(r.Store.Revision(r.Doc, (Store.I(r.Message, "Status") - 1).ToString()), r["PageId"]);
             if (page == null) throw Answer.Error("There is no page " + r["PageId"] + ".");
             XElement other = r.Store.Document(Store.I(r.Body, "CompareTargetId"));
+            if (other == null) throw Answer.Error("There is no datasheet " + A(r.Body, "CompareTargetId") + ".");
             int cs = Store.I(r.Body, "CompareStatus");
-            XElement orev = r.Store.Revision(other, cs > 0 ? cs.ToString() : "") ?? r.Store.Revision(other, (cs - 1).ToString()) ?? r.Store.Revision(other, "");
-            XElement opage = orev == null ? null : orev.Elements("Page").FirstOrDefault(p => A(p, "TemplateId") == A(page, "TemplateId") && A(p, "TemplatePageId") == A(page, "TemplatePageId"));
+            XElement orev = r.Store.Revision(other, cs > 0 ? cs.ToString() : "") ?? throw Request.NoRevision(other, cs);
+            XElement opage = orev.Elements("Page").FirstOrDefault(p => A(p, "TemplateId") == A(page, "TemplateId") && A(p, "TemplatePageId") == A(page, "TemplatePageId"));
             var theirs = opage == null ? new List<XElement>() : Store.Fields(orev, A(opage, "PageId")).ToList();
             var fields = Store.Fields(page.Parent, A(page, "PageId")).Select(e =>
             {
