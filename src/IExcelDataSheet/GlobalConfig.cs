@@ -215,6 +215,8 @@ namespace LorriNor
             m_readOnlyBgColour = ParseStringToColor(readOnlyBgColorStr);
 
             m_dataBgColour = (bPrint) ? Color.FromArgb(255, 255, 255) : Color.LightBlue;
+            wellalinAddIn_ViewRK.Close();
+            wellalinAddIn_PrintRK.Close();
         }
 
         public static GlobalConfig GetInstance()
@@ -404,7 +406,7 @@ namespace LorriNor
             keyToDo.SetValue(CommonUtil.SelectedColour, ParseColorToString(m_selectedColour), RegistryValueKind.String);
             keyToDo.SetValue(CommonUtil.SelectedBgColour, ParseColorToString(m_selectedBgColour), RegistryValueKind.String);
             keyToDo.SetValue(CommonUtil.ReadOnlyBgColour, ParseColorToString(m_readOnlyBgColour), RegistryValueKind.String);
-  
+            keyToDo.Close();
         }
 
        public bool GetConfigurationForOptionSetting(bool bPrint, int iMark)
@@ -489,6 +491,7 @@ namespace LorriNor
                 }
             }
 
+            keyToDo.Close();
             return bRetVal;
         }
 

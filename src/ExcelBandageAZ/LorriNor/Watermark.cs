@@ -71,6 +71,7 @@ namespace LorriNor
                                          ".jpg";
                     _watermarkID++;
                     watermark.Save(_watermarkFilename);
+                    watermark.Dispose();
                 }
 
                 return _watermarkFilename;
@@ -151,8 +152,9 @@ namespace LorriNor
                 new Bitmap(width * 4 / 3, height * 4 / 3,
                     System.Drawing.Imaging.PixelFormat.Format24bppRgb);
             Graphics g = Graphics.FromImage(bitmap);
-            g.FillRectangle(new SolidBrush(Color.White), 0, 0, width * 4 / 3,
-                height * 4 / 3);
+            using (Brush background = new SolidBrush(Color.White))
+                g.FillRectangle(background, 0, 0, width * 4 / 3,
+                    height * 4 / 3);
             SizeF size = g.MeasureString(WatermarkText, drawFont);
             double tan = Convert.ToDouble(height) / width;
 
@@ -163,7 +165,9 @@ namespace LorriNor
             {
                 while (maxWidth > height)
                 {
-                    drawFont = new Font("Times New Roman", drawFont.Size - 5, FontStyle.Bold);
+                    Font largerFont = drawFont;
+                    drawFont = new Font("Times New Roman", largerFont.Size - 5, FontStyle.Bold);
+                    largerFont.Dispose();
                     size = g.MeasureString(WatermarkText, drawFont);
                     maxWidth = (int)((size.Width * Math.Sin(angle * 3.1415926 / 180) +
                                       size.Height * Math.Cos(angle * 3.1415926 / 180)) * 0.8);
@@ -175,7 +179,9 @@ namespace LorriNor
                       size.Height * Math.Sin(angle * 3.1415926 / 180));
             while (orignalTextHeight > width)
             {
-                drawFont = new Font("Times New Roman", drawFont.Size - 5, FontStyle.Bold);
+                Font largerFont = drawFont;
+                drawFont = new Font("Times New Roman", largerFont.Size - 5, FontStyle.Bold);
+                largerFont.Dispose();
                 size = g.MeasureString(WatermarkText, drawFont);
                 orignalTextHeight =
                     (int)((size.Width * Math.Cos(angle * 3.1415926 / 180) +
@@ -236,9 +242,10 @@ namespace LorriNor
             }
 
             g.RotateTransform(360 - angle);
-            g.DrawString(WatermarkText, drawFont,
-                new SolidBrush(Color.FromArgb(235, 180, 180, 180)), 0, 0);
+            using (Brush textBrush = new SolidBrush(Color.FromArgb(235, 180, 180, 180)))
+                g.DrawString(WatermarkText, drawFont, textBrush, 0, 0);
             g.Dispose();
+            drawFont.Dispose();
             return bitmap;
         }
 

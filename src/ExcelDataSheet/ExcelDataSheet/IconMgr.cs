@@ -19,21 +19,24 @@ namespace LorriNor
                 if (resource.EndsWith(resourceName))
                 {
 
-                    BinaryReader br = new BinaryReader(this.thisAssembly.GetManifestResourceStream(resource));
+                    using (BinaryReader br = new BinaryReader(this.thisAssembly.GetManifestResourceStream(resource)))
                     if (br != null)
                     {
                         if (resourceName.ToUpper().EndsWith(".ICO"))
                         {
-                            Icon icon = new Icon(br.BaseStream);
-                            return ConvertImage.Convert(icon.ToBitmap());
+                            using (Icon icon = new Icon(br.BaseStream))
+                            using (Bitmap bitmap = icon.ToBitmap())
+                                return ConvertImage.Convert(bitmap);
                         }
                         else if (resourceName.ToUpper().EndsWith(".BMP") || resourceName.ToUpper().EndsWith(".PNG"))
                         {
 
 
-                            Bitmap bm = new Bitmap(br.BaseStream);
-                            bm.MakeTransparent(bm.GetPixel(0, 0));
-                            return ConvertImage.Convert(bm);
+                            using (Bitmap bm = new Bitmap(br.BaseStream))
+                            {
+                                bm.MakeTransparent(bm.GetPixel(0, 0));
+                                return ConvertImage.Convert(bm);
+                            }
                         }
                     }
                 }

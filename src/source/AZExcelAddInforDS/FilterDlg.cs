@@ -94,7 +94,8 @@ namespace LorriNor
                 // in listbox are displayed in alphabetical order.
                 string titleKeyValue = xpnode.GetAttribute(CommonUtil.TITLE, "");
                 string nameKeyValue = xpnode.GetAttribute(CommonUtil.NAME, "");
-                sortedDic.Add(titleKeyValue, nameKeyValue);
+                if (!sortedDic.ContainsKey(titleKeyValue))
+                    sortedDic.Add(titleKeyValue, nameKeyValue);
             }
 
             // create temporary StringPair entries list on the basis of the sorted dictionary
@@ -202,6 +203,7 @@ namespace LorriNor
 				}
 
                 userkey.SetValue(CommonUtil.PERMANENTFILTER, bAttached.ToString(), RegistryValueKind.String);
+                userkey.Close();
 			}
 			catch (Exception e)
 			{
@@ -225,7 +227,9 @@ namespace LorriNor
 				if (userkey == null)
 					return false;
 				
-                string filterkeystr = userkey.GetValue(CommonUtil.PERMANENTFILTER).ToString();
+                string filterkeystr;
+                using (userkey)
+                    filterkeystr = userkey.GetValue(CommonUtil.PERMANENTFILTER).ToString();
 
 				if (filterkeystr.Length > 0)
 					return bool.Parse(filterkeystr);
