@@ -131,5 +131,32 @@ namespace LorriNor.Tests
             Assert.Equal(2, output.Split(new[] { "picture " }, System.StringSplitOptions.None).Length);
             Assert.Contains("FieldId=\"GA\" Value=\"\"", Document());
         }
+
+        [Fact]
+        public void APictureWhoseNameHoldsAnExclamationMarkIsSavedAndShownAgain()
+        {
+            TestHost.NewWorkspace();
+            string picture = Path.Combine(TestHost.Workspace, "pump!v2.bmp");
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(40, 20))
+            {
+                bitmap.Save(picture, System.Drawing.Imaging.ImageFormat.Bmp);
+            }
+            string inserted = TestHost.RunAgain(OpenTests.Then(OpenTests.OpenP101, "activate Arrangement", "dblclick B3", "set preview " + picture,
+                "press ok", "shapes", "close (P-101"));
+            Assert.Contains("FieldId=\"GA\" Value=\"!R11:pump!v2.bmp", Document());
+            string output = TestHost.RunAgain(OpenTests.Then(OpenTests.OpenP101, "activate Arrangement", "shapes", "dblclick B3", "dialog"));
+            Assert.DoesNotContain("error", inserted + output);
+            Assert.Contains("picture ", inserted);
+            Assert.Contains("picture ", output);
+            Assert.Contains("preview: \"", output.Substring(output.IndexOf("EditSketchFieldForm")));
+            Assert.DoesNotContain("preview: \"\"", output);
+        }
+            File.WriteAllText(attachment, "spec sheet");
+            string output = TestHost.RunAgain(OpenTests.Then(OpenTests.OpenP101, "activate Arrangement", "dblclick B3", "set preview " + picture,
+                "set attachment " + attachment, "press ok", "shapes", "dblclick B3", "press insertOle", "shapes", "close (P-101"));
+            Assert.DoesNotContain("error", output);
+            Assert.Equal(2, output.Split(new[] { "picture " }, System.StringSplitOptions.None).Length);
+            Assert.Contains("FieldId=\"GA\" Value=\"\"", Document());
+        }
     }
 }

@@ -46,6 +46,10 @@ namespace LorriNor.Tests
             Assert.Equal(Convert.ToBase64String(File.ReadAllBytes(attachment)), data.Substring(parser.DataBeginIndex + parser.PictureLength, parser.FileLength));
             Assert.Equal(0, parser.OleFileLength);
             Assert.Throws<InvalidDataException>(() => new SketchDataParser(data.Substring(0, data.Length - 3)));
+            data = SketchDataEncoder.Encode(picture, "pump!v2.bmp", null, "", null);
+            parser = new SketchDataParser(data);
+            Assert.Equal("pump!v2.bmp", parser.PictureFileName);
+            Assert.Equal(Convert.ToBase64String(new byte[] { 1, 2, 3, 4, 5 }), data.Substring(parser.DataBeginIndex, parser.PictureLength));
         }
     }
 }

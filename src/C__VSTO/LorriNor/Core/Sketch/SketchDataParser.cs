@@ -71,7 +71,8 @@ namespace LorriNor
                 return;
             }
             int nPos = -1;
-            for (int i = 1; i < data.Length && i < 2048; i++)
+            // the header ends at its last '!' (a file name may hold one; the base64 data after it holds none)
+            for (int i = Math.Min(data.Length, 2048) - 1; i > 0; i--)
             {
                 if (data[i] == '!')
                 {
