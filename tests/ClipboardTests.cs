@@ -151,6 +151,16 @@ namespace LorriNor.Tests
             Assert.Contains("preview: \"", output.Substring(output.IndexOf("EditSketchFieldForm")));
             Assert.DoesNotContain("preview: \"\"", output);
         }
+
+        [Fact]
+        public void InsertingAnOleObjectClearsThePictureAndTheAttachmentOfTheField()
+        {
+            TestHost.NewWorkspace();
+            string picture = Path.Combine(TestHost.Workspace, "pump.bmp"), attachment = Path.Combine(TestHost.Workspace, "spec.txt");
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(40, 20))
+            {
+                bitmap.Save(picture, System.Drawing.Imaging.ImageFormat.Bmp);
+            }
             File.WriteAllText(attachment, "spec sheet");
             string output = TestHost.RunAgain(OpenTests.Then(OpenTests.OpenP101, "activate Arrangement", "dblclick B3", "set preview " + picture,
                 "set attachment " + attachment, "press ok", "shapes", "dblclick B3", "press insertOle", "shapes", "close (P-101"));

@@ -97,10 +97,13 @@ namespace LorriNor
 				{
 					return;
 				}
-				this.CleanSketchArea();
 				string text = null;
 				if (EditSketchFieldForm.InsertObjectOle)
 				{
+					// an OLE object takes the place of the picture and the attachment (the other branch replaces them itself
+					// and sends the files that the dialog names)
+					this.CleanSketchArea();
+					EditSketchFieldForm.PreviewFilePath = EditSketchFieldForm.AttachmentFilePath = null;
 					SketchAreaOle sketchAreaOle = new SketchAreaOle(this);
 					sketchAreaOle.InsertObject();
 					this.m_SketchAreas[2] = sketchAreaOle;
@@ -232,9 +235,9 @@ namespace LorriNor
 		public bool CleanSketchArea()
 		{
 			ClearSketchFieldsPresenter clearSketchFieldsPresenter = new ClearSketchFieldsPresenter();
-			clearSketchFieldsPresenter.PreviewImage = ((this.m_SketchAreas[0] == null) ? ClearSketchFieldsPresenter.ButtonState.disabled : ClearSketchFieldsPresenter.ButtonState.untouched);
-			clearSketchFieldsPresenter.Attachment = ((this.m_SketchAreas[1] == null) ? ClearSketchFieldsPresenter.ButtonState.disabled : ClearSketchFieldsPresenter.ButtonState.untouched);
-			clearSketchFieldsPresenter.OleObject = ((this.m_SketchAreas[2] == null) ? ClearSketchFieldsPresenter.ButtonState.disabled : ClearSketchFieldsPresenter.ButtonState.untouched);
+			clearSketchFieldsPresenter.PreviewImage = ((this.m_SketchAreas[0] == null) ? ClearSketchFieldsPresenter.ButtonState.disabled : ClearSketchFieldsPresenter.ButtonState.unset);
+			clearSketchFieldsPresenter.Attachment = ((this.m_SketchAreas[1] == null) ? ClearSketchFieldsPresenter.ButtonState.disabled : ClearSketchFieldsPresenter.ButtonState.unset);
+			clearSketchFieldsPresenter.OleObject = ((this.m_SketchAreas[2] == null) ? ClearSketchFieldsPresenter.ButtonState.disabled : ClearSketchFieldsPresenter.ButtonState.unset);
 			using (this.MyPage.UnprotectPage())
 			{
 				if (clearSketchFieldsPresenter.PreviewImage == ClearSketchFieldsPresenter.ButtonState.unset)
