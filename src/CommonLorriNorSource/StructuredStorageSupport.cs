@@ -262,9 +262,10 @@ namespace LorriNor
 							}
 						}
 						pStream.Read(pv, iBytesToRead, pcbRead);
-						FileStream fs = File.Open(outFileName, FileMode.Create);
-						fs.Write(pv, 0, (int)rgelt[0].cbSize);
-						fs.Close();
+						using (FileStream fs = File.Open(outFileName, FileMode.Create))
+						{
+							fs.Write(pv, 0, iBytesToRead);
+						}
 						ExcelBandageBase.Release(pStream);
 						break;
 					}
@@ -317,6 +318,10 @@ namespace LorriNor
 
 			IStorage iStorage = null;
 			int iHR = StgCreateDocfile(filename, STGM.READWRITE | STGM.SHARE_EXCLUSIVE | STGM.CREATE, 0, out iStorage);
+			if (iHR != (int)HResult.Ok)
+			{
+				throw new System.Runtime.InteropServices.COMException(String.Format("Can't create {0} as structured storage", filename), iHR);
+			}
 
 			iHR = StructuredStorageFile.OleSave(iPersistStorage, iStorage, false);
 
@@ -349,6 +354,10 @@ namespace LorriNor
 				}
 			}
 			catch (Exception) { }
+			if (iHR != (int)HResult.Ok)
+			{
+				throw new System.Runtime.InteropServices.COMException(String.Format("Can't save {0} to {1}", strProgID, filename), iHR);
+			}
 		}
 
 		static void PrependCArchivePrefix(string inFilename, string outFileNAme)
@@ -356,7 +365,7 @@ namespace LorriNor
 			byte[] BodyBytes = File.ReadAllBytes(inFilename);
 
 			CArchivePrefix pre = new CArchivePrefix((uint)BodyBytes.Length);
-			FileStream fsOut = File.OpenWrite(outFileNAme);
+			FileStream fsOut = File.Open(outFileNAme, FileMode.Create);
 
 			byte[] preBytes = pre.GetBytes();
 
@@ -422,10 +431,10 @@ namespace LorriNor
 		static extern int OleSave(IPersistStorage pPS, IStorage pStg, bool fSameAsLoad); // return value is HRESULT
 
 		[DllImport("ole32.dll", ExactSpelling = true, CharSet = CharSet.Unicode, PreserveSig = false)]
-		static extern int ReadClassStg(IStorage pstg, out System.Guid pclsid);
+		static extern void ReadClassStg(IStorage pstg, out System.Guid pclsid);
 
 		[DllImport("ole32.dll", ExactSpelling = true, CharSet = CharSet.Unicode, PreserveSig = false)]
-		static extern int ProgIDFromCLSID([In] ref Guid clsid, 
+		static extern void ProgIDFromCLSID([In] ref Guid clsid, 
 			[MarshalAs(UnmanagedType.LPWStr)]
 			out string lplpszProgID);
 
