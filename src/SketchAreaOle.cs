@@ -437,6 +437,7 @@ namespace LorriNor
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.ToString(), CommonUtil.PRODUCTNAME, MessageBoxButtons.OK);
+                    return false;
                 }
             }
 
@@ -552,9 +553,9 @@ namespace LorriNor
                         }
                     }
 
-                    if (oleobj != null)
+                    if (oleobj != null || shape != null)
                     {
-                        bool bSaveSketch = false;
+                        bool bSaveSketch = !MyPage.InteractiveMode;
 
                         //In the interactive mode, do not always save the latest sketch for the current version datasheet. Ask the user to confirm if the 
                         //sketch should be saved. (Yes, No buttons)
@@ -584,10 +585,10 @@ namespace LorriNor
 
                         if (bSaveSketch)
                         {
-                            //Make sure there is not an existing temp file 
+                            //Make sure there is not an existing temp file (a metafile picture is sent from its original file)
                             try
                             {
-                                if (File.Exists(strFile))
+                                if (oleobj != null && File.Exists(strFile))
                                     File.Delete(strFile);
                             }
                             catch (Exception)
@@ -595,7 +596,8 @@ namespace LorriNor
                             }
 
 
-                            StructuredStorageFile.SaveWorkbenchCompatible(strFile, oleobj);
+                            if (oleobj != null)
+                                StructuredStorageFile.SaveWorkbenchCompatible(strFile, oleobj);
 
                             if (m_sOriginalFilepath.Length > 0
                                 && !strFile.Equals(m_sOriginalFilepath, StringComparison.CurrentCultureIgnoreCase)
@@ -612,7 +614,7 @@ namespace LorriNor
                                 m_sOriginalFilepath = "";
                             }
 
-                            if (oleobj.progID.Contains("Excel"))
+                            if (oleobj != null && oleobj.progID.Contains("Excel"))
                             {
                                 closeTemporaryWorkbookInMemory(worksheet);
                             }
@@ -747,8 +749,8 @@ namespace LorriNor
                 oleobj = (OLEObject)oleobjs.Item(i + 1);
                 if (oleobj != null)
                 {
-                    if (RANGE.Left - oleobj.Left < CommonUtil.TOLERANCE &&
-                    RANGE.Top - oleobj.Top < CommonUtil.TOLERANCE)
+                    if (RANGE.Left - oleobj.Left < CommonUtil.TOLERANCE && oleobj.Left - RANGE.Left < RANGE.Width &&
+                    RANGE.Top - oleobj.Top < CommonUtil.TOLERANCE && oleobj.Top - RANGE.Top < RANGE.Height)
                     {
                         Release(oleobjs, false);
                         Release(worksheet, false);
@@ -773,8 +775,8 @@ namespace LorriNor
             for (int i = 0; i < shapes.Count; i++)
             {
                 Shape shape = shapes.Item(i + 1);
-                if (RANGE.Left - shape.Left < CommonUtil.TOLERANCE &&
-                    RANGE.Top - shape.Top < CommonUtil.TOLERANCE)
+                if (RANGE.Left - shape.Left < CommonUtil.TOLERANCE && shape.Left - RANGE.Left < RANGE.Width &&
+                    RANGE.Top - shape.Top < CommonUtil.TOLERANCE && shape.Top - RANGE.Top < RANGE.Height)
                 {
                     if (shape.Name.StartsWith(CommonUtil.PROGID_METAFILE_PIC, StringComparison.OrdinalIgnoreCase))
                     {
