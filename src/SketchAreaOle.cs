@@ -250,7 +250,7 @@ namespace LorriNor
                         return false;
 
                     string path = GlobalConfig.GetInstance().TEMPPATH;
-                    string extractedFilePath = path + (new Random()).Next().ToString();
+                    string extractedFilePath = path + Guid.NewGuid().ToString("N");
                     string encodedFilePath = path + (new Random()).Next().ToString() + (new Random()).Next().ToString();
                     string extractedFilePathTrimmed = extractedFilePath + "_trimmed";
 

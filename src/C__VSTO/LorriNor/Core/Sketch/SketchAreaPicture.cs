@@ -357,7 +357,7 @@ namespace LorriNor
 
                 string tempFile = Path.ChangeExtension(
                                             Path.Combine(tempDir,
-                                                         new Random().Next().ToString()),
+                                                         Guid.NewGuid().ToString("N")),
                                             Path.GetExtension(parser.PictureFileName)
                                           );
                 //delete the file, if exists
@@ -384,6 +384,7 @@ namespace LorriNor
                     {
                         System.Drawing.Image img = System.Drawing.Image.FromStream(stream);
                         asp = (float)img.Height / (float)img.Width;
+                        img.Dispose();
                         img = null;
                     }
 
@@ -425,12 +426,17 @@ namespace LorriNor
             {
                 Shape shp = shps.Item(i + 1);
 
-                if (RANGE.Left - shp.Left < CommonUtil.TOLERANCE)
+                if (RANGE.Left - shp.Left < CommonUtil.TOLERANCE && shp.Left - RANGE.Left < RANGE.Width)
                 {
-                    if (RANGE.Top - shp.Top < CommonUtil.TOLERANCE)
+                    if (RANGE.Top - shp.Top < CommonUtil.TOLERANCE && shp.Top - RANGE.Top < RANGE.Height)
                     {
                         if (shp.Name == FilePath)
+                        {
+                            ExcelBandage.ExcelBandageBase.Release(shps, false);
+                            ExcelBandage.ExcelBandageBase.Release(ws, false);
                             return shp;
+                        }
+                        ExcelBandage.ExcelBandageBase.Release(shp, false);
                         continue;
                     }
                 }
