@@ -39,59 +39,61 @@ namespace LorriNor
             byte[] bufASCII = System.Text.Encoding.UTF8.GetBytes(buf);
             byte[] decodeBuf = new byte[4];
 
-            FileStream fs = new FileStream(fileName,  FileMode.Create, FileAccess.Write, FileShare.None);
-            for (int pos = 0; pos <= bufASCII.GetLength(0) - 4; pos += 4)
+            using (FileStream fs = new FileStream(fileName,  FileMode.Create, FileAccess.Write, FileShare.None))
             {
-                // Convert the i-th letter to its lookup byte code.
-                // Read 4 bytes from buf.
-                for (int i = 0; i < 4; i++)
+                for (int pos = 0; pos <= bufASCII.GetLength(0) - 4; pos += 4)
                 {
-                    decodeBuf[i] = decodeTable[bufASCII[pos + i]];
+                    // Convert the i-th letter to its lookup byte code.
+                    // Read 4 bytes from buf.
+                    for (int i = 0; i < 4; i++)
+                    {
+                        decodeBuf[i] = decodeTable[bufASCII[pos + i]];
+                    }
+
+                    // Now, prepare the 3 bytes of data from these 4 bytes.
+                    // Indicate the last byte of our data will be 3 bytes, otherwise
+                    // set it to 2 bytes, if '===' pattern appears, it will be set to one.
+                    // Also, any trailing '=' is not necesary for the decoding process.
+                    int bytesInBuffer = 4;
+                    int output_elements = 3;
+                    byte[] outputBuffer = new byte[3];
+
+                    if (Byte.MaxValue == decodeBuf[3])
+                    {
+                        decodeBuf[3] = 0;
+                        bytesInBuffer--;
+                        output_elements--;
+                    }
+                    if (Byte.MaxValue == decodeBuf[2])
+                    {
+                        decodeBuf[2] = 0;
+                        bytesInBuffer--;
+                        output_elements--;
+                    }
+                    outputBuffer[0] = decodeBuf[0];
+                    outputBuffer[0] <<= 2;
+                    byte tempHigh = decodeBuf[1];
+                    tempHigh >>= 4;
+                    tempHigh &= 0x03;
+                    outputBuffer[0] |= tempHigh;
+                    outputBuffer[1] = decodeBuf[1];
+                    outputBuffer[1] <<= 4;
+                    tempHigh = decodeBuf[2];
+                    tempHigh >>= 2;
+                    tempHigh &= 0x0F;
+                    outputBuffer[1] |= tempHigh;
+                    outputBuffer[2] = decodeBuf[2];
+                    outputBuffer[2] <<= 6;
+                    tempHigh = decodeBuf[3];
+                    tempHigh &= 0x3F;
+                    outputBuffer[2] |= tempHigh;
+
+                    fs.Write(outputBuffer, 0, output_elements);
                 }
 
-                // Now, prepare the 3 bytes of data from these 4 bytes.
-                // Indicate the last byte of our data will be 3 bytes, otherwise
-                // set it to 2 bytes, if '===' pattern appears, it will be set to one.
-                // Also, any trailing '=' is not necesary for the decoding process.
-                int bytesInBuffer = 4;
-                int output_elements = 3;
-                byte[] outputBuffer = new byte[3];
 
-                if (Byte.MaxValue == decodeBuf[3])
-                {
-                    decodeBuf[3] = 0;
-                    bytesInBuffer--;
-                    output_elements--;
-                }
-                if (Byte.MaxValue == decodeBuf[2])
-                {
-                    decodeBuf[2] = 0;
-                    bytesInBuffer--;
-                    output_elements--;
-                }
-                outputBuffer[0] = decodeBuf[0];
-                outputBuffer[0] <<= 2;
-                byte tempHigh = decodeBuf[1];
-                tempHigh >>= 4;
-                tempHigh &= 0x03;
-                outputBuffer[0] |= tempHigh;
-                outputBuffer[1] = decodeBuf[1];
-                outputBuffer[1] <<= 4;
-                tempHigh = decodeBuf[2];
-                tempHigh >>= 2;
-                tempHigh &= 0x0F;
-                outputBuffer[1] |= tempHigh;
-                outputBuffer[2] = decodeBuf[2];
-                outputBuffer[2] <<= 6;
-                tempHigh = decodeBuf[3];
-                tempHigh &= 0x3F;
-                outputBuffer[2] |= tempHigh;
-
-                fs.Write(outputBuffer, 0, output_elements);
+                fs.Close();
             }
-
-
-            fs.Close();
         }
 
         public void DecodeToFileA(string enCodedFileName, string deCodedFileName)
@@ -118,51 +120,53 @@ namespace LorriNor
 
 		public void Encode(string inFileName, string encodedFileName)
         {
-            FileStream inFileStream = new FileStream(inFileName, FileMode.Open, FileAccess.Read);
-            StreamWriter encodedFileWriter = new StreamWriter(encodedFileName);
-            byte[] bufIn = new byte[3];
-            int total = 0;
-            while ((total = inFileStream.Read(bufIn, 0, bufIn.GetLength(0))) > 0)
+            using (FileStream inFileStream = new FileStream(inFileName, FileMode.Open, FileAccess.Read))
+            using (StreamWriter encodedFileWriter = new StreamWriter(encodedFileName))
             {
-                    byte[] bufOut = new byte[4];
-                    for (int i = 0; i < bufIn.GetLength(0); i++)
-                    {
-                        bufOut[0] = bufIn[0];
-                        bufOut[0] >>= 2;
+                byte[] bufIn = new byte[3];
+                int total = 0;
+                while ((total = inFileStream.Read(bufIn, 0, bufIn.GetLength(0))) > 0)
+                {
+                        byte[] bufOut = new byte[4];
+                        for (int i = 0; i < bufIn.GetLength(0); i++)
+                        {
+                            bufOut[0] = bufIn[0];
+                            bufOut[0] >>= 2;
 
-                        bufOut[1] = bufIn[0];
-                        bufOut[1] <<= 4;
-                        byte readIn = bufIn[1];
-                        readIn >>= 4;
-                        readIn &= 0x0F;
-                        bufOut[1] |= readIn;
-                        bufOut[1] &= 0x3F;
+                            bufOut[1] = bufIn[0];
+                            bufOut[1] <<= 4;
+                            byte readIn = bufIn[1];
+                            readIn >>= 4;
+                            readIn &= 0x0F;
+                            bufOut[1] |= readIn;
+                            bufOut[1] &= 0x3F;
 
-                        bufOut[2] = bufIn[1];
-                        bufOut[2] <<= 2;
-                        readIn = bufIn[2];
-                        readIn >>= 6;
-                        readIn &= 0x03;
-                        bufOut[2] |= readIn;
-                        bufOut[2] &= 0x3F;
+                            bufOut[2] = bufIn[1];
+                            bufOut[2] <<= 2;
+                            readIn = bufIn[2];
+                            readIn >>= 6;
+                            readIn &= 0x03;
+                            bufOut[2] |= readIn;
+                            bufOut[2] &= 0x3F;
 
-                        bufOut[3] = bufIn[2];
-                        bufOut[3] &= 0x3F;
-                    }
-                    for (int i = 0; i <= total; i++)
-                    {
-                        encodedFileWriter.Write(base64Digits[bufOut[i]]);
-                    }
-                    for (int i = total; i < bufIn.GetLength(0); i++)
-                    {
-                        encodedFileWriter.Write('=');
-                    }
-                    bufIn[0] = 0;
-                    bufIn[1] = 0;
-                    bufIn[2] = 0;
+                            bufOut[3] = bufIn[2];
+                            bufOut[3] &= 0x3F;
+                        }
+                        for (int i = 0; i <= total; i++)
+                        {
+                            encodedFileWriter.Write(base64Digits[bufOut[i]]);
+                        }
+                        for (int i = total; i < bufIn.GetLength(0); i++)
+                        {
+                            encodedFileWriter.Write('=');
+                        }
+                        bufIn[0] = 0;
+                        bufIn[1] = 0;
+                        bufIn[2] = 0;
+                }
+                inFileStream.Close();
+                encodedFileWriter.Close();
             }
-            inFileStream.Close();
-            encodedFileWriter.Close();
         }
 
         public string Encode(string inFileName)
