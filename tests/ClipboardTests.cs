@@ -67,6 +67,25 @@ namespace LorriNor.Tests
         }
 
         [Fact]
+        public void TextWithMoreValuesThanTheRowHasFieldsPastesTheFieldsAndDropsTheRest()
+        {
+            string output = TestHost.Run(OpenTests.Then(OpenTests.OpenP101, "clipboard N1x\\t160\\t151\\tFF\\tYes\\t7\\t8", "activate Nozzles",
+                "select Nozzles!A5", "key ctrl+v", "press No", "dialog", "show Nozzles"));
+            Assert.DoesNotContain("does not match", output);
+            Assert.Contains("A5=N1x  B5=160  C5=151  D5=FF  E5=Yes", output);
+            Assert.Contains("A6=N2  B6=100", output);
+        }
+
+        [Fact]
+        public void TextWithMoreLinesThanThePageHasRowsDropsTheLinesBelow()
+        {
+            string output = TestHost.Run("click OpenWorkspace", "click OpenByType", "choose listBox1 \"Pump summary\"", "press button1", "activate Standby",
+                "clipboard P-102\\tBoiler feed\\nP-103\\tCondensate\\nP-104\\tCrude oil", "select Standby!B5", "key ctrl+v", "press No", "show Standby");
+            Assert.Contains("A5=2  B5=P-102  C5=Boiler feed", output);
+            Assert.Contains("A6=3  B6=P-103  C6=Condensate", output);
+        }
+
+        [Fact]
         public void KeysOutsideADatasheetGoToExcel()
         {
             string output = TestHost.Run(OpenTests.Then(OpenTests.OpenP101, "key delete", "key ctrl+a", "workbook Book1", "key ctrl+c"));

@@ -23,6 +23,9 @@ namespace LorriNor
                 Microsoft.Office.Interop.Excel.Range range = m_worksheet.Range[oneCol, endCol];
                 range.Select();
                 range.Insert(XlInsertShiftDirection.xlShiftToRight, Type.Missing);
+                ExcelBandage.ExcelBandageBase.Release(range, false);
+                ExcelBandage.ExcelBandageBase.Release(endCol, false);
+                ExcelBandage.ExcelBandageBase.Release(oneCol, false);
 
                 oneCol = m_worksheet.Cells[m_Top, m_Right + 1];
                 endCol = m_worksheet.Cells[m_Bottom, m_Right + (m_Right - m_Left + 1) * m_iRepeatCount];
@@ -340,17 +343,14 @@ processIndividualArea:
                                     currArea = tempSelectedArea;
                                 }
                                 
-                                tempSelectedArea = GetNextAreaInOneRow(currArea);
+                                tempSelectedArea = currArea != null ? GetNextAreaInOneRow(currArea) : null;
                                 sCopied = sCopied.Substring(1);
                             }
                             else if (sCopied.IndexOf(CommonUtil.CARRIAGERETURN + CommonUtil.ENTER) == 0)
                             {
                                 bNewRow = true;
-                                tempSelectedArea = GetNextAreaInOneColumn(actionArea);
-                                if (tempSelectedArea != null)
-                                {
-                                    actionArea = tempSelectedArea;
-                                }
+                                tempSelectedArea = actionArea != null ? GetNextAreaInOneColumn(actionArea) : null;
+                                actionArea = tempSelectedArea;
                                 sCopied = sCopied.Substring(2);
                             }
 
