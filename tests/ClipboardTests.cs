@@ -122,6 +122,16 @@ namespace LorriNor.Tests
         }
 
         [Fact]
+        public void TwoAnnotationsTypedBeforeLeavingTheCellAreBothSaved()
+        {
+            string output = TestHost.Run(OpenTests.Then(OpenTests.OpenP101, "select Process!A17", "click Annotate", "textbox last text First note",
+                "click Annotate", "textbox last text Second note", "select Process!B3", "select Process!B4"));
+            Assert.DoesNotContain("error", output);
+            Assert.NotNull(Annotation("Value=\"First note\""));
+            Assert.NotNull(Annotation("Value=\"Second note\""));
+        }
+
+        [Fact]
         public void AMarkupIsAddedToASubmittedDatasheetButNoAnnotation()
         {
             string output = TestHost.Run("click OpenWorkspace", "click OpenSubmitted", "choose list P-102", "press ok", "select Process!A17",

@@ -34,6 +34,7 @@ namespace LorriNor
                 fieldID = m_xmlHelper.GetAttrValueFromNode(node, CommonUtil.FIELDID);
 
                 bool bToDelete = false;
+                bool bDrawn = false;
                 //test if the annotation already has been drew
                 for (int i = 0; i < m_annotations.Count; i++)
                 {
@@ -46,11 +47,11 @@ namespace LorriNor
                             //the annotation already exist
                             //update the content only
                             ann.Update(node);
-
+                            bDrawn = true;
                             break;
                         }
                     }
-                    else
+                    else if (!bToDelete)
                     {
                         m_annotations.RemoveAt(i);
                         i--;
@@ -62,7 +63,7 @@ namespace LorriNor
 
                 //we don't have the annotation,draw it
 
-                if (bToDelete)
+                if (!bDrawn)
                 {
                     bool bMarkup = false;
                     string strMarkup = "";
@@ -486,7 +487,7 @@ namespace LorriNor
                             System.Drawing.Color colorText = (System.Drawing.Color)colors[0];//获取字体颜色
                             System.Drawing.Color colorNeedValue = (System.Drawing.Color)colors[4];//获取底纹颜色
                             if ((!colorOld.Name.Equals(colorText.Name))
-                                && dataCell.Value2.ToString().Length != 0//如果单元格不为空
+                                && Convert.ToString(dataCell.Value2).Length != 0//如果单元格不为空
                                 )//如果旧数据颜色和填充颜色不一样,就添加下划线
                             {
                                 Border underLineBorder = dataCell.Borders[XlBordersIndex.xlEdgeBottom];
@@ -616,9 +617,9 @@ namespace LorriNor
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                ExceptionMessage.getInstance().ShowMsg("Update radio group failed", e, m_datasheet.DATASHEETDIRECTOR.getHWND());
             }
 
         }
@@ -637,9 +638,9 @@ namespace LorriNor
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                ExceptionMessage.getInstance().ShowMsg("Update qualifier failed", e, m_datasheet.DATASHEETDIRECTOR.getHWND());
             }
         }
 
