@@ -162,6 +162,15 @@ namespace LorriNor.Tests
         }
 
         [Fact]
+        public void SelectAllAfterAFilterRemovedRowsSelectsTheFieldsLeft()
+        {
+            string output = TestHost.Run(Nozzles("select Nozzles!B5", "click Filter", "choose listBox1 \"Nozzles of 100 mm and more\"",
+                "press button1", "click SelectAll", "show Nozzles"));
+            Assert.DoesNotContain("error", output);
+            Assert.Contains("A9=End of nozzle schedule", output);
+        }
+
+        [Fact]
         public void AFilterAttachedPermanentlyStaysAfterClosing()
         {
             string output = TestHost.Run(Nozzles("select Nozzles!B5", "click Filter", "choose listBox1 \"Nozzles of 100 mm and more\"", "set checkBox1 true",

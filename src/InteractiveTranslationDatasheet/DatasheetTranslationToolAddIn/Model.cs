@@ -84,7 +84,7 @@ namespace LorriNor
             RC address = getRcFromAddress(area.ADDRESS);
             if (m_datum.ContainsKey(address.m_row) && m_datum[address.m_row] != null)
             {
-                m_datum[address.m_row][address.m_column] = null;
+                m_datum[address.m_row].Remove(address.m_column);
             }
 
             if (m_indexedById.ContainsKey(area.ID) && m_indexedById[area.ID] != null)
