@@ -141,7 +141,7 @@ namespace LorriNor
                                     else
                                     {
                                         bRet = false;
-                                        break; 
+                                        return bRet;
                                     }
                                 }
 
@@ -421,6 +421,10 @@ namespace LorriNor
                         ExcelBandageBase.Release(aTextBox, false);
                         i--;
                     }
+                    else
+                    {
+                        ExcelBandageBase.Release(aTextBox, false);
+                    }
 
                     ExcelBandageBase.Release(repeatRange, false);
                     ExcelBandageBase.Release(repeatRangeTop, false);
@@ -542,7 +546,7 @@ namespace LorriNor
 
                 Range usedRange = m_worksheet.UsedRange;
                 Range usedRows = usedRange.Rows;
-                int theEnd = m_Bottom + (m_iRepeatCount - 1);
+                int theEnd = m_Bottom + (m_Bottom - m_Top + 1) * (m_iRepeatCount - 1);
                 int rowCount = (usedRows.Count == theEnd ? usedRows.Count : theEnd);
                 Hashtable RowHeightMap = new Hashtable();
 
