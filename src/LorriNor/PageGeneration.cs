@@ -144,7 +144,7 @@ namespace LorriNor
             }
             ResetValueList(nIndex, nNum, false);
             m_iRepeatCount += nNum;
-            ClearRecords(nIndex + 1, m_iRepeatCount);
+            ClearRecords(nIndex + 1, nIndex + nNum);
             RestoreFirstLineBorder();
         }
 
@@ -164,7 +164,7 @@ namespace LorriNor
             }
             ResetValueList(nIndex, nNum, false);
             m_iRepeatCount += nNum;
-            ClearRecords(nIndex + 1, m_iRepeatCount);
+            ClearRecords(nIndex + 1, nIndex + nNum);
         }
 
         private void InsertBands(Range target, XlInsertShiftDirection shift)
@@ -173,16 +173,28 @@ namespace LorriNor
             {
                 Range band = m_worksheet.Range[m_worksheet.Cells[m_Top, m_Left], m_worksheet.Cells[m_Bottom, m_Right]];
                 UnregisterValueChangeEvent();
-                // as in Excel, the inserted range moves on with the cells it pushed away: copy into the new cells
-                string address = target.Address[false, false];
-                target.Insert(shift, Missing.Value);
-                target = m_worksheet.Range[address];
-                RegisterValueChangeEvent();
+                try
+                {
+                    // as in Excel, the inserted range moves on with the cells it pushed away: copy into the new cells
+                    string address = target.Address[false, false];
+                    target.Insert(shift, Missing.Value);
+                    target = m_worksheet.Range[address];
+                }
+                finally
+                {
+                    RegisterValueChangeEvent();
+                }
                 m_worksheet.Application.CopyObjectsWithCells = false;
                 UnregisterValueChangeEvent();
-                band.Copy(target);
-                RegisterValueChangeEvent();
-                m_worksheet.Application.CopyObjectsWithCells = true;
+                try
+                {
+                    band.Copy(target);
+                }
+                finally
+                {
+                    RegisterValueChangeEvent();
+                    m_worksheet.Application.CopyObjectsWithCells = true;
+                }
             }
         }
 
@@ -235,8 +247,14 @@ namespace LorriNor
             using (UnprotectPage())
             {
                 UnregisterValueChangeEvent();
-                target.Delete(shift);
-                RegisterValueChangeEvent();
+                try
+                {
+                    target.Delete(shift);
+                }
+                finally
+                {
+                    RegisterValueChangeEvent();
+                }
             }
         }
     }
