@@ -23,7 +23,7 @@ namespace LorriNor
                     if (name.Contains("Revision!"))
                     {
                         string[] sArray = wsCustomProperty.Value.ToString().Split(separator, StringSplitOptions.RemoveEmptyEntries);
-                        if(m_RevisionProps.Contains(sArray.GetValue(0)) == false)
+                        if(m_RevisionProps.Contains(sArray.GetValue(1)) == false)
                         {
                             this.m_RevisionProps.Add(sArray.GetValue(1), sArray.GetValue(0));
                         }

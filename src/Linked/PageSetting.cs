@@ -80,7 +80,7 @@ namespace LorriNor
 
                     //PAGE.SETUP([cells],[headerText],[footerText],[leftMargin],[rightMargin],[topMargin],[bottomMargin],[header],[footer],[hCenter],[vCenter],[orientation],[start],[paperSize],[scale],[pages] )
                     app.ExecuteExcel4Macro("PAGE.SETUP(,,,,,,,,,,,,{#N/A,#N/A})");
-                    zoom = (int)app.ExecuteExcel4Macro("GET.DOCUMENT(62)");
+                    zoom = Convert.ToInt32(app.ExecuteExcel4Macro("GET.DOCUMENT(62)"));
                     app.ExecuteExcel4Macro("PAGE.SETUP(,,,,,,,,,,,,{" + pagesWide + "," + pagesTall + "})");
                 }
                 else

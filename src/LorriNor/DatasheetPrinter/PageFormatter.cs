@@ -52,7 +52,7 @@ namespace LorriNor.DatasheetPrinter
                     string address = keyValuePair.Key.get_Address(true, true, Excel.XlReferenceStyle.xlR1C1, Type.Missing, Type.Missing);
                     int num = int.Parse(address.Substring(address.IndexOf('R') + 1, address.IndexOf('C') - address.IndexOf('R') - 1));
                     int num2 = int.Parse(address.Substring(address.LastIndexOf('R') + 1, address.LastIndexOf('C') - address.LastIndexOf('R') - 1));
-                    for (int index = num; index <= num2; ++index)
+                    for (int index = 1; index <= num2 - num + 1; ++index)
                     {
                         var bandagedRange = (Excel.Range)keyValuePair.Key.Rows[index, Type.Missing];
                         if (!(bool)bandagedRange.UseStandardHeight)
