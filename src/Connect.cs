@@ -78,7 +78,6 @@ namespace LorriNor
         public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
         {
             Excel_Office.Application excel_Office = (Excel_Office.Application)ExcelBandageBase.Resolve(application);
-            ChangeVBESetting(excel_Office, true);
 
             this.applicationObject = excel_Office;
             this.addInInstance = addInInst;

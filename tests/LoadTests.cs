@@ -2,6 +2,7 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
 using Microsoft.Office.Core;
+using Microsoft.Win32;
 using Xunit;
 
 namespace LorriNor.Tests
@@ -32,6 +33,25 @@ namespace LorriNor.Tests
             Assert.Contains("  Paste Value (disabled)", output);
             Assert.Contains("  Insert Page (disabled)", output);
             Assert.EndsWith("add-in unloaded", output.Trim());
+        }
+
+        [Fact]
+        public void LoadingLeavesExcelsTrustInTheVbaProjectModelAsTheUserSetIt()
+        {
+            using (RegistryKey security = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\16.0\Excel\Security"))
+            {
+                object before = security.GetValue("AccessVBOM");
+                security.SetValue("AccessVBOM", 0);
+                try
+                {
+                    TestHost.Run("quit");
+                    Assert.Equal(0, Registry.GetValue(security.Name, "AccessVBOM", null));
+                }
+                finally
+                {
+                    if (before == null) security.DeleteValue("AccessVBOM", false); else security.SetValue("AccessVBOM", before);
+                }
+            }
         }
 
         [Fact]
