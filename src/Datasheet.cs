@@ -1644,7 +1644,7 @@ namespace LorriNor
             strBuild.AppendFormat(CommonUtil.RENAMEPAGE_REQUEST,
                  m_ID,
                  m_curPage.ID,
-                 HttpUtility.HtmlEncode(renamepgdlg.NAME));
+                 HttpUtility.HtmlEncode(newname));
             StringBuilder strBuildRes = new StringBuilder();
             RequestDelegate.GetInstance().PostRequest(
                         CommonUtil.AZDBDATASHEETSVCS_MAIN,

@@ -110,6 +110,14 @@ namespace LorriNor.Tests
         }
 
         [Fact]
+        public void RenamingAPageSendsTheNameItChecked()
+        {
+            string output = TestHost.Run(Then(OpenP101, "activate Nozzles", "click PageRename", "set name Pipe 50% ends %d", "press ok", "workbooks"));
+            Assert.Contains(".xlsm: Process, Pipe 50 ends 2, Arrangement", output);
+            Assert.Equal("Process, Pipe 50 ends 2, Arrangement", Pages(1001));
+        }
+
+        [Fact]
         public void RenamingAPageToANameTakenIsRefused()
         {
             string output = TestHost.Run(Then(OpenP101, "click PageRename", "set name nozzles", "press ok", "dialog", "press ok", "workbooks"));
