@@ -373,9 +373,9 @@ namespace LorriNor
                 // it is an opened DS, don't bother to check if it has associated cases
                 try
                 {
+                    caseDlg.AppendContext(oID);
                     if (caseDlg.ShowDialog(this.m_workspace, ParentHwnd))
                     {
-                        caseDlg.AppendContext(oID);
                         int caseID = caseDlg[CommonUtil.ONE]; // use [] to assist show either Case ID or Model ID
                         return caseID;
                     }
@@ -397,9 +397,9 @@ namespace LorriNor
             {
                 AZCGenericSvcs.AZCSelectCaseDlg caseDlg =
                     new AZCGenericSvcs.AZCSelectCaseDlg();
+                caseDlg.RestrictedCases = true;
                 if (caseDlg.ShowDialog(this.m_workspace, ParentHwnd))
                 {
-                    caseDlg.RestrictedCases = true;
                     int caseID = caseDlg[CommonUtil.ONE]; // use [] to assist show either Case ID or Model ID
                     return caseID;
                 }
@@ -1058,7 +1058,7 @@ namespace LorriNor
 
                     FileKeeper.GetInstance().SetFileInfo(fileName, strPath);
                 }
-                catch (System.Exception) { }
+                catch (System.Exception) { return string.Empty; }
             }
             return strPath;							           
         }
