@@ -535,6 +535,7 @@ namespace LorriNor.Host
     {
         public RibbonControl(string id, string tag) { Id = id; Tag = tag; }
         public string Id { get; private set; }
+        public object Context { get { return null; } }
         public string Tag { get; private set; }
     }
 }

@@ -131,6 +131,7 @@ namespace LorriNor
         // a ribbon control as the ribbon's callbacks take it
         private class MenuControl : Microsoft.Office.Core.IRibbonControl
         {
+            public object Context { get; set; }
             public string Id { get; set; }
             public string Tag { get; set; }
         }

@@ -38,6 +38,7 @@ public interface IRibbonUI
 public interface IRibbonControl
 {
     string Id { get; }
+    object Context { get; }
     string Tag { get; }
 }
 
