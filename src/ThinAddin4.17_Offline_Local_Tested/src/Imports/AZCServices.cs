@@ -388,7 +388,7 @@ namespace AZClientTools
 
     public delegate void IAZWorkspaceEvents_OnKBDialogRequestEventHandler([MarshalAs(UnmanagedType.IDispatch)] object pKBDialogRequest);
 
-    [ComEventInterface(typeof(IAZWorkspaceEvents), typeof(IAZWorkspaceEvents))]
+    [ComEventInterface(typeof(IAZWorkspaceEvents), typeof(IAZWorkspaceEvents_EventProvider))]
     public interface IAZWorkspaceEvents_Event
     {
         event IAZWorkspaceEvents_OnWarningMessageEventHandler OnWarningMessage;
@@ -420,6 +420,98 @@ namespace AZClientTools
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(8)]
         void OnKBDialogRequest([MarshalAs(UnmanagedType.IDispatch)] object pKBDialogRequest);
+    }
+
+    // hooks the handlers added to IAZWorkspaceEvents_Event to the workspace's connection point, a sink for each handler
+    internal sealed class IAZWorkspaceEvents_EventProvider : IAZWorkspaceEvents_Event, IDisposable
+    {
+        private readonly IConnectionPoint m_connectionPoint;
+        private readonly System.Collections.ArrayList m_sinks = new System.Collections.ArrayList();
+
+        public IAZWorkspaceEvents_EventProvider(object source)
+        {
+            Guid iid = typeof(IAZWorkspaceEvents).GUID;
+            ((IConnectionPointContainer)source).FindConnectionPoint(ref iid, out m_connectionPoint);
+        }
+
+        public event IAZWorkspaceEvents_OnWarningMessageEventHandler OnWarningMessage { add { Advise(value); } remove { Unadvise(value); } }
+
+        public event IAZWorkspaceEvents_OnErrorMessageEventHandler OnErrorMessage { add { Advise(value); } remove { Unadvise(value); } }
+
+        public event IAZWorkspaceEvents_OnDSUpdateEventEventHandler OnDSUpdateEvent { add { Advise(value); } remove { Unadvise(value); } }
+
+        public event IAZWorkspaceEvents_OnKBDialogRequestEventHandler OnKBDialogRequest { add { Advise(value); } remove { Unadvise(value); } }
+
+        private void Advise(Delegate handler)
+        {
+            lock (m_sinks)
+            {
+                IAZWorkspaceEvents_SinkHelper sink = new IAZWorkspaceEvents_SinkHelper(handler);
+                m_connectionPoint.Advise(sink, out sink.m_dwCookie);
+                m_sinks.Add(sink);
+            }
+        }
+
+        private void Unadvise(Delegate handler)
+        {
+            lock (m_sinks)
+            {
+                foreach (IAZWorkspaceEvents_SinkHelper sink in m_sinks)
+                {
+                    if (sink.m_handler.Equals(handler))
+                    {
+                        m_connectionPoint.Unadvise(sink.m_dwCookie);
+                        m_sinks.Remove(sink);
+                        return;
+                    }
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            lock (m_sinks)
+            {
+                foreach (IAZWorkspaceEvents_SinkHelper sink in m_sinks)
+                {
+                    m_connectionPoint.Unadvise(sink.m_dwCookie);
+                }
+                m_sinks.Clear();
+            }
+        }
+    }
+
+    // the workspace's events for one handler
+    [ClassInterface(ClassInterfaceType.None)]
+    public sealed class IAZWorkspaceEvents_SinkHelper : IAZWorkspaceEvents
+    {
+        public int m_dwCookie;
+        public readonly Delegate m_handler;
+
+        internal IAZWorkspaceEvents_SinkHelper(Delegate handler)
+        {
+            m_handler = handler;
+        }
+
+        public void OnWarningMessage(string pMessage)
+        {
+            (m_handler as IAZWorkspaceEvents_OnWarningMessageEventHandler)?.Invoke(pMessage);
+        }
+
+        public void OnErrorMessage(string pMessage)
+        {
+            (m_handler as IAZWorkspaceEvents_OnErrorMessageEventHandler)?.Invoke(pMessage);
+        }
+
+        public void OnDSUpdateEvent(string pHeader, string pBody)
+        {
+            (m_handler as IAZWorkspaceEvents_OnDSUpdateEventEventHandler)?.Invoke(pHeader, pBody);
+        }
+
+        public void OnKBDialogRequest(object pKBDialogRequest)
+        {
+            (m_handler as IAZWorkspaceEvents_OnKBDialogRequestEventHandler)?.Invoke(pKBDialogRequest);
+        }
     }
 
 }
