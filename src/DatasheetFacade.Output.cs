@@ -194,7 +194,7 @@ namespace LorriNor
                 }
             });
             Excel.Workbook workbook = datasheet.WORKBOOK;
-            string fullName = workbook.Path.Length > 0 ? workbook.FullName : null;
+            string fullName = workbook.Path.Length > 0 ? workbook.FullName : datasheet.FULLPATH;
             using (new DatasheetUnprotector(datasheet))
             {
                 foreach (Page page in datasheet.PAGES)
@@ -218,7 +218,16 @@ namespace LorriNor
             if (fullName != null)
             {
                 // Excel would save a copy; here the workbook takes its own file back, so that it stays the datasheet's
-                workbook.SaveAs(fullName, Excel.XlFileFormat.xlOpenXMLWorkbookMacroEnabled);
+                bool displayAlerts = m_application.DisplayAlerts;
+                m_application.DisplayAlerts = false;
+                try
+                {
+                    workbook.SaveAs(fullName, Excel.XlFileFormat.xlOpenXMLWorkbookMacroEnabled);
+                }
+                finally
+                {
+                    m_application.DisplayAlerts = displayAlerts;
+                }
             }
             return errors;
         }

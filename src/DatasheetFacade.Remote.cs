@@ -151,12 +151,12 @@ namespace LorriNor
             WithDatasheets(oids, status, datasheets => datasheets.ForEach(ds => SaveCopy(ds, SavePath(ds, pathToSaveTo))));
         }
 
-        /// <summary>Saves the datasheet as a disconnected workbook in the folder; the file written, or empty when it could not be opened.</summary>
+        /// <summary>Saves the datasheet as a disconnected workbook in the folder; the file written, or empty when it could not be opened or saved.</summary>
         public string SaveDataheet(int oid, string workspaceMoniker, int status, string pathToSaveTo)
         {
             string saved = CommonUtil.NOTHING;
             ConnectByMoniker(workspaceMoniker);
-            WithDatasheets(new[] { oid }, status, datasheets => datasheets.ForEach(ds => SaveCopy(ds, saved = SavePath(ds, pathToSaveTo))));
+            WithDatasheets(new[] { oid }, status, datasheets => datasheets.ForEach(ds => { string path = SavePath(ds, pathToSaveTo); SaveCopy(ds, path); saved = path; }));
             return saved;
         }
 
