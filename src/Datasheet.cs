@@ -363,6 +363,7 @@ namespace LorriNor
             }
             catch (Exception)
             {
+                m_bSaveSketchesBeforeCloseWorkspace = false;
                 return;
             }
             finally
@@ -414,8 +415,9 @@ namespace LorriNor
                 m_dataSheetDirector.DATASHEETS.Remove(this);
             }
                 #endregion ClosingOps
-            catch (Exception)
+            catch (Exception ex)
             {
+                ExceptionMessage.getInstance().ShowMsg("Close Datasheet Failed", ex, m_workbook.Application.Hwnd);
             }
             finally
             {
