@@ -106,8 +106,9 @@ namespace LorriNor
                     // Fixed SPRs/890 to close all the extra workbooks from the workspace so that the other datasheet must not load into the extra workbook.
                     if (excelApp.Workbooks != null)
                     {
-                        foreach (Excel_Office.Workbook book in excelApp.Workbooks)
+                        for (int i = excelApp.Workbooks.Count; i >= 1; i--)
                         {
+                            Excel_Office.Workbook book = excelApp.Workbooks[i];
                             book.Saved = true;
                             ((Excel_Office._Workbook)book).Close(null, null, null);
                         }
