@@ -291,7 +291,7 @@ namespace LorriNor
                 m_workbook.Application.EnableAnimations = false;
                 m_workbook.Application.Calculation = Excel.XlCalculation.xlCalculationManual;
 
-                if (((Excel.Worksheet)Sh).Type != Excel.XlSheetType.xlWorksheet)
+                if (!(Sh is Excel.Worksheet) || ((Excel.Worksheet)Sh).Type != Excel.XlSheetType.xlWorksheet)
                 {
                     return;
                 }
