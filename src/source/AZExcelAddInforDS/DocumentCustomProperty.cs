@@ -93,7 +93,7 @@ namespace LorriNor
                         string[] tempStrs = templateInfo.Split(new string[] { "!!" }, StringSplitOptions.RemoveEmptyEntries);
                         string templateName = tempStrs.GetValue(0).ToString();
                         string pageId = tempStrs.GetValue(1).ToString();
-                        if (pageId.Length > 0 && !m_TemplatePageIds.ContainsValue(pageId))
+                        if (pageId.Length > 0 && !m_TemplatePageIds.ContainsKey(templateName) && !m_TemplatePageIds.ContainsValue(pageId))
                             m_TemplatePageIds.Add(templateName, pageId);
                     }
                     ExcelBandageBase.Release(customProperty);
@@ -147,6 +147,8 @@ namespace LorriNor
                 {
                     bEmpUnderline = String.Equals((string)docProp.Value, "T", StringComparison.OrdinalIgnoreCase);
                 }
+                if (docProp != m_ConnectedProp)
+                    ExcelBandageBase.Release(docProp);
             }
 
             GlobalConfig.GetInstance().SetFieldEmphasisConfig(bEmpModified, bEmpBold, bEmpItalic, bEmpUnderline);
