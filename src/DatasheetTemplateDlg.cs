@@ -66,6 +66,7 @@ namespace LorriNor
 			catch(Exception ex) 
 			{
 				ExceptionMessage.getInstance().ShowMsg("OpenDatasheetByType Error", ex, this.Handle.ToInt32());
+				return false;
 			}
 			return true;
 		}
