@@ -41,7 +41,7 @@ namespace LorriNor.WorksheetContextManager
             }
             catch (Exception e)
             {
-                Console.WriteLine(e);
+                ExceptionMessage.getInstance().ShowMsg("Sheet Protection Failed", e, 0);
             }
         }
     }
