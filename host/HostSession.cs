@@ -115,9 +115,12 @@ namespace LorriNor.Host
         /// <summary>Runs the message loop until the commands have run and the session has quit.</summary>
         public void Run()
         {
-            Application.Idle += delegate { Pump(); };
+            EventHandler idle = delegate { Pump(); };
+            Application.Idle += idle;
             Wake();
             Application.Run();
+            Application.Idle -= idle;
+            m_waker.Dispose();
         }
 
         /// <summary>Loads the add-in, runs these commands as a user types them, unloads it; returns what was printed.</summary>

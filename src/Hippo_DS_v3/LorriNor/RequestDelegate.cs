@@ -550,7 +550,7 @@ namespace LorriNor
             if (processors > 2) // more than one is available
             {
                 string binValue = "1" + new string('0', processors-1);
-                cores = Convert.ToInt32(binValue, 2);
+                cores = Convert.ToInt64(binValue, 2);
             }
             return cores;
         }
