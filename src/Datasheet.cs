@@ -291,7 +291,7 @@ namespace LorriNor
                 m_workbook.Application.EnableAnimations = false;
                 m_workbook.Application.Calculation = Excel.XlCalculation.xlCalculationManual;
 
-                if (((Excel.Worksheet)Sh).Type != Excel.XlSheetType.xlWorksheet)
+                if (!(Sh is Excel.Worksheet) || ((Excel.Worksheet)Sh).Type != Excel.XlSheetType.xlWorksheet)
                 {
                     return;
                 }
@@ -363,6 +363,7 @@ namespace LorriNor
             }
             catch (Exception)
             {
+                m_bSaveSketchesBeforeCloseWorkspace = false;
                 return;
             }
             finally
@@ -414,8 +415,9 @@ namespace LorriNor
                 m_dataSheetDirector.DATASHEETS.Remove(this);
             }
                 #endregion ClosingOps
-            catch (Exception)
+            catch (Exception ex)
             {
+                ExceptionMessage.getInstance().ShowMsg("Close Datasheet Failed", ex, m_workbook.Application.Hwnd);
             }
             finally
             {
@@ -1644,7 +1646,7 @@ namespace LorriNor
             strBuild.AppendFormat(CommonUtil.RENAMEPAGE_REQUEST,
                  m_ID,
                  m_curPage.ID,
-                 HttpUtility.HtmlEncode(renamepgdlg.NAME));
+                 HttpUtility.HtmlEncode(newname));
             StringBuilder strBuildRes = new StringBuilder();
             RequestDelegate.GetInstance().PostRequest(
                         CommonUtil.AZDBDATASHEETSVCS_MAIN,
