@@ -38,6 +38,9 @@ namespace LorriNor
         public string ValueFromRange()
         {
             StringBuilder valueBuf = new StringBuilder();
+            if (m_range.Value2 == null)
+                return valueBuf.ToString();
+
             Type type = m_range.Value2.GetType();
             if (type.IsArray)
             {
@@ -124,6 +127,13 @@ namespace LorriNor
                             m_range.Value2 = m_value;
                             MessageBox.Show("Enter a valid date in the prescribed date format. Right-click to view field properties for more information", CommonUtil.PRODUCTNAME, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         }
+                    }
+                    else
+                    {
+                        // the date was cleared
+                        StringBuilder requestBuf2 = new StringBuilder();
+                        requestBuf2.AppendFormat(CommonUtil.SETDATEFIELD_REQUEST, m_targetId, m_pageId, ID, CommonUtil.NOTHING);
+                        RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.SETDATEFIELD_REQUEST_METHOD, requestBuf2.ToString(), new StringBuilder(), true);
                     }
 
                     return true;

@@ -83,6 +83,31 @@ namespace LorriNor.Tests
         }
 
         [Fact]
+        public void AClearedDateIsStoredEmpty()
+        {
+            Assert.Contains("A9=Design date\n", Edit("type B9").Replace("\r", ""));
+            Assert.Contains("Value=\"\"", Stored("DesignDate"));
+        }
+
+        [Fact]
+        public void ClearingALockedNumberGivesItsValueBack()
+        {
+            string output = Edit("select Process!B6", "click FieldProperties", "set lock on", "press ok", "type B6", "press OK",
+                "select Process!B7", "click FieldProperties", "set lock on", "press ok", "type B7", "press OK");
+            Assert.DoesNotContain("Failed to update field", output);
+            Assert.Contains("B6=45", output);
+            Assert.Contains("B7=2", output);
+        }
+
+        [Fact]
+        public void ClearingAUnitKeepsTheStoredUnit()
+        {
+            string output = Edit("type C5");
+            Assert.DoesNotContain("Failed to update field", output);
+            Assert.Contains("Value=\"m3/h\"", Stored("U_Flow"));
+        }
+
+        [Fact]
         public void ChangingAUnitShowsTheValueInIt()
         {
             Assert.Contains("B5=33.3  C5=l/s", Edit("type C5 l/s"));

@@ -310,7 +310,7 @@ namespace LorriNor
             {
                 if (!RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.SETINTEGERFIELD_REQUEST_METHOD, sbRequest.ToString(), sbResponse, true))
                 {
-                    string val_str = m_range.Value2.ToString();
+                    string val_str = ValueFromRange();
                     if (!m_value.Equals(val_str))
                     {
                         m_range.Value2 = m_value;

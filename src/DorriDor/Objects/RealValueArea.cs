@@ -551,7 +551,7 @@ namespace LorriNor
                                                 sbReq.ToString(),
                                                 sbResp, true)))
             {
-               string rangeText = m_range.Value2.ToString();
+               string rangeText = ValueFromRange();
                if (!(m_value.Equals(rangeText)))
                {
                   m_range.Value2 = m_value;
