@@ -157,7 +157,7 @@ namespace LorriNor
                 {
                     List<string> unitsList = PopulateHashForQuantityType();
 
-                    if (unitsList == null)
+                    if (unitsList == null || unitsList.Count == 0)
                     {
                         return true;
                     }
@@ -216,8 +216,9 @@ namespace LorriNor
                     }
                     else
                     {
-                        if ( m_page.ExportOrSaveInProgress && m_ValidationExceedsLengthLimit )
+                        if ( m_page.ExportOrSaveInProgress && items.Length > 255 )
                         {
+                            m_LongValidationExceedsLimitBy = items.Length - 255;
                             if (m_page.InteractiveMode)
                             {
                                 StringBuilder sb = new StringBuilder();
@@ -296,6 +297,9 @@ namespace LorriNor
                 try
                 {
                     StringBuilder sb = new StringBuilder();
+                    if (m_range.Value2 == null)
+                        return value;
+
                     Type type = m_range.Value2.GetType();
                     if (type.IsArray)
                     {
@@ -456,6 +460,7 @@ namespace LorriNor
                     {
                         sd.LineStyle = XlLineStyle.xlLineStyleNone;
                     }
+                    ExcelBandageBase.Release( sd );
                 }
             }
         }
