@@ -68,6 +68,15 @@ namespace LorriNor.Tests
         }
 
         [Fact]
+        public void AMixedStatusLeftUndecidedStaysAsItIs()
+        {
+            TestHost.Run(Then(OpenP101, "select Process!B6", "click FieldProperties", "set lock on", "press ok", "select Process!B5:B8",
+                "click FieldProperties", "set checkBoxApplyToAllSelectedFields on", "press button1"));
+            Assert.Equal(1, (int)Field("Head").Attribute("State") & 1);
+            Assert.All(new[] { "Flow", "Stages", "Spare" }, id => Assert.Equal(0, (int)Field(id).Attribute("State") & 1));
+        }
+
+        [Fact]
         public void FormatSetsTheAlignmentToLeft()
         {
             string output = TestHost.Run(Then(OpenP101, "select Process!B5", FORMATMENU, "dialog", "choose alignment Left", "press ok", "dialog"));

@@ -166,17 +166,18 @@ namespace AZServer
             return Done(r, new[] { f });
         }
 
-        /// <summary>State bits: 1 locked, 2 secured, 4 held (with HoldId; -1 = no hold chosen).</summary>
+        /// <summary>State bits: 1 locked, 2 secured, 4 held (with HoldId; -1 = no hold chosen); IsLocked, IsSecured or IsHeld 2 keeps each field's own bit.</summary>
         [ServerMethod(Svc.D, "SetFieldStatus")]
         static string SetFieldStatus(Request r)
         {
             var fields = r.Body.Elements("FieldId").Select(x => Store.Field(r.NeedRev(), r["PageId"], A(x, "ID"), A(x, "Index"))).Where(x => x != null).ToList();
             string hold = Store.I(r.Body, "HoldId") <= 0 ? "" : r["HoldId"]; // -1 or 0: no hold chosen
             if (r["IsHeld"] == "1" && hold == "" && fields.Any(f => A(f, "HoldId") == "")) return Answer.Alert("Choose a hold for the held fields.");
+            int keep = (r["IsLocked"] == "2" ? 1 : 0) | (r["IsSecured"] == "2" ? 2 : 0) | (r["IsHeld"] == "2" ? 4 : 0);
             foreach (XElement f in fields)
             {
-                f.SetAttributeValue("State", (Math.Max(0, Store.I(f, "State")) & ~7 | (r["IsLocked"] == "1" ? 1 : 0) | (r["IsSecured"] == "1" ? 2 : 0) | (r["IsHeld"] == "1" ? 4 : 0)).ToString());
-                if (r["IsHeld"] != "1") f.SetAttributeValue("HoldId", null); else if (hold != "") f.SetAttributeValue("HoldId", hold);
+                f.SetAttributeValue("State", (Math.Max(0, Store.I(f, "State")) & (~7 | keep) | (r["IsLocked"] == "1" ? 1 : 0) | (r["IsSecured"] == "1" ? 2 : 0) | (r["IsHeld"] == "1" ? 4 : 0)).ToString());
+                if (r["IsHeld"] != "1" && (keep & 4) == 0) f.SetAttributeValue("HoldId", null); else if (hold != "") f.SetAttributeValue("HoldId", hold);
             }
             return Done(r, fields);
         }

@@ -28,6 +28,7 @@ namespace LorriNor
             StringBuilder responseSB = new StringBuilder();
             if (!RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.GETFIELDSTATUS_REQUEST_METHOD, requestStr, responseSB, true))
             {
+                m_Locked = m_Secured = m_Held = 2; // unknown: shown undecided and left as it is
                 return;
             }
             XPathDocument request = new XPathDocument(new System.IO.StringReader(responseSB.ToString()));
@@ -70,13 +71,7 @@ namespace LorriNor
 
             StringBuilder sb = new StringBuilder();
 
-            if (m_Locked == 2)
-                m_Locked = 1;
-            if (m_Secured == 2)
-                m_Secured = 1;
-            if (m_Held == 2)
-                m_Held = 1;
-
+            // 2 (mixed, left undecided) leaves each field's own state as it is
             sb.AppendFormat("<XMLMessage TargetId=\"{0}\" Status=\"1\"> <SetFieldStatus PageId=\"{1}\" IsLocked=\"{2}\" IsHeld=\"{3}\" HoldId=\"{4}\" IsSecured=\"{5}\">",
                 DS.ID, curPage.ID, m_Locked, m_Held, m_holdID, m_Secured);
 
