@@ -77,6 +77,13 @@ namespace LorriNor.Tests
         }
 
         [Fact]
+        public void TheMarkerOfAHeldFieldIsStyledAndMovedIntoItsCell()
+        {
+            // the held date's (H) box: added right of B9 (which ends at 189), then styled and moved in to end where the cell ends
+            Assert.Contains("textbox 1 at 179,129: (H)", TestHost.Run(Then(OpenP101, "shapes")));
+        }
+
+        [Fact]
         public void FormatSetsTheAlignmentToLeft()
         {
             string output = TestHost.Run(Then(OpenP101, "select Process!B5", FORMATMENU, "dialog", "choose alignment Left", "press ok", "dialog"));

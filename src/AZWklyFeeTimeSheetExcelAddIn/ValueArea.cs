@@ -558,7 +558,7 @@ namespace LorriNor
 
                 ArrayList colors = new ArrayList(20);
                 GlobalConfig.GetInstance().GetColorsConfig(colors);
-                m_textBox.Font.Color = colors[1];
+                m_textBox.Font.Color = ColorTranslator.ToOle((Color)colors[1]);
 
                 int pos = -1;
                 pos = strStatus.IndexOf("L");

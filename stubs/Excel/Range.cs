@@ -452,7 +452,11 @@ public class FormatClass : Font, Interior, Border
         if (m_r != null) return m_r.GetF(m_p + k);
         return m_store.TryGetValue(m_p + k, out var v) ? v : Xl.Default(m_p + k);
     }
-    void P(string k, object v) { if (m_r != null) m_r.SetF(m_p + k, v); else m_store[m_p + k] = Xl.Store(v); }
+    void P(string k, object v)
+    {
+        if (k.EndsWith("Color") && v != null && !(v is IConvertible)) throw Xl.Err("Type mismatch");   // Excel takes a colour as a number (an OLE colour)
+        if (m_r != null) m_r.SetF(m_p + k, v); else m_store[m_p + k] = Xl.Store(v);
+    }
     public dynamic Bold { get => G("Bold"); set => P("Bold", value); }
     public dynamic Italic { get => G("Italic"); set => P("Italic", value); }
     public dynamic Underline { get => G("Underline"); set => P("Underline", value); }
