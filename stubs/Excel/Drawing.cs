@@ -43,6 +43,8 @@ public class PictureClass : DrawingBase, Shape
     public MsoTriState LockAspectRatio { get; set; } = MsoTriState.msoTrue;
     public XlPlacement Placement { get; set; } = XlPlacement.xlMoveAndSize;
     public ControlFormat ControlFormat { get; private set; } = new ControlFormatClass();
+    public dynamic DrawingObject => this;           // the picture itself (Excel's Picture object) with its PrintObject
+    public bool PrintObject { get => ControlFormat.PrintObject; set => ControlFormat.PrintObject = value; }
     public void Delete() { Remove(); }
     internal override DrawingBase CloneFor(WorksheetClass w) { var d = (PictureClass)base.CloneFor(w); d.ControlFormat = new ControlFormatClass { PrintObject = ControlFormat.PrintObject }; return d; }
 }

@@ -388,6 +388,7 @@ public interface Shape
     XlPlacement Placement { get; set; }
     bool Locked { get; set; }
     ControlFormat ControlFormat { get; }
+    dynamic DrawingObject { get; }
     void Delete();
 }
 

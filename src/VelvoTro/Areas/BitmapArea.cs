@@ -38,7 +38,7 @@ namespace LorriNor
             Microsoft.Office.Interop.Excel.Shape shp = m_range.Worksheet.Shapes.AddPicture(strPath, MsoTriState.msoFalse, MsoTriState.msoTrue, (float)(double)m_range.Left + 6.0f, (float)(double)m_range.Top + 6.0f, (float)Math.Max(1d, (double)m_range.Width * 0.85), (float)Math.Max(1d, (double)m_range.Height * 0.85));
             shp.LockAspectRatio = MsoTriState.msoFalse;
             shp.Placement = XlPlacement.xlMoveAndSize;
-            shp.ControlFormat.PrintObject = true;
+            shp.DrawingObject.PrintObject = true;
         }
     }
 }

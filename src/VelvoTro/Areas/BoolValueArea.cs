@@ -401,7 +401,7 @@ namespace LorriNor
             }
             catch (System.Exception)
             {
-                return null;
+                return CommonUtil.NOTHING;
             }
         }
 
