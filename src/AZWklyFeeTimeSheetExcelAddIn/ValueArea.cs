@@ -776,6 +776,7 @@ namespace LorriNor
                         m_page.UnregisterValueChangeEvent();
                         m_range.Value2 = CommonUtil.NOTHING;
                         m_page.RegisterValueChangeEvent();
+                        bSuccessful = false;
                     }
                 }
                 else
@@ -836,7 +837,7 @@ namespace LorriNor
         protected string CheckFormula(string source)
         {   
             string val = source;
-            val.Trim();
+            val = val.Trim();
 
             StringBuilder sb = new StringBuilder();
             if (val.IndexOf("=") == 0)

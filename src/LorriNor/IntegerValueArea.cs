@@ -451,7 +451,7 @@ namespace LorriNor
                 {
                     if (RANGE != null && sValue != null && sValue.Length > 0)
                     {
-                        sValue.Trim();
+                        sValue = sValue.Trim();
                         string tempprefix = CommonUtil.NOTHING;
                         string temppostfix = CommonUtil.NOTHING;
                         string tempsubstitution = CommonUtil.NOTHING;

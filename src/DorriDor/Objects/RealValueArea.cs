@@ -171,7 +171,6 @@ namespace LorriNor
             fd.showDescriptiveText = false;
          }
          fd.showPlusSign = strFormat.Contains(CommonUtil.ADD);
-         fd.showDescriptiveText = strFormat.Contains(CommonUtil.ASTERISK);
 
          return fd;
       }

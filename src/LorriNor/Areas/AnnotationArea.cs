@@ -416,6 +416,7 @@ namespace LorriNor
             if (m_textBox != null)
             {
                 m_textBox.Text = value;
+                m_sPreviousText = value;
 
                 double x;
                 double y;

@@ -128,7 +128,12 @@ namespace LorriNor
             if (m_page.CopyPasteBaseClass.Length > 0)
             {
                 request.Replace(CommonUtil.PAGEID, string.Format(CommonUtil.CONFIRMEDCLASS, HttpUtility.HtmlEncode(m_page.CopyPasteBaseClass)) + CommonUtil.PAGEID);
-                return RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.SETSTRINGFIELD_REQUEST_METHOD, request.ToString(), response, true);
+                if (!RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.SETSTRINGFIELD_REQUEST_METHOD, request.ToString(), response, true))
+                {
+                    return false;
+                }
+                m_value = value;
+                return true;
             }
             if (!RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.SETSTRINGFIELD_REQUEST_METHOD, request.ToString(), response, true))
             {

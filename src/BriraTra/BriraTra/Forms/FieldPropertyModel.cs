@@ -152,7 +152,7 @@ namespace LorriNor
 
                     if (ActualUnits.Equals(v2))
                     {
-                        ActualSelectedUnitIndex += index;
+                        ActualSelectedUnitIndex = index;
                     }
                     index++;
                 }
