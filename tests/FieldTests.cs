@@ -68,6 +68,22 @@ namespace LorriNor.Tests
         }
 
         [Fact]
+        public void AMixedStatusLeftUndecidedStaysAsItIs()
+        {
+            TestHost.Run(Then(OpenP101, "select Process!B6", "click FieldProperties", "set lock on", "press ok", "select Process!B5:B8",
+                "click FieldProperties", "set checkBoxApplyToAllSelectedFields on", "press button1"));
+            Assert.Equal(1, (int)Field("Head").Attribute("State") & 1);
+            Assert.All(new[] { "Flow", "Stages", "Spare" }, id => Assert.Equal(0, (int)Field(id).Attribute("State") & 1));
+        }
+
+        [Fact]
+        public void TheMarkerOfAHeldFieldIsStyledAndMovedIntoItsCell()
+        {
+            // the held date's (H) box: added right of B9 (which ends at 189), then styled and moved in to end where the cell ends
+            Assert.Contains("textbox 1 at 179,129: (H)", TestHost.Run(Then(OpenP101, "shapes")));
+        }
+
+        [Fact]
         public void FormatSetsTheAlignmentToLeft()
         {
             string output = TestHost.Run(Then(OpenP101, "select Process!B5", FORMATMENU, "dialog", "choose alignment Left", "press ok", "dialog"));

@@ -558,7 +558,7 @@ namespace LorriNor
 
                 ArrayList colors = new ArrayList(20);
                 GlobalConfig.GetInstance().GetColorsConfig(colors);
-                m_textBox.Font.Color = colors[1];
+                m_textBox.Font.Color = ColorTranslator.ToOle((Color)colors[1]);
 
                 int pos = -1;
                 pos = strStatus.IndexOf("L");
@@ -776,6 +776,7 @@ namespace LorriNor
                         m_page.UnregisterValueChangeEvent();
                         m_range.Value2 = CommonUtil.NOTHING;
                         m_page.RegisterValueChangeEvent();
+                        bSuccessful = false;
                     }
                 }
                 else
@@ -836,7 +837,7 @@ namespace LorriNor
         protected string CheckFormula(string source)
         {   
             string val = source;
-            val.Trim();
+            val = val.Trim();
 
             StringBuilder sb = new StringBuilder();
             if (val.IndexOf("=") == 0)

@@ -171,7 +171,6 @@ namespace LorriNor
             fd.showDescriptiveText = false;
          }
          fd.showPlusSign = strFormat.Contains(CommonUtil.ADD);
-         fd.showDescriptiveText = strFormat.Contains(CommonUtil.ASTERISK);
 
          return fd;
       }
@@ -551,7 +550,7 @@ namespace LorriNor
                                                 sbReq.ToString(),
                                                 sbResp, true)))
             {
-               string rangeText = m_range.Value2.ToString();
+               string rangeText = ValueFromRange();
                if (!(m_value.Equals(rangeText)))
                {
                   m_range.Value2 = m_value;
