@@ -42,11 +42,9 @@ public class PictureClass : DrawingBase, Shape
     public float Height { get => (float)H; set => H = value; }
     public MsoTriState LockAspectRatio { get; set; } = MsoTriState.msoTrue;
     public XlPlacement Placement { get; set; } = XlPlacement.xlMoveAndSize;
-    public ControlFormat ControlFormat { get; private set; } = new ControlFormatClass();
     public dynamic DrawingObject => this;           // the picture itself (Excel's Picture object) with its PrintObject
-    public bool PrintObject { get => ControlFormat.PrintObject; set => ControlFormat.PrintObject = value; }
+    public bool PrintObject { get; set; } = true;
     public void Delete() { Remove(); }
-    internal override DrawingBase CloneFor(WorksheetClass w) { var d = (PictureClass)base.CloneFor(w); d.ControlFormat = new ControlFormatClass { PrintObject = ControlFormat.PrintObject }; return d; }
 }
 
 public class OLEObjectClass : DrawingBase, OLEObject
@@ -164,7 +162,6 @@ public class TextBoxesClass : TextBoxes, IEnumerable
     public IEnumerator GetEnumerator() => L.GetEnumerator();
 }
 
-public class ControlFormatClass : ControlFormat { public bool PrintObject { get; set; } = true; }
 public class TriStateClass : LineFormat, FillFormat { public MsoTriState Visible { get; set; } = MsoTriState.msoTrue; }
 public class TextFrameClass : TextFrame
 {

@@ -387,14 +387,8 @@ public interface Shape
     MsoTriState LockAspectRatio { get; set; }
     XlPlacement Placement { get; set; }
     bool Locked { get; set; }
-    ControlFormat ControlFormat { get; }
     dynamic DrawingObject { get; }
     void Delete();
-}
-
-public interface ControlFormat
-{
-    bool PrintObject { get; set; }
 }
 
 public interface ShapeRange

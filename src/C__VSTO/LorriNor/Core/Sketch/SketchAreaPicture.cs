@@ -407,7 +407,7 @@ namespace LorriNor
 
                     shp.LockAspectRatio = MsoTriState.msoTrue;
                     shp.Placement = XlPlacement.xlMoveAndSize;
-                    shp.ControlFormat.PrintObject = true;
+                    shp.DrawingObject.PrintObject = true;
                     shp.Name = FilePath;
 
                     shp = null;
