@@ -141,15 +141,22 @@ namespace LorriNor.Tests
             Assert.Contains("Value=\"Reviewer: check head\"", Document("1002"));
         }
 
-        [Fact]
-        public void APictureSketchIsInsertedSavedShownAgainAndCleared()
+        // a small picture file of this name in the workspace
+        private static string NewPicture(string name)
         {
-            TestHost.NewWorkspace();
-            string picture = Path.Combine(TestHost.Workspace, "pump.bmp");
+            string picture = Path.Combine(TestHost.Workspace, name);
             using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(40, 20))
             {
                 bitmap.Save(picture, System.Drawing.Imaging.ImageFormat.Bmp);
             }
+            return picture;
+        }
+
+        [Fact]
+        public void APictureSketchIsInsertedSavedShownAgainAndCleared()
+        {
+            TestHost.NewWorkspace();
+            string picture = NewPicture("pump.bmp");
             string inserted = TestHost.RunAgain(OpenTests.Then(OpenTests.OpenP101, "activate Arrangement", "dblclick B3", "set preview " + picture,
                 "press ok", "shapes", "rclick B3", "menu Cell \"Save Sketch\"", "close (P-101"));
             Assert.Contains("FieldId=\"GA\" Value=\"!R8:pump.bmp", Document());
@@ -165,11 +172,7 @@ namespace LorriNor.Tests
         public void APictureWhoseNameHoldsAnExclamationMarkIsSavedAndShownAgain()
         {
             TestHost.NewWorkspace();
-            string picture = Path.Combine(TestHost.Workspace, "pump!v2.bmp");
-            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(40, 20))
-            {
-                bitmap.Save(picture, System.Drawing.Imaging.ImageFormat.Bmp);
-            }
+            string picture = NewPicture("pump!v2.bmp");
             string inserted = TestHost.RunAgain(OpenTests.Then(OpenTests.OpenP101, "activate Arrangement", "dblclick B3", "set preview " + picture,
                 "press ok", "shapes", "close (P-101"));
             Assert.Contains("FieldId=\"GA\" Value=\"!R11:pump!v2.bmp", Document());
@@ -185,11 +188,7 @@ namespace LorriNor.Tests
         public void InsertingAnOleObjectClearsThePictureAndTheAttachmentOfTheField()
         {
             TestHost.NewWorkspace();
-            string picture = Path.Combine(TestHost.Workspace, "pump.bmp"), attachment = Path.Combine(TestHost.Workspace, "spec.txt");
-            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(40, 20))
-            {
-                bitmap.Save(picture, System.Drawing.Imaging.ImageFormat.Bmp);
-            }
+            string picture = NewPicture("pump.bmp"), attachment = Path.Combine(TestHost.Workspace, "spec.txt");
             File.WriteAllText(attachment, "spec sheet");
             string output = TestHost.RunAgain(OpenTests.Then(OpenTests.OpenP101, "activate Arrangement", "dblclick B3", "set preview " + picture,
                 "set attachment " + attachment, "press ok", "shapes", "dblclick B3", "press insertOle", "shapes", "close (P-101"));
