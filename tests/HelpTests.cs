@@ -5,7 +5,7 @@ using Xunit;
 
 namespace LorriNor.Tests
 {
-    // Help, about and online documents; the framework (TEF) jobs (issue 14).
+    // Help, about and online documents; the framework (TEF) jobs.
     public class HelpTests : IDisposable
     {
         private const string Menu = "menu \"Worksheet Menu Bar\" \"Datasheet Editor/";

@@ -7,7 +7,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 
 namespace LorriNor.Tests
 {
-    // Other ways to open datasheets, and the COM calls of other programs (issue 13).
+    // Other ways to open datasheets, and the COM calls of other programs.
     public class RemoteTests
     {
         // a fresh workspace, and its moniker as another program passes it
