@@ -320,12 +320,12 @@ namespace LorriNor
             }
             if (control.Id == "CLA" || control.Id == "CLD")
             {
-                Page page4 = datasheet.GetCurrentPage();
-                if (page4 == null)
+                Page currentPage = datasheet.GetCurrentPage();
+                if (currentPage == null)
                 {
                     return false;
                 }
-                return page4.IsContinuousListDatasheet();
+                return currentPage.IsContinuousListDatasheet();
             }
             if (((control.Tag != null) && (control.Tag.Length > 0)) && control.Tag.Equals("mutable"))
             {

@@ -12,10 +12,10 @@ namespace LorriNor.ContextMenus
 
 		public static T CreateMenu<T>() where T : RightClickMenu
 		{
-			T val = Activator.CreateInstance<T>();
-			val.Initialize();
-			References[typeof(T)] = val;
-			return val;
+			T menu = Activator.CreateInstance<T>();
+			menu.Initialize();
+			References[typeof(T)] = menu;
+			return menu;
 		}
 
 		public static void UpdateButtonStatus<T>() where T : RightClickMenu

@@ -38,10 +38,10 @@ namespace LorriNor.ContextMenus
 		protected override void SetButtonStatus()
 		{
 			Datasheet datasheet = Facade.getCurrentDatasheet();
-			bool num = Facade.Application.ActiveWorkbook.Worksheets.Count > 1 && datasheet != null && datasheet.STATUS == DatasheetStatus.CURRENT;
+			bool canMoveOrDelete = Facade.Application.ActiveWorkbook.Worksheets.Count > 1 && datasheet != null && datasheet.STATUS == DatasheetStatus.CURRENT;
 			_insertPageButton.Enabled = datasheet != null && datasheet.STATUS == DatasheetStatus.CURRENT;
-			_movePageButton.Enabled = num;
-			_deletePageButton.Enabled = num;
+			_movePageButton.Enabled = canMoveOrDelete;
+			_deletePageButton.Enabled = canMoveOrDelete;
 		}
 
 		protected override bool ShouldRemove(CommandBarControl control)
