@@ -19,20 +19,20 @@ namespace LorriNor
         internal IRibbonUI Ribbon;
 
         // Standard Document Functions
-        public const int FUNC_OPEN_CURRENT_DOCUMENT = (int) 1 << 3;
-        public const int FUNC_OPEN_SUBMITTED_DOCUMENT = (int) 1 << 4;
-        public const int FUNC_OPEN_CHECKED_DOCUMENT = (int) 1 << 5;
-        public const int FUNC_OPEN_ISSUED_DOCUMENT = (int) 1 << 6;
+        public const int FUNC_OPEN_CURRENT_DOCUMENT = 1 << 3;
+        public const int FUNC_OPEN_SUBMITTED_DOCUMENT = 1 << 4;
+        public const int FUNC_OPEN_CHECKED_DOCUMENT = 1 << 5;
+        public const int FUNC_OPEN_ISSUED_DOCUMENT = 1 << 6;
         
-        public const int FUNC_PRINT_CURRENT_DOCUMENT = (int) 1 << 7;
-        public const int FUNC_PRINT_SUBMITTED_DOCUMENT = (int) 1 << 8;
-        public const int FUNC_PRINT_CHECKED_DOCUMENT = (int) 1 << 9;
-        public const int FUNC_PRINT_ISSUED_DOCUMENT = (int) 1 << 10;
+        public const int FUNC_PRINT_CURRENT_DOCUMENT = 1 << 7;
+        public const int FUNC_PRINT_SUBMITTED_DOCUMENT = 1 << 8;
+        public const int FUNC_PRINT_CHECKED_DOCUMENT = 1 << 9;
+        public const int FUNC_PRINT_ISSUED_DOCUMENT = 1 << 10;
         
-        public const int FUNC_SAVE_CURRENT_DOCUMENT = (int) 1 << 11;
-        public const int FUNC_SAVE_SUBMITTED_DOCUMENT = (int) 1 << 12;
-        public const int FUNC_SAVE_CHECKED_DOCUMENT = (int) 1 << 13;
-        public const int FUNC_SAVE_ISSUED_DOCUMENT = (int) 1 << 14;
+        public const int FUNC_SAVE_CURRENT_DOCUMENT = 1 << 11;
+        public const int FUNC_SAVE_SUBMITTED_DOCUMENT = 1 << 12;
+        public const int FUNC_SAVE_CHECKED_DOCUMENT = 1 << 13;
+        public const int FUNC_SAVE_ISSUED_DOCUMENT = 1 << 14;
         
         public const int FUNC_OPEN_ALL
          = FUNC_OPEN_CURRENT_DOCUMENT |
