@@ -32,8 +32,7 @@ namespace LorriNor
             catch (Exception e)
             {
                 string errorMsg = "Parse Failure: Failed to retrieve " + attrname + " from tag " + nodename + " Error: " + e.Message;
-                Exception newEx = new Exception(errorMsg);
-                throw newEx;
+                throw new Exception(errorMsg);
             }
         }
 
@@ -41,14 +40,12 @@ namespace LorriNor
         {  
             try
             {
-                string attrvalue = node.GetAttribute(attrname, CommonUtil.NOTHING);
-                return attrvalue;
+                return node.GetAttribute(attrname, CommonUtil.NOTHING);
             }
             catch (Exception e)
             {
                 string errorMsg = "Parse Failure: Failed to retrieve " + attrname + " from tag " + node.Name + " Error: " + e.Message;
-                Exception newEx = new Exception(errorMsg);
-                throw newEx;
+                throw new Exception(errorMsg);
             }
         }
 
@@ -67,8 +64,7 @@ namespace LorriNor
             catch (Exception e)
             {
                 string errorMsg = "Parse Failure: Failed to retrieve nodelist from tag " + tagName + " Error: " + e.Message;
-                Exception newEx = new Exception(errorMsg);
-                throw newEx;
+                throw new Exception(errorMsg);
             }
         }
 
@@ -131,8 +127,7 @@ namespace LorriNor
             catch (Exception e)
             {
                 string errorMsg = "Parse Failure: Failed to retrieve " + name1 + " from nodelist Error: " + e.Message;
-                Exception newEx = new Exception(errorMsg);
-                throw newEx;
+                throw new Exception(errorMsg);
             }
         }
 
