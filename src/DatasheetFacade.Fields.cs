@@ -116,13 +116,13 @@ namespace LorriNor
             Datasheet datasheet = getCurrentDatasheet();
             Page page = getCurrentPage(datasheet);
             StringBuilder fieldId = new StringBuilder();
-            int index = -1;
+            int index = CommonUtil.NOREPEATINDEX;
             if (page == null || !page.GetCurrentFieldID(fieldId, ref index))
             {
                 return CommonUtil.ERROR;
             }
             StringBuilder args = new StringBuilder();
-            if (index == -1)
+            if (index == CommonUtil.NOREPEATINDEX)
             {
                 args.AppendFormat(CommonUtil.GETFIELDOBJECT_REQUEST, datasheet.ID, page.ID, fieldId.ToString(), CommonUtil.ZERO);
             }
