@@ -95,70 +95,70 @@ namespace LorriNor
             PrintInitialized = bPrint;
             RegistryKey currentUserRK = Registry.CurrentUser;
 
-            RegistryKey wellalinAddIn_ViewRK = null;
-            RegistryKey wellalinAddIn_PrintRK = null;
+            RegistryKey viewRK = null;
+            RegistryKey printRK = null;
 
             try
             {
-                wellalinAddIn_ViewRK = currentUserRK.OpenSubKey(CommonUtil.EXCELDATASHEETKEY_VIEW, true);
-                wellalinAddIn_PrintRK = currentUserRK.OpenSubKey(CommonUtil.EXCELDATASHEETKEY_PRINT, true);
+                viewRK = currentUserRK.OpenSubKey(CommonUtil.EXCELDATASHEETKEY_VIEW, true);
+                printRK = currentUserRK.OpenSubKey(CommonUtil.EXCELDATASHEETKEY_PRINT, true);
 
-                if (wellalinAddIn_ViewRK == null)
+                if (viewRK == null)
                 {
-                    wellalinAddIn_ViewRK = currentUserRK.CreateSubKey(CommonUtil.EXCELDATASHEETKEY_VIEW);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ShowLocks, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ShowSecures, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ShowHolds, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ShowDerived, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ShowSecuredValues, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ShowMarkups, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ShowFieldUnderline, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ShowBorders, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ShowModified, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ModifiedBold, 0, RegistryValueKind.DWord);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ModifiedItalic, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ModifiedUnderline, 0, RegistryValueKind.DWord);
+                    viewRK = currentUserRK.CreateSubKey(CommonUtil.EXCELDATASHEETKEY_VIEW);
+                    viewRK.SetValue(CommonUtil.ShowLocks, 1, RegistryValueKind.DWord);
+                    viewRK.SetValue(CommonUtil.ShowSecures, 1, RegistryValueKind.DWord);
+                    viewRK.SetValue(CommonUtil.ShowHolds, 1, RegistryValueKind.DWord);
+                    viewRK.SetValue(CommonUtil.ShowDerived, 1, RegistryValueKind.DWord);
+                    viewRK.SetValue(CommonUtil.ShowSecuredValues, 1, RegistryValueKind.DWord);
+                    viewRK.SetValue(CommonUtil.ShowMarkups, 1, RegistryValueKind.DWord);
+                    viewRK.SetValue(CommonUtil.ShowFieldUnderline, 1, RegistryValueKind.DWord);
+                    viewRK.SetValue(CommonUtil.ShowBorders, 1, RegistryValueKind.DWord);
+                    viewRK.SetValue(CommonUtil.ShowModified, 1, RegistryValueKind.DWord);
+                    viewRK.SetValue(CommonUtil.ModifiedBold, 0, RegistryValueKind.DWord);
+                    viewRK.SetValue(CommonUtil.ModifiedItalic, 1, RegistryValueKind.DWord);
+                    viewRK.SetValue(CommonUtil.ModifiedUnderline, 0, RegistryValueKind.DWord);
 
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ShowDraftWatermark, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ShowSubmittedWatermark, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ShowCheckedWatermark, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ShowIssuedWatermark, 1, RegistryValueKind.DWord);
+                    viewRK.SetValue(CommonUtil.ShowDraftWatermark, 1, RegistryValueKind.DWord);
+                    viewRK.SetValue(CommonUtil.ShowSubmittedWatermark, 1, RegistryValueKind.DWord);
+                    viewRK.SetValue(CommonUtil.ShowCheckedWatermark, 1, RegistryValueKind.DWord);
+                    viewRK.SetValue(CommonUtil.ShowIssuedWatermark, 1, RegistryValueKind.DWord);
 
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.FieldColour, "0 0 255", RegistryValueKind.String);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ModifiedColour, "255 0 0", RegistryValueKind.String);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.MarkupColour, "0 0 255", RegistryValueKind.String);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.SelectedColour, "255 0 0", RegistryValueKind.String);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.SelectedBgColour, "192 192 192", RegistryValueKind.String);
-                    wellalinAddIn_ViewRK.SetValue(CommonUtil.ReadOnlyBgColour, "168 168 168", RegistryValueKind.String);
+                    viewRK.SetValue(CommonUtil.FieldColour, "0 0 255", RegistryValueKind.String);
+                    viewRK.SetValue(CommonUtil.ModifiedColour, "255 0 0", RegistryValueKind.String);
+                    viewRK.SetValue(CommonUtil.MarkupColour, "0 0 255", RegistryValueKind.String);
+                    viewRK.SetValue(CommonUtil.SelectedColour, "255 0 0", RegistryValueKind.String);
+                    viewRK.SetValue(CommonUtil.SelectedBgColour, "192 192 192", RegistryValueKind.String);
+                    viewRK.SetValue(CommonUtil.ReadOnlyBgColour, "168 168 168", RegistryValueKind.String);
                 }
 
-                if (wellalinAddIn_PrintRK == null)
+                if (printRK == null)
                 {
-                    wellalinAddIn_PrintRK = currentUserRK.CreateSubKey(CommonUtil.EXCELDATASHEETKEY_PRINT);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ShowLocks, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ShowSecures, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ShowHolds, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ShowDerived, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ShowSecuredValues, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ShowMarkups, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ShowFieldUnderline, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ShowBorders, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ShowModified, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ModifiedBold, 0, RegistryValueKind.DWord);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ModifiedItalic, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ModifiedUnderline, 0, RegistryValueKind.DWord);
+                    printRK = currentUserRK.CreateSubKey(CommonUtil.EXCELDATASHEETKEY_PRINT);
+                    printRK.SetValue(CommonUtil.ShowLocks, 1, RegistryValueKind.DWord);
+                    printRK.SetValue(CommonUtil.ShowSecures, 1, RegistryValueKind.DWord);
+                    printRK.SetValue(CommonUtil.ShowHolds, 1, RegistryValueKind.DWord);
+                    printRK.SetValue(CommonUtil.ShowDerived, 1, RegistryValueKind.DWord);
+                    printRK.SetValue(CommonUtil.ShowSecuredValues, 1, RegistryValueKind.DWord);
+                    printRK.SetValue(CommonUtil.ShowMarkups, 1, RegistryValueKind.DWord);
+                    printRK.SetValue(CommonUtil.ShowFieldUnderline, 1, RegistryValueKind.DWord);
+                    printRK.SetValue(CommonUtil.ShowBorders, 1, RegistryValueKind.DWord);
+                    printRK.SetValue(CommonUtil.ShowModified, 1, RegistryValueKind.DWord);
+                    printRK.SetValue(CommonUtil.ModifiedBold, 0, RegistryValueKind.DWord);
+                    printRK.SetValue(CommonUtil.ModifiedItalic, 1, RegistryValueKind.DWord);
+                    printRK.SetValue(CommonUtil.ModifiedUnderline, 0, RegistryValueKind.DWord);
 
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ShowDraftWatermark, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ShowSubmittedWatermark, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ShowCheckedWatermark, 1, RegistryValueKind.DWord);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ShowIssuedWatermark, 1, RegistryValueKind.DWord);
+                    printRK.SetValue(CommonUtil.ShowDraftWatermark, 1, RegistryValueKind.DWord);
+                    printRK.SetValue(CommonUtil.ShowSubmittedWatermark, 1, RegistryValueKind.DWord);
+                    printRK.SetValue(CommonUtil.ShowCheckedWatermark, 1, RegistryValueKind.DWord);
+                    printRK.SetValue(CommonUtil.ShowIssuedWatermark, 1, RegistryValueKind.DWord);
 
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.FieldColour, "0 0 255", RegistryValueKind.String);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ModifiedColour, "255 0 0", RegistryValueKind.String);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.MarkupColour, "0 0 255", RegistryValueKind.String);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.SelectedColour, "255 255 255", RegistryValueKind.String);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.SelectedBgColour, "255 255 255", RegistryValueKind.String);
-                    wellalinAddIn_PrintRK.SetValue(CommonUtil.ReadOnlyBgColour, "255 255 255", RegistryValueKind.String);
+                    printRK.SetValue(CommonUtil.FieldColour, "0 0 255", RegistryValueKind.String);
+                    printRK.SetValue(CommonUtil.ModifiedColour, "255 0 0", RegistryValueKind.String);
+                    printRK.SetValue(CommonUtil.MarkupColour, "0 0 255", RegistryValueKind.String);
+                    printRK.SetValue(CommonUtil.SelectedColour, "255 255 255", RegistryValueKind.String);
+                    printRK.SetValue(CommonUtil.SelectedBgColour, "255 255 255", RegistryValueKind.String);
+                    printRK.SetValue(CommonUtil.ReadOnlyBgColour, "255 255 255", RegistryValueKind.String);
                 }
             }
             catch (Exception ex)
@@ -170,9 +170,9 @@ namespace LorriNor
 
             RegistryKey keyToDo = null;
             if(!bPrint)
-                keyToDo = wellalinAddIn_ViewRK;
+                keyToDo = viewRK;
             else
-                keyToDo = wellalinAddIn_PrintRK;
+                keyToDo = printRK;
 
 
             m_bShowLocks = ((int)keyToDo.GetValue(CommonUtil.ShowLocks, 1)) == 1;
@@ -215,8 +215,8 @@ namespace LorriNor
             m_readOnlyBgColour = ParseStringToColor(readOnlyBgColorStr);
 
             m_dataBgColour = (bPrint) ? Color.FromArgb(255, 255, 255) : Color.LightBlue;
-            wellalinAddIn_ViewRK.Close();
-            wellalinAddIn_PrintRK.Close();
+            viewRK.Close();
+            printRK.Close();
         }
 
         public static GlobalConfig GetInstance()
@@ -500,11 +500,11 @@ namespace LorriNor
         {
 
             RegistryKey currentUserRK = Registry.CurrentUser;
-            RegistryKey wellalinAdd_DirRK = currentUserRK.CreateSubKey(CommonUtil.ZYQADDIR);
+            RegistryKey dirRK = currentUserRK.CreateSubKey(CommonUtil.ZYQADDIR);
 
 
             //set temp file path
-            string strTempLoc = (string)wellalinAdd_DirRK.GetValue(CommonUtil.TempLocation);
+            string strTempLoc = (string)dirRK.GetValue(CommonUtil.TempLocation);
 
             //if empty, then put it in user's temp directory
             if (strTempLoc == null)
@@ -521,7 +521,7 @@ namespace LorriNor
             else
             {
 
-                this.m_strTempPath = (string)wellalinAdd_DirRK.GetValue(CommonUtil.TempLocation);
+                this.m_strTempPath = (string)dirRK.GetValue(CommonUtil.TempLocation);
 
                 //validate location
                 if (!Directory.Exists(m_strTempPath))
@@ -548,9 +548,9 @@ namespace LorriNor
 
         public bool IsValidateTempFolder(string path)
         {
-            string dirinfo = new String(Path.GetInvalidPathChars());
+            string invalidChars = new String(Path.GetInvalidPathChars());
 
-            foreach (char c in dirinfo)
+            foreach (char c in invalidChars)
             {
                 if (path.Contains(c.ToString()))
                 {
