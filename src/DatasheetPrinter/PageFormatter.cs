@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Excel = Microsoft.Office.Interop.Excel;
-using RenvaZo = LorriNor.WorksheetContextManager;
 
 namespace LorriNor.DatasheetPrinter
 {
@@ -33,7 +32,7 @@ namespace LorriNor.DatasheetPrinter
         {
             Excel.Application application = workbook.Application;
             bool screenUpdating = application.ScreenUpdating;
-            using (new RenvaZo.WorkbookUnprotector(workbook))
+            using (new WorksheetContextManager.WorkbookUnprotector(workbook))
             {
                 foreach (Excel.Worksheet e in from i in Enumerable.Range(0, this.NumberOfWorksheets) select (Excel.Worksheet)workbook.Worksheets.Add(After: workbook.Worksheets[workbook.Worksheets.Count]))
                 {
@@ -50,15 +49,15 @@ namespace LorriNor.DatasheetPrinter
                 if (DBNull.Value.Equals(keyValuePair.Key.RowHeight))
                 {
                     string address = keyValuePair.Key.get_Address(true, true, Excel.XlReferenceStyle.xlR1C1, Type.Missing, Type.Missing);
-                    int num = int.Parse(address.Substring(address.IndexOf('R') + 1, address.IndexOf('C') - address.IndexOf('R') - 1));
-                    int num2 = int.Parse(address.Substring(address.LastIndexOf('R') + 1, address.LastIndexOf('C') - address.LastIndexOf('R') - 1));
-                    for (int index = 1; index <= num2 - num + 1; ++index)
+                    int firstRow = int.Parse(address.Substring(address.IndexOf('R') + 1, address.IndexOf('C') - address.IndexOf('R') - 1));
+                    int lastRow = int.Parse(address.Substring(address.LastIndexOf('R') + 1, address.LastIndexOf('C') - address.LastIndexOf('R') - 1));
+                    for (int index = 1; index <= lastRow - firstRow + 1; ++index)
                     {
-                        var bandagedRange = (Excel.Range)keyValuePair.Key.Rows[index, Type.Missing];
-                        if (!(bool)bandagedRange.UseStandardHeight)
+                        var sourceRow = (Excel.Range)keyValuePair.Key.Rows[index, Type.Missing];
+                        if (!(bool)sourceRow.UseStandardHeight)
                         {
-                            var bandagedRange2 = (Excel.Range)keyValuePair.Value.Rows[index, Type.Missing];
-                            bandagedRange2.RowHeight = bandagedRange.RowHeight;
+                            var targetRow = (Excel.Range)keyValuePair.Value.Rows[index, Type.Missing];
+                            targetRow.RowHeight = sourceRow.RowHeight;
                         }
                     }
                 }

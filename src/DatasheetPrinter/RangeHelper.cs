@@ -13,9 +13,9 @@ namespace LorriNor.DatasheetPrinter
 
 		public static Range GetRangeFromIndices(Worksheet worksheet, int row1, int col1, int row2, int col2)
 		{
-			Range value = worksheet.Cells[row1, col1];
-			Range value2 = worksheet.Cells[row2, col2];
-			return worksheet.Range[value, value2];
+			Range cell1 = worksheet.Cells[row1, col1];
+			Range cell2 = worksheet.Cells[row2, col2];
+			return worksheet.Range[cell1, cell2];
 		}
 
 		public static void CopyBorderStyle(Border sourceBorder, Border targetBorder)
@@ -27,28 +27,28 @@ namespace LorriNor.DatasheetPrinter
 
 		public static void DeleteAutoPageBreaks(Worksheet worksheet)
 		{
-			var list = new List<HPageBreak>();
-			foreach (HPageBreak item2 in worksheet.HPageBreaks)
+			var hPageBreaks = new List<HPageBreak>();
+			foreach (HPageBreak hPageBreak in worksheet.HPageBreaks)
 			{
-				if (item2.Type == XlPageBreak.xlPageBreakAutomatic)
+				if (hPageBreak.Type == XlPageBreak.xlPageBreakAutomatic)
 				{
-					list.Add(item2);
+					hPageBreaks.Add(hPageBreak);
 				}
 			}
-			var list2 = new List<VPageBreak>();
-			foreach (VPageBreak item3 in worksheet.VPageBreaks)
+			var vPageBreaks = new List<VPageBreak>();
+			foreach (VPageBreak vPageBreak in worksheet.VPageBreaks)
 			{
-				if (item3.Type == XlPageBreak.xlPageBreakAutomatic)
+				if (vPageBreak.Type == XlPageBreak.xlPageBreakAutomatic)
 				{
-					list2.Add(item3);
+					vPageBreaks.Add(vPageBreak);
 				}
 			}
 
-			list.ForEach(delegate(HPageBreak pageBreak)
+			hPageBreaks.ForEach(delegate(HPageBreak pageBreak)
 			{
 				pageBreak.Delete();
 			});
-			list2.ForEach(delegate(VPageBreak pageBreak)
+			vPageBreaks.ForEach(delegate(VPageBreak pageBreak)
 			{
 				pageBreak.Delete();
 			});
@@ -67,22 +67,22 @@ namespace LorriNor.DatasheetPrinter
 
 		public static int GetEndRow(Range range)
 		{
-			int num = range.Row;
+			int endRow = range.Row;
 			if (range.MergeCells)
 			{
-				num += range.MergeArea.Rows.Count - 1;
+				endRow += range.MergeArea.Rows.Count - 1;
 			}
-			return num;
+			return endRow;
 		}
 
 		public static int GetEndCol(Range range)
 		{
-			int num = range.Column;
+			int endCol = range.Column;
 			if (range.MergeCells)
 			{
-				num += range.MergeArea.Columns.Count - 1;
+				endCol += range.MergeArea.Columns.Count - 1;
 			}
-			return num;
+			return endCol;
 		}
 
 		public static IEnumerable<Range> IterFind(Range range, string match, XlSearchOrder searchOrder = XlSearchOrder.xlByRows, XlFindLookIn lookIn = XlFindLookIn.xlFormulas, XlLookAt lookAt = XlLookAt.xlPart, XlSearchDirection searchDirection = XlSearchDirection.xlNext)

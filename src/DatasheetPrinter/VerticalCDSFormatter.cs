@@ -12,10 +12,10 @@ namespace LorriNor.DatasheetPrinter
 		{
 			get
 			{
-				double num = (double)Header.Width * 0.7727272727272727;
-				double num2 = num - (double)Header.Height;
-				double num3 = num2 - (double)Footer.Height;
-				return System.Convert.ToInt32(num3 / (double)GetRepeatBands().First().Height);
+				double pageHeight = (double)Header.Width * 0.7727272727272727;
+				double heightBelowHeader = pageHeight - (double)Header.Height;
+				double heightForBands = heightBelowHeader - (double)Footer.Height;
+				return System.Convert.ToInt32(heightForBands / (double)GetRepeatBands().First().Height);
 			}
 		}
 
@@ -23,9 +23,9 @@ namespace LorriNor.DatasheetPrinter
 		{
 			get
 			{
-				int num = Page.RepeatAreaTemplateTop + Page.RepeatCount * RepeatHeight;
-				int num2 = Page.RepeatAreaTemplateBottom + Page.RepeatCount * RepeatHeight;
-				return RangeHelper.GetRangeFromIndices(Page.WORKSHEET, num, Page.RepeatAreaTemplateLeft, num2, Page.RepeatAreaTemplateRight);
+				int topRow = Page.RepeatAreaTemplateTop + Page.RepeatCount * RepeatHeight;
+				int bottomRow = Page.RepeatAreaTemplateBottom + Page.RepeatCount * RepeatHeight;
+				return RangeHelper.GetRangeFromIndices(Page.WORKSHEET, topRow, Page.RepeatAreaTemplateLeft, bottomRow, Page.RepeatAreaTemplateRight);
 			}
 		}
 
@@ -36,9 +36,9 @@ namespace LorriNor.DatasheetPrinter
 			get
 			{
 				Range emptyBand = EmptyBand;
-				int num = emptyBand.Rows.Count + emptyBand.Row;
-				int row = num + (Page.TemplateMaxRow - Page.RepeatAreaTemplateBottom);
-				return RangeHelper.GetRangeFromIndices(Page.WORKSHEET, num, 1, row, Page.TemplateMaxColumn);
+				int topRow = emptyBand.Rows.Count + emptyBand.Row;
+				int row = topRow + (Page.TemplateMaxRow - Page.RepeatAreaTemplateBottom);
+				return RangeHelper.GetRangeFromIndices(Page.WORKSHEET, topRow, 1, row, Page.TemplateMaxColumn);
 			}
 		}
 
@@ -66,9 +66,9 @@ namespace LorriNor.DatasheetPrinter
 		protected override Worksheet FixBorder(Worksheet worksheet)
 		{
 			worksheet = base.FixBorder(worksheet);
-			Range value = IterRepeatBands(BandsPerPage - 1).First();
-			Range footerTarget = GetFooterTarget(worksheet, value);
-			RangeHelper.CopyBorderStyle(value.Borders[XlBordersIndex.xlEdgeTop], footerTarget.Borders[XlBordersIndex.xlEdgeTop]);
+			Range lastBand = IterRepeatBands(BandsPerPage - 1).First();
+			Range footerTarget = GetFooterTarget(worksheet, lastBand);
+			RangeHelper.CopyBorderStyle(lastBand.Borders[XlBordersIndex.xlEdgeTop], footerTarget.Borders[XlBordersIndex.xlEdgeTop]);
 			return worksheet;
 		}
 	}
