@@ -13,7 +13,7 @@ namespace LorriNor.DatasheetPrinter
         public static PageFormatter MakeFormatter(Page page)
         {
             if (!page.IsContinuousListDatasheet()) return new PageFormatter(page);
-            if (page.RepeatDirection == 0) return new VerticalCDSFormatter(page);
+            if (page.RepeatDirection == RepeatDirectionValues.Down) return new VerticalCDSFormatter(page);
             return new HorizontalCDSFormatter(page);
         }
 
@@ -89,8 +89,8 @@ namespace LorriNor.DatasheetPrinter
         {
             try
             {
-                this.GetPageNumberRange(worksheet).Value2 = (object)pageNumber;
-                this.GetTotalPageNumberRange(worksheet).Value2 = (object)totalPageNumber;
+                this.GetPageNumberRange(worksheet).Value2 = pageNumber;
+                this.GetTotalPageNumberRange(worksheet).Value2 = totalPageNumber;
             }
             catch (InvalidOperationException)
             {
@@ -104,9 +104,9 @@ namespace LorriNor.DatasheetPrinter
             pageSetup.CenterHorizontally = true;
             pageSetup.CenterVertically = true;
             pageSetup.PrintGridlines = false;
-            pageSetup.Zoom = (object)false;
-            pageSetup.FitToPagesTall = (object)1;
-            pageSetup.FitToPagesWide = (object)1;
+            pageSetup.Zoom = false;
+            pageSetup.FitToPagesTall = 1;
+            pageSetup.FitToPagesWide = 1;
             Excel.Range usedRange = worksheet.UsedRange;
             bool flag = (double)usedRange.Width > (double)usedRange.Height;
             if (!this.Page.DATASHEET.IsMixedDatasheets)
@@ -124,7 +124,7 @@ namespace LorriNor.DatasheetPrinter
         {
             try
             {
-                return (Excel.Range)worksheet.Cells[(object)this.Page.PageCell.Row, (object)this.Page.PageCell.Column];
+                return (Excel.Range)worksheet.Cells[this.Page.PageCell.Row, this.Page.PageCell.Column];
             }
             catch (NullReferenceException)
             {
@@ -136,7 +136,7 @@ namespace LorriNor.DatasheetPrinter
         {
             try
             {
-                return (Excel.Range)worksheet.Cells[(object)this.Page.NumberOfPagesCell.Row, (object)this.Page.NumberOfPagesCell.Column];
+                return (Excel.Range)worksheet.Cells[this.Page.NumberOfPagesCell.Row, this.Page.NumberOfPagesCell.Column];
             }
             catch (NullReferenceException)
             {

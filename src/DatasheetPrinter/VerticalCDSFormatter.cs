@@ -12,7 +12,7 @@ namespace LorriNor.DatasheetPrinter
 		{
 			get
 			{
-				double pageHeight = (double)Header.Width * 0.7727272727272727;
+				double pageHeight = (double)Header.Width * AspectRatio;
 				double heightBelowHeader = pageHeight - (double)Header.Height;
 				double heightForBands = heightBelowHeader - (double)Footer.Height;
 				return System.Convert.ToInt32(heightForBands / (double)GetRepeatBands().First().Height);
