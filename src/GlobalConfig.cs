@@ -82,9 +82,7 @@ namespace LorriNor
         private string ParseColorToString(Color color)
         {
             
-            string str = color.R.ToString() + CommonUtil.SPACE.ToString() + color.G.ToString() + CommonUtil.SPACE.ToString() + color.B.ToString();
-
-            return str;
+            return color.R.ToString() + CommonUtil.SPACE.ToString() + color.G.ToString() + CommonUtil.SPACE.ToString() + color.B.ToString();
         }
 
 
@@ -163,8 +161,7 @@ namespace LorriNor
             }
             catch (Exception ex)
             {
-                Exception er = new Exception("Reading parameters from Registry failed. Please check your Registry Configuration. Error: " + ex.Message + ex.StackTrace);
-                throw er;
+                throw new Exception("Reading parameters from Registry failed. Please check your Registry Configuration. Error: " + ex.Message + ex.StackTrace);
             }
 
 
@@ -361,12 +358,12 @@ namespace LorriNor
 
         public void SetColorsConfig(ArrayList colors)
         {
-            m_fieldColour = (Color)(colors[0]);
-            m_modifiedColour = (Color)(colors[1]);
-            m_markupColour = (Color)(colors[2]);
-            m_selectedColour = (Color)(colors[3]);
-            m_selectedBgColour = (Color)(colors[4]);
-            m_readOnlyBgColour = (Color)(colors[5]);
+            m_fieldColour = (Color)(colors[(int)MarkupConfig.FieldColor]);
+            m_modifiedColour = (Color)(colors[(int)MarkupConfig.ModifiedFieldColor]);
+            m_markupColour = (Color)(colors[(int)MarkupConfig.MarkupFieldColor]);
+            m_selectedColour = (Color)(colors[(int)MarkupConfig.SelectedColor]);
+            m_selectedBgColour = (Color)(colors[(int)MarkupConfig.SelectedBgColor]);
+            m_readOnlyBgColour = (Color)(colors[(int)MarkupConfig.ReadOnlyBgColor]);
 
         }
 
@@ -429,16 +426,16 @@ namespace LorriNor
             {
                 switch (iMark)
                 {
-                    case 1:
+                    case (int)DatasheetStatus.CURRENT:
                         bRetVal = ((int)keyToDo.GetValue(CommonUtil.ShowDraftWatermark, 1)) == 1;
                         break;
-                    case 2:
+                    case (int)DatasheetStatus.SUBMITTED:
                         bRetVal = ((int)keyToDo.GetValue(CommonUtil.ShowSubmittedWatermark, 1)) == 1;
                         break;
-                    case 3:
+                    case (int)DatasheetStatus.CHECKED:
                         bRetVal = ((int)keyToDo.GetValue(CommonUtil.ShowCheckedWatermark, 1)) == 1;
                         break;
-                    case 4:
+                    case (int)DatasheetStatus.ISSUED:
                         bRetVal = ((int)keyToDo.GetValue(CommonUtil.ShowIssuedWatermark, 1)) == 1;
                         break;
                 }
@@ -448,28 +445,28 @@ namespace LorriNor
             {
                 switch (iStatus)
                 {
-                    case 5:
+                    case (int)FieldStatus.Modified:
                         bRetVal = ((int)keyToDo.GetValue(CommonUtil.ShowModified, 1)) == 1;
                         break;
-                    case 0:
+                    case (int)FieldStatus.Lock:
                         bRetVal = ((int)keyToDo.GetValue(CommonUtil.ShowLocks, 1)) == 1;
                         break;
-                    case 2:
+                    case (int)FieldStatus.Holds:
                         bRetVal = ((int)keyToDo.GetValue(CommonUtil.ShowHolds, 1)) == 1;
                         break;
-                    case 1:
+                    case (int)FieldStatus.Secure:
                         bRetVal = ((int)keyToDo.GetValue(CommonUtil.ShowSecures, 1)) == 1;
                         break;
-                    case 3:
+                    case (int)FieldStatus.Derived:
                         bRetVal = ((int)keyToDo.GetValue(CommonUtil.ShowDerived, 1)) == 1;
                         break;
-                    case 4:
+                    case (int)FieldStatus.Markup:
                         bRetVal = ((int)keyToDo.GetValue(CommonUtil.ShowMarkups, 1)) == 1;
                         break;
-                    case 6:
+                    case (int)FieldStatus.Underline:
                         bRetVal = ((int)keyToDo.GetValue(CommonUtil.ShowFieldUnderline, 1)) == 1;
                         break;
-                    case 7:
+                    case (int)FieldStatus.Border:
                         bRetVal = ((int)keyToDo.GetValue(CommonUtil.ShowBorders, 1)) == 1;
                         break;
                 }
@@ -479,13 +476,13 @@ namespace LorriNor
             {
                 switch (iField)
                 {
-                    case 0:
+                    case (int)FieldStyle.Bold:
                         bRetVal = ((int)keyToDo.GetValue(CommonUtil.ModifiedBold, 0)) == 1;
                         break;
-                    case 1:
+                    case (int)FieldStyle.Italic:
                         bRetVal = ((int)keyToDo.GetValue(CommonUtil.ModifiedItalic, 1)) == 1;
                         break;
-                    case 2:
+                    case (int)FieldStyle.Underline:
                         bRetVal = ((int)keyToDo.GetValue(CommonUtil.ModifiedUnderline, 0)) == 1;
                         break;
                 }
