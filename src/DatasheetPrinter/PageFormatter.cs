@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Excel = Microsoft.Office.Interop.Excel;
-using RenvaZo = LorriNor.WorksheetContextManager;
 
 namespace LorriNor.DatasheetPrinter
 {
@@ -14,7 +13,7 @@ namespace LorriNor.DatasheetPrinter
         public static PageFormatter MakeFormatter(Page page)
         {
             if (!page.IsContinuousListDatasheet()) return new PageFormatter(page);
-            if (page.RepeatDirection == 0) return new VerticalCDSFormatter(page);
+            if (page.RepeatDirection == RepeatDirectionValues.Down) return new VerticalCDSFormatter(page);
             return new HorizontalCDSFormatter(page);
         }
 
@@ -33,7 +32,7 @@ namespace LorriNor.DatasheetPrinter
         {
             Excel.Application application = workbook.Application;
             bool screenUpdating = application.ScreenUpdating;
-            using (new RenvaZo.WorkbookUnprotector(workbook))
+            using (new WorksheetContextManager.WorkbookUnprotector(workbook))
             {
                 foreach (Excel.Worksheet e in from i in Enumerable.Range(0, this.NumberOfWorksheets) select (Excel.Worksheet)workbook.Worksheets.Add(After: workbook.Worksheets[workbook.Worksheets.Count]))
                 {
@@ -50,15 +49,15 @@ namespace LorriNor.DatasheetPrinter
                 if (DBNull.Value.Equals(keyValuePair.Key.RowHeight))
                 {
                     string address = keyValuePair.Key.get_Address(true, true, Excel.XlReferenceStyle.xlR1C1, Type.Missing, Type.Missing);
-                    int num = int.Parse(address.Substring(address.IndexOf('R') + 1, address.IndexOf('C') - address.IndexOf('R') - 1));
-                    int num2 = int.Parse(address.Substring(address.LastIndexOf('R') + 1, address.LastIndexOf('C') - address.LastIndexOf('R') - 1));
-                    for (int index = 1; index <= num2 - num + 1; ++index)
+                    int firstRow = int.Parse(address.Substring(address.IndexOf('R') + 1, address.IndexOf('C') - address.IndexOf('R') - 1));
+                    int lastRow = int.Parse(address.Substring(address.LastIndexOf('R') + 1, address.LastIndexOf('C') - address.LastIndexOf('R') - 1));
+                    for (int index = 1; index <= lastRow - firstRow + 1; ++index)
                     {
-                        var bandagedRange = (Excel.Range)keyValuePair.Key.Rows[index, Type.Missing];
-                        if (!(bool)bandagedRange.UseStandardHeight)
+                        var sourceRow = (Excel.Range)keyValuePair.Key.Rows[index, Type.Missing];
+                        if (!(bool)sourceRow.UseStandardHeight)
                         {
-                            var bandagedRange2 = (Excel.Range)keyValuePair.Value.Rows[index, Type.Missing];
-                            bandagedRange2.RowHeight = bandagedRange.RowHeight;
+                            var targetRow = (Excel.Range)keyValuePair.Value.Rows[index, Type.Missing];
+                            targetRow.RowHeight = sourceRow.RowHeight;
                         }
                     }
                 }
@@ -90,8 +89,8 @@ namespace LorriNor.DatasheetPrinter
         {
             try
             {
-                this.GetPageNumberRange(worksheet).Value2 = (object)pageNumber;
-                this.GetTotalPageNumberRange(worksheet).Value2 = (object)totalPageNumber;
+                this.GetPageNumberRange(worksheet).Value2 = pageNumber;
+                this.GetTotalPageNumberRange(worksheet).Value2 = totalPageNumber;
             }
             catch (InvalidOperationException)
             {
@@ -105,9 +104,9 @@ namespace LorriNor.DatasheetPrinter
             pageSetup.CenterHorizontally = true;
             pageSetup.CenterVertically = true;
             pageSetup.PrintGridlines = false;
-            pageSetup.Zoom = (object)false;
-            pageSetup.FitToPagesTall = (object)1;
-            pageSetup.FitToPagesWide = (object)1;
+            pageSetup.Zoom = false;
+            pageSetup.FitToPagesTall = 1;
+            pageSetup.FitToPagesWide = 1;
             Excel.Range usedRange = worksheet.UsedRange;
             bool flag = (double)usedRange.Width > (double)usedRange.Height;
             if (!this.Page.DATASHEET.IsMixedDatasheets)
@@ -125,7 +124,7 @@ namespace LorriNor.DatasheetPrinter
         {
             try
             {
-                return (Excel.Range)worksheet.Cells[(object)this.Page.PageCell.Row, (object)this.Page.PageCell.Column];
+                return (Excel.Range)worksheet.Cells[this.Page.PageCell.Row, this.Page.PageCell.Column];
             }
             catch (NullReferenceException)
             {
@@ -137,7 +136,7 @@ namespace LorriNor.DatasheetPrinter
         {
             try
             {
-                return (Excel.Range)worksheet.Cells[(object)this.Page.NumberOfPagesCell.Row, (object)this.Page.NumberOfPagesCell.Column];
+                return (Excel.Range)worksheet.Cells[this.Page.NumberOfPagesCell.Row, this.Page.NumberOfPagesCell.Column];
             }
             catch (NullReferenceException)
             {
