@@ -124,7 +124,7 @@ namespace LorriNor
                     int nState = -1;
                     if (Int32.TryParse(this.State.ToString(), out nState))
                     {
-                        this.READONLY = ((nState & 0x0800) > 0);
+                        this.READONLY = ((nState & (int)SketchState.SketchContentReadOnly) > 0);
                     }
                     
                 }

@@ -231,7 +231,7 @@ namespace LorriNor
 
                         if (int.TryParse(State.ToString(), out istate))
                         {
-                            if ((istate & 2048) > 0)
+                            if ((istate & (int)SketchState.SketchContentReadOnly) > 0)
                             {
                                 READONLY = true;
                             }
