@@ -97,7 +97,7 @@ namespace LorriNor
 				{
 					return;
 				}
-				string text = null;
+				string oleFilePath = null;
 				if (EditSketchFieldForm.InsertObjectOle)
 				{
 					// an OLE object takes the place of the picture and the attachment (the other branch replaces them itself
@@ -107,7 +107,7 @@ namespace LorriNor
 					SketchAreaOle sketchAreaOle = new SketchAreaOle(this);
 					sketchAreaOle.InsertObject();
 					this.m_SketchAreas[2] = sketchAreaOle;
-					text = sketchAreaOle.FilePath;
+					oleFilePath = sketchAreaOle.FilePath;
 				}
 				else
 				{
@@ -144,7 +144,7 @@ namespace LorriNor
 						sketchArea.InsertObject();
 					}
 				}
-				string param = SketchDataEncoder.Encode(EditSketchFieldForm.PreviewFilePath, EditSketchFieldForm.PreviewFileName, EditSketchFieldForm.AttachmentFilePath, EditSketchFieldForm.AttachmentFileName, text);
+				string param = SketchDataEncoder.Encode(EditSketchFieldForm.PreviewFilePath, EditSketchFieldForm.PreviewFileName, EditSketchFieldForm.AttachmentFilePath, EditSketchFieldForm.AttachmentFileName, oleFilePath);
 				StringBuilder stringBuilder = new StringBuilder();
 				stringBuilder.AppendFormat(CommonUtil.SETSKETCHFIELD_REQUEST, new object[]
 				{
@@ -159,9 +159,9 @@ namespace LorriNor
 				});
 				StringBuilder builder = new StringBuilder();
 				RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.SETSKETCHFIELD_REQUEST_METHOD, stringBuilder.ToString(), builder, true);
-				if (File.Exists(text))
+				if (File.Exists(oleFilePath))
 				{
-					File.Delete(text);
+					File.Delete(oleFilePath);
 				}
 			}
 		}
@@ -262,30 +262,30 @@ namespace LorriNor
 
 		public bool PerformSave(bool ByUserRequest)
 		{
-			string fileName = null;
-			string filePath = null;
-			string fileName2 = null;
-			string filePath2 = null;
-			string filePath3 = null;
+			string pictureFileName = null;
+			string pictureFilePath = null;
+			string attachmentFileName = null;
+			string attachmentFilePath = null;
+			string oleFilePath = null;
 			if (this.m_SketchAreas[0] != null)
 			{
 				SketchAreaPicture sketchAreaPicture = (SketchAreaPicture) this.m_SketchAreas[0];
-				fileName = sketchAreaPicture.FileName;
-				filePath = sketchAreaPicture.FilePath;
+				pictureFileName = sketchAreaPicture.FileName;
+				pictureFilePath = sketchAreaPicture.FilePath;
 			}
 			if (this.m_SketchAreas[1] != null)
 			{
 				SketchAreaAttachment sketchAreaAttachment = (SketchAreaAttachment) this.m_SketchAreas[1];
-				fileName2 = sketchAreaAttachment.FileName;
-				filePath2 = sketchAreaAttachment.FilePath;
+				attachmentFileName = sketchAreaAttachment.FileName;
+				attachmentFilePath = sketchAreaAttachment.FilePath;
 			}
 			if (this.m_SketchAreas[2] != null)
 			{
 				SketchAreaOle sketchAreaOle = (SketchAreaOle) this.m_SketchAreas[2];
 				sketchAreaOle.PerformSave(ByUserRequest);
-				filePath3 = sketchAreaOle.FilePath;
+				oleFilePath = sketchAreaOle.FilePath;
 			}
-			string param = SketchDataEncoder.Encode(filePath, fileName, filePath2, fileName2, filePath3);
+			string param = SketchDataEncoder.Encode(pictureFilePath, pictureFileName, attachmentFilePath, attachmentFileName, oleFilePath);
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.AppendFormat(CommonUtil.SETSKETCHFIELD_REQUEST, new object[]
 			{
@@ -300,9 +300,9 @@ namespace LorriNor
 			});
 			StringBuilder builder = new StringBuilder();
 			RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.SETSKETCHFIELD_REQUEST_METHOD, stringBuilder.ToString(), builder, true);
-			if (File.Exists(filePath3))
+			if (File.Exists(oleFilePath))
 			{
-				File.Delete(filePath3);
+				File.Delete(oleFilePath);
 			}
 			return true;
 		}
@@ -438,30 +438,30 @@ namespace LorriNor
 
 		public bool PerformSave()
 		{
-			string fileName = null;
-			string filePath = null;
-			string fileName2 = null;
-			string filePath2 = null;
-			string filePath3 = null;
+			string pictureFileName = null;
+			string pictureFilePath = null;
+			string attachmentFileName = null;
+			string attachmentFilePath = null;
+			string oleFilePath = null;
 			if (this.m_SketchAreas[0] != null)
 			{
 				SketchAreaPicture sketchAreaPicture = (SketchAreaPicture)this.m_SketchAreas[0];
-				fileName = sketchAreaPicture.FileName;
-				filePath = sketchAreaPicture.FilePath;
+				pictureFileName = sketchAreaPicture.FileName;
+				pictureFilePath = sketchAreaPicture.FilePath;
 			}
 			if (this.m_SketchAreas[1] != null)
 			{
 				SketchAreaAttachment sketchAreaAttachment = (SketchAreaAttachment)this.m_SketchAreas[1];
-				fileName2 = sketchAreaAttachment.FileName;
-				filePath2 = sketchAreaAttachment.FilePath;
+				attachmentFileName = sketchAreaAttachment.FileName;
+				attachmentFilePath = sketchAreaAttachment.FilePath;
 			}
 			if (this.m_SketchAreas[2] != null)
 			{
 				SketchAreaOle sketchAreaOle = (SketchAreaOle)this.m_SketchAreas[2];
 				sketchAreaOle.PerformSave();
-				filePath3 = sketchAreaOle.FilePath;
+				oleFilePath = sketchAreaOle.FilePath;
 			}
-			string param = SketchDataEncoder.Encode(filePath, fileName, filePath2, fileName2, filePath3);
+			string param = SketchDataEncoder.Encode(pictureFilePath, pictureFileName, attachmentFilePath, attachmentFileName, oleFilePath);
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.AppendFormat(CommonUtil.SETSKETCHFIELD_REQUEST, new object[]
 			{
@@ -476,9 +476,9 @@ namespace LorriNor
 			});
 			StringBuilder builder = new StringBuilder();
 			RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.SETSKETCHFIELD_REQUEST_METHOD, stringBuilder.ToString(), builder, true);
-			if (File.Exists(filePath3))
+			if (File.Exists(oleFilePath))
 			{
-				File.Delete(filePath3);
+				File.Delete(oleFilePath);
 			}
 			return true;
 		}
