@@ -20,7 +20,7 @@ namespace LorriNor
         private bool m_bMetaData;
         public string FilePath;
 
-        private string m_strDecodedValue = "";
+        private string m_strEncodedValue = "";
         private string m_sOriginalFilepath = CommonUtil.NOTHING;
 
         /// <summary>
@@ -259,7 +259,7 @@ namespace LorriNor
 
                     int iOffset = ds.DataBeginIndex + ds.PictureLength + ds.FileLength;
 
-                    m_strDecodedValue = sketchValue.Substring(iOffset, ds.OleFileLength);
+                    m_strEncodedValue = sketchValue.Substring(iOffset, ds.OleFileLength);
 
                     try
                     {
@@ -274,7 +274,7 @@ namespace LorriNor
                     }
 
                     DecoderClass decoder = new DecoderClass();
-                    decoder.DecodeToFile(m_strDecodedValue, extractedFilePath, 1);
+                    decoder.DecodeToFile(m_strEncodedValue, extractedFilePath, 1);
 
                     // Get the content
                     byte[] sBinaryData = File.ReadAllBytes(extractedFilePath);
@@ -561,7 +561,7 @@ namespace LorriNor
                         //sketch should be saved. (Yes, No buttons)
                         if (MyPage.InteractiveMode && MyPage.DATASHEET.STATUS == DatasheetStatus.CURRENT && m_SketchIsDirty)
                         {
-                            if (m_strDecodedValue.Length == 0 //if sketch is blank, save without asking
+                            if (m_strEncodedValue.Length == 0 //if sketch is blank, save without asking
                             || m_UserOverrideSave // Force saving the target sketch, this is coming from applications that do not use the ENp events (e.g. IPADs)
                                 )
                             {

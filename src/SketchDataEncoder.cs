@@ -15,10 +15,10 @@ namespace LorriNor
         /// </summary>
         /// <param name="PictureFilePath">The picture file path</param>
         /// <param name="PictureFileName">The picture file name</param>
-        /// <param name="AttacmentFilePath">The Attachment file path</param>
+        /// <param name="AttachmentFilePath">The Attachment file path</param>
         /// <param name="AttachmentFileName">The Attachment file name</param>
         /// <param name="OleFilePath">The Ole file path</param>
-        public static string Encode(string PictureFilePath, string PictureFileName, string AttacmentFilePath, string AttachmentFileName, string OleFilePath)
+        public static string Encode(string PictureFilePath, string PictureFileName, string AttachmentFilePath, string AttachmentFileName, string OleFilePath)
         {
             DecoderClass coder = new DecoderClass();
             string sPictureBase64 = string.Empty, sFileBase64 = string.Empty, sOleFileBase64 = string.Empty;
@@ -30,9 +30,9 @@ namespace LorriNor
                 sPictureBase64 = coder.Encode(PictureFilePath);
             }
 
-            if (!string.IsNullOrEmpty(AttacmentFilePath))
+            if (!string.IsNullOrEmpty(AttachmentFilePath))
             {
-                sFileBase64 = coder.Encode(AttacmentFilePath);
+                sFileBase64 = coder.Encode(AttachmentFilePath);
             }
 
             if (!string.IsNullOrEmpty(OleFilePath))

@@ -360,12 +360,12 @@ namespace LorriNor
 			}
 		}
 
-		static void PrependCArchivePrefix(string inFilename, string outFileNAme)
+		static void PrependCArchivePrefix(string inFilename, string outFileName)
 		{
 			byte[] BodyBytes = File.ReadAllBytes(inFilename);
 
 			CArchivePrefix pre = new CArchivePrefix((uint)BodyBytes.Length);
-			FileStream fsOut = File.Open(outFileNAme, FileMode.Create);
+			FileStream fsOut = File.Open(outFileName, FileMode.Create);
 
 			byte[] preBytes = pre.GetBytes();
 
