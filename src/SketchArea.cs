@@ -71,7 +71,7 @@ namespace LorriNor
 		{
 			if (this.m_SketchAreas[2] != null)
 			{
-				((ISketchArea) this.m_SketchAreas[2]).InsertObject();
+				this.m_SketchAreas[2].InsertObject();
 				return;
 			}
 			this.Top = (int) ((double) this.RANGE.Top * this.DRatio);

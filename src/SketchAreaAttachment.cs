@@ -119,10 +119,10 @@ namespace LorriNor
 
                 if (String.Compare(this.State, tempState, true) != 0)
                 {
-                    this.State = tempState.ToString();
+                    this.State = tempState;
 
                     int nState = -1;
-                    if (Int32.TryParse(this.State.ToString(), out nState))
+                    if (Int32.TryParse(this.State, out nState))
                     {
                         this.READONLY = ((nState & (int)SketchState.SketchContentReadOnly) > 0);
                     }

@@ -225,11 +225,11 @@ namespace LorriNor
                     string state = XPathHelper.GetInstance().GetAttrValueFromNode(node, CommonUtil.STATE);
                     if (string.Compare(State, state, true) != 0)
                     {
-                        State = state.ToString();
+                        State = state;
 
                         int istate = -1;
 
-                        if (int.TryParse(State.ToString(), out istate))
+                        if (int.TryParse(State, out istate))
                         {
                             if ((istate & (int)SketchState.SketchContentReadOnly) > 0)
                             {
@@ -311,30 +311,24 @@ namespace LorriNor
                             {
                                 Shapes shapes = MyPage.WORKSHEET.Shapes;
 
-                                string filename = strExtractedFileName;
-                                int linked = (int)Microsoft.Office.Core.MsoTriState.msoFalse;
-                                int saveWithDoc = (int)Microsoft.Office.Core.MsoTriState.msoTrue;
                                 float left = (float)(double)RANGE.Left;
                                 float top = (float)(double)RANGE.Top;
                                 float width = (float)(double)RANGE.Width;
                                 float height = (float)(double)RANGE.Height;
 
-                                shape = shapes.AddPicture(filename, (Microsoft.Office.Core.MsoTriState)linked, (Microsoft.Office.Core.MsoTriState)saveWithDoc, left, top, width, height);
+                                shape = shapes.AddPicture(strExtractedFileName, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, left, top, width, height);
                             }
                             catch (COMException)
                             {
                                 System.Threading.Thread.Sleep(500);
                                 Shapes shapes = MyPage.WORKSHEET.Shapes;
 
-                                string filename = strExtractedFileName;
-                                int linked = (int)Microsoft.Office.Core.MsoTriState.msoFalse;
-                                int saveWithDoc = (int)Microsoft.Office.Core.MsoTriState.msoTrue;
                                 float left = (float)(double)RANGE.Left;
                                 float top = (float)(double)RANGE.Top;
                                 float width = (float)(double)RANGE.Width;
                                 float height = (float)(double)RANGE.Height;
 
-                                shape = shapes.AddPicture(filename, (Microsoft.Office.Core.MsoTriState)linked, (Microsoft.Office.Core.MsoTriState)saveWithDoc, left, top, width, height);
+                                shape = shapes.AddPicture(strExtractedFileName, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, left, top, width, height);
                             }
 
                             long tick = DateTime.UtcNow.Ticks;
@@ -377,10 +371,10 @@ namespace LorriNor
                             // Make sure the size follows the definition
                             oleobj.ShapeRange.LockAspectRatio = Microsoft.Office.Core.MsoTriState.msoFalse;
 
-                            oleobj.Left = int.Parse(sTLX.ToString()) / DRatio;
-                            oleobj.Top = int.Parse(sTLY.ToString()) / DRatio;
-                            oleobj.Width = (int.Parse(sBRX.ToString()) - int.Parse(sTLX.ToString())) / DRatio;
-                            oleobj.Height = (int.Parse(sBRY.ToString()) - int.Parse(sTLY.ToString())) / DRatio;
+                            oleobj.Left = int.Parse(sTLX) / DRatio;
+                            oleobj.Top = int.Parse(sTLY) / DRatio;
+                            oleobj.Width = (int.Parse(sBRX) - int.Parse(sTLX)) / DRatio;
+                            oleobj.Height = (int.Parse(sBRY) - int.Parse(sTLY)) / DRatio;
 
                             if (oleobj.progID.Contains("Excel"))
                             {
@@ -407,10 +401,10 @@ namespace LorriNor
                         }
                         else if (shape != null)
                         {
-                            shape.Left = (float)(int.Parse(sTLX.ToString()) / DRatio);
-                            shape.Top = (float)(int.Parse(sTLY.ToString()) / DRatio);
-                            shape.Width = (float)((int.Parse(sBRX.ToString()) - int.Parse(sTLX.ToString())) / DRatio);
-                            shape.Height = (float)((int.Parse(sBRY.ToString()) - int.Parse(sTLY.ToString())) / DRatio);
+                            shape.Left = (float)(int.Parse(sTLX) / DRatio);
+                            shape.Top = (float)(int.Parse(sTLY) / DRatio);
+                            shape.Width = (float)((int.Parse(sBRX) - int.Parse(sTLX)) / DRatio);
+                            shape.Height = (float)((int.Parse(sBRY) - int.Parse(sTLY)) / DRatio);
 
                             // Make sure the sketch is located in the right position
                             CheckSketchPos(shape);

@@ -324,9 +324,9 @@ namespace LorriNor
                 string sState = XPathHelper.GetInstance().GetAttrValueFromNode(node, CommonUtil.STATE);
                 if (string.Compare(State, sState, true) != 0)
                 {
-                    State = sState.ToString();
+                    State = sState;
                     int nState = -1;
-                    if (Int32.TryParse(State.ToString(), out nState))
+                    if (Int32.TryParse(State, out nState))
                     {
                         READONLY = ((nState & (int)SketchState.SketchContentReadOnly) > 0);
                     }
@@ -370,7 +370,7 @@ namespace LorriNor
                 dec.DecodeToFile(sBase64Picture, tempFile, 1);
 
                 //keep the file in the keeper
-                FileKeeper.GetInstance().SetFileInfo(parser.PictureFileName, tempFile.ToString());
+                FileKeeper.GetInstance().SetFileInfo(parser.PictureFileName, tempFile);
 
                 //store the file info
                 FileName = parser.PictureFileName;
@@ -397,7 +397,7 @@ namespace LorriNor
                         height *= asp;
 
                     Shapes shps = RANGE.Worksheet.Shapes;
-                    Shape shp = shps.AddPicture((string)FilePath,
+                    Shape shp = shps.AddPicture(FilePath,
                                                 MsoTriState.msoFalse,
                                                 MsoTriState.msoTrue,
                                                 (float)(double)RANGE.Left + 6,
