@@ -92,8 +92,7 @@ namespace LorriNor
 					EditSketchFieldForm.AttachmentFileName = sketchAreaAttachment.FileName;
 					EditSketchFieldForm.AttachmentFilePath = sketchAreaAttachment.FilePath;
 				}
-				DialogResult dialogResult = EditSketchFieldForm.ShowDialog();
-				if (dialogResult == DialogResult.Cancel)
+				if (EditSketchFieldForm.ShowDialog() == DialogResult.Cancel)
 				{
 					return;
 				}
