@@ -119,12 +119,12 @@ namespace LorriNor
 
                 if (String.Compare(this.State, tempState, true) != 0)
                 {
-                    this.State = tempState.ToString();
+                    this.State = tempState;
 
                     int nState = -1;
-                    if (Int32.TryParse(this.State.ToString(), out nState))
+                    if (Int32.TryParse(this.State, out nState))
                     {
-                        this.READONLY = ((nState & 0x0800) > 0);
+                        this.READONLY = ((nState & (int)SketchState.SketchContentReadOnly) > 0);
                     }
                     
                 }

@@ -20,7 +20,7 @@ namespace LorriNor
         private bool m_bMetaData;
         public string FilePath;
 
-        private string m_strDecodedValue = "";
+        private string m_strEncodedValue = "";
         private string m_sOriginalFilepath = CommonUtil.NOTHING;
 
         /// <summary>
@@ -225,13 +225,13 @@ namespace LorriNor
                     string state = XPathHelper.GetInstance().GetAttrValueFromNode(node, CommonUtil.STATE);
                     if (string.Compare(State, state, true) != 0)
                     {
-                        State = state.ToString();
+                        State = state;
 
                         int istate = -1;
 
-                        if (int.TryParse(State.ToString(), out istate))
+                        if (int.TryParse(State, out istate))
                         {
-                            if ((istate & 2048) > 0)
+                            if ((istate & (int)SketchState.SketchContentReadOnly) > 0)
                             {
                                 READONLY = true;
                             }
@@ -259,7 +259,7 @@ namespace LorriNor
 
                     int iOffset = ds.DataBeginIndex + ds.PictureLength + ds.FileLength;
 
-                    m_strDecodedValue = sketchValue.Substring(iOffset, ds.OleFileLength);
+                    m_strEncodedValue = sketchValue.Substring(iOffset, ds.OleFileLength);
 
                     try
                     {
@@ -274,7 +274,7 @@ namespace LorriNor
                     }
 
                     DecoderClass decoder = new DecoderClass();
-                    decoder.DecodeToFile(m_strDecodedValue, extractedFilePath, 1);
+                    decoder.DecodeToFile(m_strEncodedValue, extractedFilePath, 1);
 
                     // Get the content
                     byte[] sBinaryData = File.ReadAllBytes(extractedFilePath);
@@ -311,30 +311,24 @@ namespace LorriNor
                             {
                                 Shapes shapes = MyPage.WORKSHEET.Shapes;
 
-                                string filename = strExtractedFileName;
-                                int linked = (int)Microsoft.Office.Core.MsoTriState.msoFalse;
-                                int saveWithDoc = (int)Microsoft.Office.Core.MsoTriState.msoTrue;
                                 float left = (float)(double)RANGE.Left;
                                 float top = (float)(double)RANGE.Top;
                                 float width = (float)(double)RANGE.Width;
                                 float height = (float)(double)RANGE.Height;
 
-                                shape = shapes.AddPicture(filename, (Microsoft.Office.Core.MsoTriState)linked, (Microsoft.Office.Core.MsoTriState)saveWithDoc, left, top, width, height);
+                                shape = shapes.AddPicture(strExtractedFileName, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, left, top, width, height);
                             }
                             catch (COMException)
                             {
                                 System.Threading.Thread.Sleep(500);
                                 Shapes shapes = MyPage.WORKSHEET.Shapes;
 
-                                string filename = strExtractedFileName;
-                                int linked = (int)Microsoft.Office.Core.MsoTriState.msoFalse;
-                                int saveWithDoc = (int)Microsoft.Office.Core.MsoTriState.msoTrue;
                                 float left = (float)(double)RANGE.Left;
                                 float top = (float)(double)RANGE.Top;
                                 float width = (float)(double)RANGE.Width;
                                 float height = (float)(double)RANGE.Height;
 
-                                shape = shapes.AddPicture(filename, (Microsoft.Office.Core.MsoTriState)linked, (Microsoft.Office.Core.MsoTriState)saveWithDoc, left, top, width, height);
+                                shape = shapes.AddPicture(strExtractedFileName, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, left, top, width, height);
                             }
 
                             long tick = DateTime.UtcNow.Ticks;
@@ -377,10 +371,10 @@ namespace LorriNor
                             // Make sure the size follows the definition
                             oleobj.ShapeRange.LockAspectRatio = Microsoft.Office.Core.MsoTriState.msoFalse;
 
-                            oleobj.Left = int.Parse(sTLX.ToString()) / DRatio;
-                            oleobj.Top = int.Parse(sTLY.ToString()) / DRatio;
-                            oleobj.Width = (int.Parse(sBRX.ToString()) - int.Parse(sTLX.ToString())) / DRatio;
-                            oleobj.Height = (int.Parse(sBRY.ToString()) - int.Parse(sTLY.ToString())) / DRatio;
+                            oleobj.Left = int.Parse(sTLX) / DRatio;
+                            oleobj.Top = int.Parse(sTLY) / DRatio;
+                            oleobj.Width = (int.Parse(sBRX) - int.Parse(sTLX)) / DRatio;
+                            oleobj.Height = (int.Parse(sBRY) - int.Parse(sTLY)) / DRatio;
 
                             if (oleobj.progID.Contains("Excel"))
                             {
@@ -407,10 +401,10 @@ namespace LorriNor
                         }
                         else if (shape != null)
                         {
-                            shape.Left = (float)(int.Parse(sTLX.ToString()) / DRatio);
-                            shape.Top = (float)(int.Parse(sTLY.ToString()) / DRatio);
-                            shape.Width = (float)((int.Parse(sBRX.ToString()) - int.Parse(sTLX.ToString())) / DRatio);
-                            shape.Height = (float)((int.Parse(sBRY.ToString()) - int.Parse(sTLY.ToString())) / DRatio);
+                            shape.Left = (float)(int.Parse(sTLX) / DRatio);
+                            shape.Top = (float)(int.Parse(sTLY) / DRatio);
+                            shape.Width = (float)((int.Parse(sBRX) - int.Parse(sTLX)) / DRatio);
+                            shape.Height = (float)((int.Parse(sBRY) - int.Parse(sTLY)) / DRatio);
 
                             // Make sure the sketch is located in the right position
                             CheckSketchPos(shape);
@@ -561,7 +555,7 @@ namespace LorriNor
                         //sketch should be saved. (Yes, No buttons)
                         if (MyPage.InteractiveMode && MyPage.DATASHEET.STATUS == DatasheetStatus.CURRENT && m_SketchIsDirty)
                         {
-                            if (m_strDecodedValue.Length == 0 //if sketch is blank, save without asking
+                            if (m_strEncodedValue.Length == 0 //if sketch is blank, save without asking
                             || m_UserOverrideSave // Force saving the target sketch, this is coming from applications that do not use the ENp events (e.g. IPADs)
                                 )
                             {
