@@ -317,7 +317,7 @@ internal static class CommonUtil {
   public const string MAJOYEQUIP_TITLE = @"Major Equipment";
   public const string EXCELDATASHEETKEY_VIEW = @"Software\LorriNor\ExcelDatasheet\View";
   public const string EXCELDATASHEETKEY_PRINT = @"Software\LorriNor\ExcelDatasheet\Print";
-  public const string ZYQADDIR = @"Software\LorriNor\ExcelDatasheet\Directories";
+  public const string EXCELDATASHEETKEY_DIRECTORIES = @"Software\LorriNor\ExcelDatasheet\Directories";
   public const string TempLocation = "TempLocation";
   public const string FILTERKEY = @"Software\LorriNor\ExcelDatasheet\Filter";
   public const string PERMANENTFILTER = "PermanentFilter";

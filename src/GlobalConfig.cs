@@ -500,7 +500,7 @@ namespace LorriNor
         {
 
             RegistryKey currentUserRK = Registry.CurrentUser;
-            RegistryKey wellalinAdd_DirRK = currentUserRK.CreateSubKey(CommonUtil.ZYQADDIR);
+            RegistryKey wellalinAdd_DirRK = currentUserRK.CreateSubKey(CommonUtil.EXCELDATASHEETKEY_DIRECTORIES);
 
 
             //set temp file path
