@@ -18,13 +18,13 @@ namespace LorriNor
 		/// Required designer variable.
 		/// </summary>
 		private System.ComponentModel.Container components = null;
-		private System.Collections.ArrayList m_TemplateNames = new System.Collections.ArrayList();
-		private System.Collections.ArrayList m_pair = new System.Collections.ArrayList();
+		private System.Collections.ArrayList m_SelectedTemplateIds = new System.Collections.ArrayList();
+		private System.Collections.ArrayList m_TemplateIds = new System.Collections.ArrayList();
 		public System.Collections.ArrayList TEMPLATEIDS
 		{
 			get
 			{
-				return m_TemplateNames;
+				return m_SelectedTemplateIds;
 			}
 		}
 
@@ -56,9 +56,9 @@ namespace LorriNor
 					XPathNavigator dataItem = dataItemIterator.Current;
 					string name = dataItem.GetAttribute(CommonUtil.NAME, "");
 					string id = dataItem.GetAttribute(CommonUtil.TEMPLATEID, "");
-					if(!m_pair.Contains(id)) 
+					if(!m_TemplateIds.Contains(id)) 
 					{
-						m_pair.Add(id);
+						m_TemplateIds.Add(id);
 						this.listBox1.Items.Add(name);
 					}
 				}
@@ -73,19 +73,19 @@ namespace LorriNor
 
 		private void button1_Click(object sender, System.EventArgs e)
 		{
-			m_TemplateNames.Clear();
+			m_SelectedTemplateIds.Clear();
 			ListBox.SelectedIndexCollection items = listBox1.SelectedIndices;
 			for(int i = 0; i < items.Count; i++)
 			{
-				string id = (string)(m_pair[items[i]]);
-				m_TemplateNames.Add(id);
+				string id = (string)(m_TemplateIds[items[i]]);
+				m_SelectedTemplateIds.Add(id);
 			}
 			Close();
 		}
 
 		private void button2_Click(object sender, System.EventArgs e)
 		{
-			m_TemplateNames.Clear();
+			m_SelectedTemplateIds.Clear();
 			Close();
 		}
 
