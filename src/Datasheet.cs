@@ -562,7 +562,7 @@ namespace LorriNor
             }
 
             var enumerator = m_tempIDcheckNumPairs.GetEnumerator();
-            bool isFirst = false;
+            bool baseOpened = false;
             string shortTitle;
             // a stored revision is named by its status too, so that it can be open beside the current datasheet
             string fullTitle = TruncateTitle(m_status == DatasheetStatus.CURRENT ? m_strTitle : m_strTitle + " " + new[] { "", "", CommonUtil.SUBMITTED, CommonUtil.CHECKED, CommonUtil.ISSUED }[(int)m_status], out shortTitle);
@@ -585,7 +585,7 @@ namespace LorriNor
                 {
                     wbs.Application.EnableEvents = false;
 
-                    if (isFirst)
+                    if (baseOpened)
                     {
                         m_workbook = wbs.Add(zxtpath);
                     }
@@ -600,7 +600,7 @@ namespace LorriNor
                         m_workbook = wbs.Open(fullTitle, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                             Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                             Type.Missing, Type.Missing, Type.Missing);
-                        isFirst = true;
+                        baseOpened = true;
                     }
                 }
             }
@@ -722,15 +722,15 @@ namespace LorriNor
                             srcSheet.Copy(System.Reflection.Missing.Value, prevSheet);
                             if (shs.Count >= targetposition + 1)
                             {
-                                var prevShName = (Excel.Worksheet)shs[targetposition + 1];
-                                var customProps = prevShName.CustomProperties;
+                                var copiedSheet = (Excel.Worksheet)shs[targetposition + 1];
+                                var customProps = copiedSheet.CustomProperties;
 
                                 foreach (Excel.CustomProperty order in srcSheet.CustomProperties)
                                 {
                                     customProps.Add(order.Name, order.Value);
                                     order.Release();
                                 }
-                                prevShName.Release();
+                                copiedSheet.Release();
                             }
                         }
                         else
@@ -1129,9 +1129,9 @@ namespace LorriNor
                         {
                             throw new ApplicationException("Failed to find template path.");
                         }
-                        Excel.Worksheet prevShName = (Excel.Worksheet)shs[i];
-                        FixWorkbook(filepath, Convert.ToInt32(templatePageId), prevShName, PageAddOptions.Append);
-                        prevShName.Release();
+                        Excel.Worksheet prevSheet = (Excel.Worksheet)shs[i];
+                        FixWorkbook(filepath, Convert.ToInt32(templatePageId), prevSheet, PageAddOptions.Append);
+                        prevSheet.Release();
                     }
 
                     string classViewName = m_classView[tplId] as string;
@@ -1931,7 +1931,7 @@ namespace LorriNor
             XPathDocument infoDoc = new System.Xml.XPath.XPathDocument(new StringReader(strBldRes.ToString()));
             XPathNavigator infoNav = infoDoc.CreateNavigator();
 
-            ArrayList pairArray = new ArrayList();
+            ArrayList tripleArray = new ArrayList();
             ArrayList nameArray = new ArrayList();
             List<string> listArray = new List<string>();
             XPathNodeIterator nodeIterator =
@@ -1961,19 +1961,19 @@ namespace LorriNor
                 valueTriple.v2 = attrName;
                 valueTriple.v3 = attrValue;
 
-                pairArray.Add(valueTriple);
+                tripleArray.Add(valueTriple);
 
-                bool bAdd = false;
+                bool bFound = false;
                 for (int i = 0; i < nameArray.Count; i++)
                 {
                     StringPair pair = (StringPair)nameArray[i];
                     if (String.Compare(pair.v1, nameUom.v1, true) == 0)
                     {
-                        bAdd = true;
+                        bFound = true;
                         break;
                     }
                 }
-                if (!bAdd)
+                if (!bFound)
                 {
                     nameArray.Add(nameUom);
                 }
@@ -2019,9 +2019,9 @@ namespace LorriNor
                             lengthList.Add(uomPair.v1.Length > uomPair.v2.Length ?
                                 uomPair.v1.Length : uomPair.v2.Length);
                         }
-                        for (int j = 0; j < pairArray.Count; j++)
+                        for (int j = 0; j < tripleArray.Count; j++)
                         {
-                            StringTriple triple = (StringTriple)pairArray[j];
+                            StringTriple triple = (StringTriple)tripleArray[j];
                             if ((String.Compare(triple.v1, row_name.ToString(), true) == 0) &&
                                 (String.Compare(triple.v2, attr_name.ToString(), true) == 0) &&
                                 (triple.v3.Length > (int)lengthList[i]))
@@ -2076,9 +2076,9 @@ namespace LorriNor
                         string attr_name = uomPair.v1;
                         int lineLength = data_line.Length;
 
-                        for (int j = 0; j < pairArray.Count; j++)
+                        for (int j = 0; j < tripleArray.Count; j++)
                         {
-                            StringTriple triple = (StringTriple)pairArray[j];
+                            StringTriple triple = (StringTriple)tripleArray[j];
                             if ((String.Compare(triple.v1, row_name.ToString(), true) == 0) &&
                                 (String.Compare(triple.v2, attr_name.ToString(), true) == 0) && data_line.Length == lineLength)
                             {
