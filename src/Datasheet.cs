@@ -1574,7 +1574,7 @@ namespace LorriNor
             pageins.PAGEARRAY = pageArray;
             pageins.DATASHEETID = m_ID;
             bool enableBtn = true;
-            if (m_bProjectSummary && GetCurrentPage().RepeatDirection == -1)
+            if (m_bProjectSummary && GetCurrentPage().RepeatDirection == RepeatDirectionValues.RepeatIgnore)
             {
                 enableBtn = false;
             }
@@ -2869,14 +2869,14 @@ namespace LorriNor
         public void ShowCase()
         {
             StringBuilder fieldId = new StringBuilder();
-            int index = -1;
+            int index = CommonUtil.NOREPEATINDEX;
             if (!m_curPage.GetCurrentFieldID(fieldId, ref index))
             {
                 return;
             }
 
             StringBuilder strBldApplyArgs = new StringBuilder();
-            if (index == -1)
+            if (index == CommonUtil.NOREPEATINDEX)
             {
                 strBldApplyArgs.AppendFormat(CommonUtil.GETFIELDOBJECT_REQUEST,
                     m_ID, m_curPage.ID, fieldId.ToString(), CommonUtil.ZERO);
@@ -2949,7 +2949,7 @@ namespace LorriNor
             if (result == DialogResult.Yes)
             {
                 int caseId = RequestDelegate.GetInstance().SelectCase(0, false, list);
-                if (caseId != -1)
+                if (caseId != CommonUtil.ERROR)
                 {
                     StringBuilder arguments = new StringBuilder();
                     arguments.AppendFormat(CommonUtil.SHOWFIELDCASE_CASEID_REQUEST,
@@ -2968,7 +2968,7 @@ namespace LorriNor
         public void HideCase()
         {
             StringBuilder fieldId = new StringBuilder();
-            int index = -1;
+            int index = CommonUtil.NOREPEATINDEX;
             if (!m_curPage.GetCurrentFieldID(fieldId, ref index))
             {
                 return;
@@ -2999,14 +2999,14 @@ namespace LorriNor
         public void CopyCase()
         {
             StringBuilder fieldId = new StringBuilder();
-            int index = -1;
+            int index = CommonUtil.NOREPEATINDEX;
             bool bChangeIndex = false;
             if (!m_curPage.GetCurrentFieldID(fieldId, ref index))
             {
                 return;
             }
             StringBuilder applyArgs = new StringBuilder();
-            if (index.Equals(-1))
+            if (index.Equals(CommonUtil.NOREPEATINDEX))
             {
                 applyArgs.AppendFormat(CommonUtil.COPYCASE_REQUEST,
                     m_ID, m_curPage.ID, fieldId.ToString());

@@ -312,7 +312,7 @@ namespace LorriNor
                     return objectID;
                 }
             }
-            return -1;
+            return CommonUtil.ERROR;
         }
 
         public int SelectCase(int hwnd, bool bOpenDS, List<int> ioids)

@@ -38,7 +38,7 @@ namespace LorriNor
 
         internal bool isTefProject()
         {
-            return this.m_tefProjectStatus != AZCGenericSvcs.EAZCTEFProjectStatus.azTEFNotRegistered && this.m_tefProjectStatus != 0;
+            return this.m_tefProjectStatus != AZCGenericSvcs.EAZCTEFProjectStatus.azTEFNotRegistered && this.m_tefProjectStatus != AZCGenericSvcs.EAZCTEFProjectStatus.azTEFNotRegAsBuilt;
         }
 
         internal bool isTefPreProject()
