@@ -688,7 +688,7 @@ namespace LorriNor
             SetPropertyToConnected();
 
             Excel.Sheets shs = m_workbook.Worksheets;
-            IDictionaryEnumerator enumerator = (IDictionaryEnumerator)m_indexidpair.GetEnumerator();
+            IDictionaryEnumerator enumerator = m_indexidpair.GetEnumerator();
             while (enumerator.MoveNext())
             {
                 int targetposition = Convert.ToInt32(enumerator.Key);
@@ -754,7 +754,7 @@ namespace LorriNor
                                     }
                                 }
                                 string sheetId = templateHash[sheetName].ToString();
-                                int nextPos = Convert.ToInt32(GetWorksheetPosition(m_indexidpair, sheetId));
+                                int nextPos = GetWorksheetPosition(m_indexidpair, sheetId);
                                 if (nextPos != targetposition - 1)
                                 {
                                     bMoveForward = false;
@@ -763,7 +763,7 @@ namespace LorriNor
                             else
                             {
                                 string sheetId = templateHash[prevSheet.Name].ToString();
-                                int prevPos = Convert.ToInt32(GetWorksheetPosition(m_indexidpair, sheetId));
+                                int prevPos = GetWorksheetPosition(m_indexidpair, sheetId);
                                 if (prevPos != targetposition + 1)
                                 {
                                     bMoveBackward = false;
@@ -843,7 +843,7 @@ namespace LorriNor
             {
                 pageId = "d-" + pageId;
             }
-            IDictionaryEnumerator enumerator = (IDictionaryEnumerator)pair.GetEnumerator();
+            IDictionaryEnumerator enumerator = pair.GetEnumerator();
             while (enumerator.MoveNext())
             {
                 int pos = Convert.ToInt32(enumerator.Key);
@@ -2022,8 +2022,8 @@ namespace LorriNor
                         for (int j = 0; j < tripleArray.Count; j++)
                         {
                             StringTriple triple = (StringTriple)tripleArray[j];
-                            if ((String.Compare(triple.v1, row_name.ToString(), true) == 0) &&
-                                (String.Compare(triple.v2, attr_name.ToString(), true) == 0) &&
+                            if ((String.Compare(triple.v1, row_name, true) == 0) &&
+                                (String.Compare(triple.v2, attr_name, true) == 0) &&
                                 (triple.v3.Length > (int)lengthList[i]))
                             {
                                 lengthList[i] = triple.v3.Length;
@@ -2079,8 +2079,8 @@ namespace LorriNor
                         for (int j = 0; j < tripleArray.Count; j++)
                         {
                             StringTriple triple = (StringTriple)tripleArray[j];
-                            if ((String.Compare(triple.v1, row_name.ToString(), true) == 0) &&
-                                (String.Compare(triple.v2, attr_name.ToString(), true) == 0) && data_line.Length == lineLength)
+                            if ((String.Compare(triple.v1, row_name, true) == 0) &&
+                                (String.Compare(triple.v2, attr_name, true) == 0) && data_line.Length == lineLength)
                             {
                                 data_line.Append(triple.v3);
                                 if (triple.v3.Length < (int)lengthList[i])
@@ -2100,7 +2100,7 @@ namespace LorriNor
                             data_line.Insert(lineLength, CommonUtil.TAB, (int)lengthList[i] / CommonUtil.TABLENGTHFORREPORT + 1);
                         }
                     }
-                    writer.WriteLine((Object)data_line);
+                    writer.WriteLine(data_line);
                     writer.Flush();
                 }
                 writer.Close();
@@ -2359,7 +2359,7 @@ namespace LorriNor
                 XPathDocument doc = new XPathDocument(new StringReader(strBldRes.ToString()));
                 XPathNavigator Nav = doc.CreateNavigator();
                 string strMessage = XPathHelper.GetInstance().GetInnerValueFromNode(Nav, CommonUtil.MESSAGE);
-                MessageBox.Show(strMessage.ToString(), CommonUtil.PRODUCTNAME, MessageBoxButtons.OK);
+                MessageBox.Show(strMessage, CommonUtil.PRODUCTNAME, MessageBoxButtons.OK);
             }
         }
 
@@ -2497,7 +2497,7 @@ namespace LorriNor
                 XPathDocument doc = new XPathDocument(new StringReader(strBldApplyRes.ToString()));
                 XPathNavigator Nav = doc.CreateNavigator();
                 string strMessage = XPathHelper.GetInstance().GetInnerValueFromNode(Nav, CommonUtil.MESSAGE);
-                MessageBox.Show(strMessage.ToString(), CommonUtil.PRODUCTNAME, MessageBoxButtons.OK);
+                MessageBox.Show(strMessage, CommonUtil.PRODUCTNAME, MessageBoxButtons.OK);
             }
         }
 
@@ -2785,7 +2785,7 @@ namespace LorriNor
                 CommonUtil.SHOWPRIMARYOBJ, CommonUtil.CLASSVIEW);
             if (classView.Length > 0)
             {
-                int objId = RequestDelegate.GetInstance().SelectObjByClassView(classView.ToString());
+                int objId = RequestDelegate.GetInstance().SelectObjByClassView(classView);
                 if (objId != CommonUtil.ERROR)
                 {
                     StringBuilder strBldApplySelArgs = new StringBuilder();
@@ -2910,7 +2910,7 @@ namespace LorriNor
                     CommonUtil.FIELDOBJECT, CommonUtil.OBJECTID);
                 if (objId.Length != 0)
                 {
-                    list.Add(Convert.ToInt32(objId.ToString()));
+                    list.Add(Convert.ToInt32(objId));
                 }
                 else
                 {
@@ -2941,7 +2941,7 @@ namespace LorriNor
             if (strMessage.Length > 0)
             {
                 result = MessageBox.Show(
-                     strMessage.ToString(),
+                     strMessage,
                      CommonUtil.PRODUCTNAME,
                      MessageBoxButtons.YesNo);
             }
@@ -2991,7 +2991,7 @@ namespace LorriNor
                 if (mType.Equals(CommonUtil.ALERT))
                 {
                     string strMessage = XPathHelper.GetInstance().GetInnerValueFromNode(Nav, CommonUtil.MESSAGE);
-                    MessageBox.Show(strMessage.ToString(), CommonUtil.PRODUCTNAME, MessageBoxButtons.OK);
+                    MessageBox.Show(strMessage, CommonUtil.PRODUCTNAME, MessageBoxButtons.OK);
                 }
             }
         }
@@ -3263,7 +3263,7 @@ namespace LorriNor
                 if (strMessage.Length > 0)
                 {
                     result = MessageBox.Show(
-                         strMessage.ToString(),
+                         strMessage,
                          CommonUtil.PRODUCTNAME,
                          MessageBoxButtons.YesNoCancel);
                 }
@@ -3337,7 +3337,7 @@ namespace LorriNor
                     XPathDocument doc = new XPathDocument(new StringReader(buildRes.ToString()));
                     XPathNavigator Nav = doc.CreateNavigator();
                     string strMessage = XPathHelper.GetInstance().GetInnerValueFromNode(Nav, CommonUtil.MESSAGE);
-                    MessageBox.Show(strMessage.ToString(), CommonUtil.PRODUCTNAME,
+                    MessageBox.Show(strMessage, CommonUtil.PRODUCTNAME,
                         MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return true;
                 }
@@ -3370,7 +3370,7 @@ namespace LorriNor
                     XPathDocument doc = new XPathDocument(new StringReader(buildRes.ToString()));
                     XPathNavigator Nav = doc.CreateNavigator();
                     string strMessage = XPathHelper.GetInstance().GetInnerValueFromNode(Nav, CommonUtil.MESSAGE);
-                    MessageBox.Show(strMessage.ToString(), CommonUtil.PRODUCTNAME,
+                    MessageBox.Show(strMessage, CommonUtil.PRODUCTNAME,
                         MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return true;
                 }
@@ -3407,7 +3407,7 @@ namespace LorriNor
                     if (strMessage.Length > 0)
                     {
                         result = MessageBox.Show(
-                             strMessage.ToString(),
+                             strMessage,
                              CommonUtil.PRODUCTNAME,
                              MessageBoxButtons.YesNoCancel);
                     }

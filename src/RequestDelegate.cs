@@ -439,7 +439,7 @@ namespace LorriNor
 
             // Send command to Server 
             StringBuilder sbRequest = new StringBuilder();
-            sbRequest.AppendFormat(CommonUtil.OPENDOCUMENTS_CALL, oid, (int)status);
+            sbRequest.AppendFormat(CommonUtil.OPENDOCUMENTS_CALL, oid, status);
             
             if (RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN,
                     CommonUtil.OPENDOCUMENTS_CALL_METHOD,
@@ -451,7 +451,7 @@ namespace LorriNor
 
                 return docResponse;
             }
-            throw new ApplicationException(string.Format("Datasheet request to server failed for oid: {0}, status {1}",oid,(int)status));
+            throw new ApplicationException(string.Format("Datasheet request to server failed for oid: {0}, status {1}",oid,status));
         }
 
         public bool  OpenDatasheet(StringBuilder response)
