@@ -1066,8 +1066,7 @@ namespace LorriNor
 
             newTitle = returnString;
 
-            string fullname = GlobalConfig.GetInstance().TEMPPATH + returnString;
-            return fullname;
+            return GlobalConfig.GetInstance().TEMPPATH + returnString;
         }
 
         //Truncate string to specified length with elipsis contained inside
@@ -1994,9 +1993,8 @@ namespace LorriNor
             }
             catch (ArgumentException except)
             {
-                Exception e = new Exception("Failed to get directory for saving report. Error: " + except.Message
+                throw new Exception("Failed to get directory for saving report. Error: " + except.Message
                     + except.StackTrace);
-                throw e;
             }
             if (sfd.ShowDialog() == DialogResult.OK)
             {

@@ -107,8 +107,7 @@ namespace LorriNor
                 this.m_tefSupport = null;
                 this.m_bConnected = false;                            
                 string msg = "Failed to Open Workspace with lower level info! " + ee.Message + ee.StackTrace;
-                System.Exception except = new System.Exception(msg);
-                throw (except);
+                throw new System.Exception(msg);
             }
             Connect.RibbonMgr.Ribbon.Invalidate();
             return this.m_bConnected;
@@ -145,8 +144,7 @@ namespace LorriNor
                 this.m_tefSupport = null;
                 this.m_bConnected = false;                
                 string msg = "Failed to open workspace with lower level info" + ee.Message + ee.StackTrace;
-                System.Exception except = new System.Exception(msg);
-                throw except;
+                throw new System.Exception(msg);
             }
             if (Connect.RibbonMgr.Ribbon != null)
             {
@@ -308,8 +306,7 @@ namespace LorriNor
 
                 if (selectDlg.ShowDialog(this.m_workspace, ParentHwnd) == true)
                 {
-                    int objectID = selectDlg[CommonUtil.ONE]; // use [] to assist show either Object ID or Model ID
-                    return objectID;
+                    return selectDlg[CommonUtil.ONE]; // use [] to assist show either Object ID or Model ID
                 }
             }
             return CommonUtil.ERROR;
@@ -345,19 +342,16 @@ namespace LorriNor
                     caseDlg.LoadCaseList(this.m_workspace);
                     if (caseDlg.CaseCount == CommonUtil.ONE)
                     {
-                        int caseID = caseDlg.get_CaseID(CommonUtil.ONE);
-                        return caseID;
+                        return caseDlg.get_CaseID(CommonUtil.ONE);
                     }
                     else if (caseDlg.ShowDialog(this.m_workspace, handle))
                     {
-                        int caseID = caseDlg[CommonUtil.ONE]; // use [] to assist show either Case ID or Model ID
-                        return caseID;
+                        return caseDlg[CommonUtil.ONE]; // use [] to assist show either Case ID or Model ID
                     }
                 }
                 else if (caseDlg.ShowDialog(this.m_workspace, handle))
                 {
-                    int caseID = caseDlg[CommonUtil.ONE]; // use [] to assist show either Case ID or Model ID
-                    return caseID;
+                    return caseDlg[CommonUtil.ONE]; // use [] to assist show either Case ID or Model ID
                 }
             }
             return CommonUtil.ERROR;
@@ -376,16 +370,14 @@ namespace LorriNor
                     caseDlg.AppendContext(oID);
                     if (caseDlg.ShowDialog(this.m_workspace, ParentHwnd))
                     {
-                        int caseID = caseDlg[CommonUtil.ONE]; // use [] to assist show either Case ID or Model ID
-                        return caseID;
+                        return caseDlg[CommonUtil.ONE]; // use [] to assist show either Case ID or Model ID
                     }
                 }
                 catch (System.Exception ee)
                 {
                     
-                    System.Exception except = new System.Exception("Failed to select a case by object ID: " +
+                    throw new System.Exception("Failed to select a case by object ID: " +
                         oID.ToString() + " Error: " + ee.Message + ee.StackTrace);
-                    throw except;
                 }
             }
             return CommonUtil.ERROR;
@@ -400,8 +392,7 @@ namespace LorriNor
                 caseDlg.RestrictedCases = true;
                 if (caseDlg.ShowDialog(this.m_workspace, ParentHwnd))
                 {
-                    int caseID = caseDlg[CommonUtil.ONE]; // use [] to assist show either Case ID or Model ID
-                    return caseID;
+                    return caseDlg[CommonUtil.ONE]; // use [] to assist show either Case ID or Model ID
                 }
             }
             return CommonUtil.ERROR;
@@ -447,9 +438,7 @@ namespace LorriNor
                     sbResponse, true))
             {
                 
-                XPathDocument docResponse = new XPathDocument(new StringReader(sbResponse.ToString()));                
-
-                return docResponse;
+                return new XPathDocument(new StringReader(sbResponse.ToString()));
             }
             throw new ApplicationException(string.Format("Datasheet request to server failed for oid: {0}, status {1}",oid,status));
         }
@@ -585,8 +574,7 @@ namespace LorriNor
                 if (String.Compare(ServiceMethodName, CommonUtil.COMPAREDOCUMENTS_CALL_METHOD, true) == 0)
                 {
                     msg = "Request Failure: Failed to send " + ServiceMethodName + " request to server Error: " + ee.Message+ ee.StackTrace;
-                    System.Exception except = new System.Exception(msg);                    
-                    throw except;
+                    throw new System.Exception(msg);
                 }
             
                 // get Server error message                 
@@ -603,8 +591,7 @@ namespace LorriNor
                 else
                 {
                     msg = "Request Failure: Failed to send " + ServiceMethodName + " request to server Error: " + ee.Message + ee.StackTrace;
-                    System.Exception except = new System.Exception(msg);
-                    throw except;
+                    throw new System.Exception(msg);
                 }
                 
             }
@@ -767,9 +754,8 @@ namespace LorriNor
             }
             catch (System.Exception ee)
             {
-                System.Exception except = new System.Exception("Claim Failure: Failed to claim the object with ID: " +
+                throw new System.Exception("Claim Failure: Failed to claim the object with ID: " +
                         oID.ToString() + " Error: " + ee.Message + ee.StackTrace);
-                throw except;
             }            
         }
 
@@ -786,9 +772,8 @@ namespace LorriNor
             }
             catch (System.Exception ee)
             {
-                System.Exception except = new System.Exception("Unclaim Failure: Failed to unclaim the object with ID: " +
+                throw new System.Exception("Unclaim Failure: Failed to unclaim the object with ID: " +
                         oID.ToString() + " Error: " + ee.Message + ee.StackTrace);
-                throw except;
             }
 
         }
