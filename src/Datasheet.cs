@@ -562,7 +562,7 @@ namespace LorriNor
             }
 
             var enumerator = m_tempIDcheckNumPairs.GetEnumerator();
-            bool isFirst = false;
+            bool baseOpened = false;
             string shortTitle;
             // a stored revision is named by its status too, so that it can be open beside the current datasheet
             string fullTitle = TruncateTitle(m_status == DatasheetStatus.CURRENT ? m_strTitle : m_strTitle + " " + new[] { "", "", CommonUtil.SUBMITTED, CommonUtil.CHECKED, CommonUtil.ISSUED }[(int)m_status], out shortTitle);
@@ -585,7 +585,7 @@ namespace LorriNor
                 {
                     wbs.Application.EnableEvents = false;
 
-                    if (isFirst)
+                    if (baseOpened)
                     {
                         m_workbook = wbs.Add(zxtpath);
                     }
@@ -600,7 +600,7 @@ namespace LorriNor
                         m_workbook = wbs.Open(fullTitle, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                             Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                             Type.Missing, Type.Missing, Type.Missing);
-                        isFirst = true;
+                        baseOpened = true;
                     }
                 }
             }
@@ -688,7 +688,7 @@ namespace LorriNor
             SetPropertyToConnected();
 
             Excel.Sheets shs = m_workbook.Worksheets;
-            IDictionaryEnumerator enumerator = (IDictionaryEnumerator)m_indexidpair.GetEnumerator();
+            IDictionaryEnumerator enumerator = m_indexidpair.GetEnumerator();
             while (enumerator.MoveNext())
             {
                 int targetposition = Convert.ToInt32(enumerator.Key);
@@ -722,15 +722,15 @@ namespace LorriNor
                             srcSheet.Copy(System.Reflection.Missing.Value, prevSheet);
                             if (shs.Count >= targetposition + 1)
                             {
-                                var prevShName = (Excel.Worksheet)shs[targetposition + 1];
-                                var customProps = prevShName.CustomProperties;
+                                var copiedSheet = (Excel.Worksheet)shs[targetposition + 1];
+                                var customProps = copiedSheet.CustomProperties;
 
                                 foreach (Excel.CustomProperty order in srcSheet.CustomProperties)
                                 {
                                     customProps.Add(order.Name, order.Value);
                                     order.Release();
                                 }
-                                prevShName.Release();
+                                copiedSheet.Release();
                             }
                         }
                         else
@@ -754,7 +754,7 @@ namespace LorriNor
                                     }
                                 }
                                 string sheetId = templateHash[sheetName].ToString();
-                                int nextPos = Convert.ToInt32(GetWorksheetPosition(m_indexidpair, sheetId));
+                                int nextPos = GetWorksheetPosition(m_indexidpair, sheetId);
                                 if (nextPos != targetposition - 1)
                                 {
                                     bMoveForward = false;
@@ -763,7 +763,7 @@ namespace LorriNor
                             else
                             {
                                 string sheetId = templateHash[prevSheet.Name].ToString();
-                                int prevPos = Convert.ToInt32(GetWorksheetPosition(m_indexidpair, sheetId));
+                                int prevPos = GetWorksheetPosition(m_indexidpair, sheetId);
                                 if (prevPos != targetposition + 1)
                                 {
                                     bMoveBackward = false;
@@ -843,7 +843,7 @@ namespace LorriNor
             {
                 pageId = "d-" + pageId;
             }
-            IDictionaryEnumerator enumerator = (IDictionaryEnumerator)pair.GetEnumerator();
+            IDictionaryEnumerator enumerator = pair.GetEnumerator();
             while (enumerator.MoveNext())
             {
                 int pos = Convert.ToInt32(enumerator.Key);
@@ -1066,8 +1066,7 @@ namespace LorriNor
 
             newTitle = returnString;
 
-            string fullname = GlobalConfig.GetInstance().TEMPPATH + returnString;
-            return fullname;
+            return GlobalConfig.GetInstance().TEMPPATH + returnString;
         }
 
         //Truncate string to specified length with elipsis contained inside
@@ -1129,9 +1128,9 @@ namespace LorriNor
                         {
                             throw new ApplicationException("Failed to find template path.");
                         }
-                        Excel.Worksheet prevShName = (Excel.Worksheet)shs[i];
-                        FixWorkbook(filepath, Convert.ToInt32(templatePageId), prevShName, PageAddOptions.Append);
-                        prevShName.Release();
+                        Excel.Worksheet prevSheet = (Excel.Worksheet)shs[i];
+                        FixWorkbook(filepath, Convert.ToInt32(templatePageId), prevSheet, PageAddOptions.Append);
+                        prevSheet.Release();
                     }
 
                     string classViewName = m_classView[tplId] as string;
@@ -1574,7 +1573,7 @@ namespace LorriNor
             pageins.PAGEARRAY = pageArray;
             pageins.DATASHEETID = m_ID;
             bool enableBtn = true;
-            if (m_bProjectSummary && GetCurrentPage().RepeatDirection == -1)
+            if (m_bProjectSummary && GetCurrentPage().RepeatDirection == RepeatDirectionValues.RepeatIgnore)
             {
                 enableBtn = false;
             }
@@ -1931,7 +1930,7 @@ namespace LorriNor
             XPathDocument infoDoc = new System.Xml.XPath.XPathDocument(new StringReader(strBldRes.ToString()));
             XPathNavigator infoNav = infoDoc.CreateNavigator();
 
-            ArrayList pairArray = new ArrayList();
+            ArrayList tripleArray = new ArrayList();
             ArrayList nameArray = new ArrayList();
             List<string> listArray = new List<string>();
             XPathNodeIterator nodeIterator =
@@ -1961,19 +1960,19 @@ namespace LorriNor
                 valueTriple.v2 = attrName;
                 valueTriple.v3 = attrValue;
 
-                pairArray.Add(valueTriple);
+                tripleArray.Add(valueTriple);
 
-                bool bAdd = false;
+                bool bFound = false;
                 for (int i = 0; i < nameArray.Count; i++)
                 {
                     StringPair pair = (StringPair)nameArray[i];
                     if (String.Compare(pair.v1, nameUom.v1, true) == 0)
                     {
-                        bAdd = true;
+                        bFound = true;
                         break;
                     }
                 }
-                if (!bAdd)
+                if (!bFound)
                 {
                     nameArray.Add(nameUom);
                 }
@@ -1994,9 +1993,8 @@ namespace LorriNor
             }
             catch (ArgumentException except)
             {
-                Exception e = new Exception("Failed to get directory for saving report. Error: " + except.Message
+                throw new Exception("Failed to get directory for saving report. Error: " + except.Message
                     + except.StackTrace);
-                throw e;
             }
             if (sfd.ShowDialog() == DialogResult.OK)
             {
@@ -2019,11 +2017,11 @@ namespace LorriNor
                             lengthList.Add(uomPair.v1.Length > uomPair.v2.Length ?
                                 uomPair.v1.Length : uomPair.v2.Length);
                         }
-                        for (int j = 0; j < pairArray.Count; j++)
+                        for (int j = 0; j < tripleArray.Count; j++)
                         {
-                            StringTriple triple = (StringTriple)pairArray[j];
-                            if ((String.Compare(triple.v1, row_name.ToString(), true) == 0) &&
-                                (String.Compare(triple.v2, attr_name.ToString(), true) == 0) &&
+                            StringTriple triple = (StringTriple)tripleArray[j];
+                            if ((String.Compare(triple.v1, row_name, true) == 0) &&
+                                (String.Compare(triple.v2, attr_name, true) == 0) &&
                                 (triple.v3.Length > (int)lengthList[i]))
                             {
                                 lengthList[i] = triple.v3.Length;
@@ -2076,11 +2074,11 @@ namespace LorriNor
                         string attr_name = uomPair.v1;
                         int lineLength = data_line.Length;
 
-                        for (int j = 0; j < pairArray.Count; j++)
+                        for (int j = 0; j < tripleArray.Count; j++)
                         {
-                            StringTriple triple = (StringTriple)pairArray[j];
-                            if ((String.Compare(triple.v1, row_name.ToString(), true) == 0) &&
-                                (String.Compare(triple.v2, attr_name.ToString(), true) == 0) && data_line.Length == lineLength)
+                            StringTriple triple = (StringTriple)tripleArray[j];
+                            if ((String.Compare(triple.v1, row_name, true) == 0) &&
+                                (String.Compare(triple.v2, attr_name, true) == 0) && data_line.Length == lineLength)
                             {
                                 data_line.Append(triple.v3);
                                 if (triple.v3.Length < (int)lengthList[i])
@@ -2100,7 +2098,7 @@ namespace LorriNor
                             data_line.Insert(lineLength, CommonUtil.TAB, (int)lengthList[i] / CommonUtil.TABLENGTHFORREPORT + 1);
                         }
                     }
-                    writer.WriteLine((Object)data_line);
+                    writer.WriteLine(data_line);
                     writer.Flush();
                 }
                 writer.Close();
@@ -2359,7 +2357,7 @@ namespace LorriNor
                 XPathDocument doc = new XPathDocument(new StringReader(strBldRes.ToString()));
                 XPathNavigator Nav = doc.CreateNavigator();
                 string strMessage = XPathHelper.GetInstance().GetInnerValueFromNode(Nav, CommonUtil.MESSAGE);
-                MessageBox.Show(strMessage.ToString(), CommonUtil.PRODUCTNAME, MessageBoxButtons.OK);
+                MessageBox.Show(strMessage, CommonUtil.PRODUCTNAME, MessageBoxButtons.OK);
             }
         }
 
@@ -2497,7 +2495,7 @@ namespace LorriNor
                 XPathDocument doc = new XPathDocument(new StringReader(strBldApplyRes.ToString()));
                 XPathNavigator Nav = doc.CreateNavigator();
                 string strMessage = XPathHelper.GetInstance().GetInnerValueFromNode(Nav, CommonUtil.MESSAGE);
-                MessageBox.Show(strMessage.ToString(), CommonUtil.PRODUCTNAME, MessageBoxButtons.OK);
+                MessageBox.Show(strMessage, CommonUtil.PRODUCTNAME, MessageBoxButtons.OK);
             }
         }
 
@@ -2785,7 +2783,7 @@ namespace LorriNor
                 CommonUtil.SHOWPRIMARYOBJ, CommonUtil.CLASSVIEW);
             if (classView.Length > 0)
             {
-                int objId = RequestDelegate.GetInstance().SelectObjByClassView(classView.ToString());
+                int objId = RequestDelegate.GetInstance().SelectObjByClassView(classView);
                 if (objId != CommonUtil.ERROR)
                 {
                     StringBuilder strBldApplySelArgs = new StringBuilder();
@@ -2869,14 +2867,14 @@ namespace LorriNor
         public void ShowCase()
         {
             StringBuilder fieldId = new StringBuilder();
-            int index = -1;
+            int index = CommonUtil.NOREPEATINDEX;
             if (!m_curPage.GetCurrentFieldID(fieldId, ref index))
             {
                 return;
             }
 
             StringBuilder strBldApplyArgs = new StringBuilder();
-            if (index == -1)
+            if (index == CommonUtil.NOREPEATINDEX)
             {
                 strBldApplyArgs.AppendFormat(CommonUtil.GETFIELDOBJECT_REQUEST,
                     m_ID, m_curPage.ID, fieldId.ToString(), CommonUtil.ZERO);
@@ -2910,7 +2908,7 @@ namespace LorriNor
                     CommonUtil.FIELDOBJECT, CommonUtil.OBJECTID);
                 if (objId.Length != 0)
                 {
-                    list.Add(Convert.ToInt32(objId.ToString()));
+                    list.Add(Convert.ToInt32(objId));
                 }
                 else
                 {
@@ -2941,7 +2939,7 @@ namespace LorriNor
             if (strMessage.Length > 0)
             {
                 result = MessageBox.Show(
-                     strMessage.ToString(),
+                     strMessage,
                      CommonUtil.PRODUCTNAME,
                      MessageBoxButtons.YesNo);
             }
@@ -2949,7 +2947,7 @@ namespace LorriNor
             if (result == DialogResult.Yes)
             {
                 int caseId = RequestDelegate.GetInstance().SelectCase(0, false, list);
-                if (caseId != -1)
+                if (caseId != CommonUtil.ERROR)
                 {
                     StringBuilder arguments = new StringBuilder();
                     arguments.AppendFormat(CommonUtil.SHOWFIELDCASE_CASEID_REQUEST,
@@ -2968,7 +2966,7 @@ namespace LorriNor
         public void HideCase()
         {
             StringBuilder fieldId = new StringBuilder();
-            int index = -1;
+            int index = CommonUtil.NOREPEATINDEX;
             if (!m_curPage.GetCurrentFieldID(fieldId, ref index))
             {
                 return;
@@ -2991,7 +2989,7 @@ namespace LorriNor
                 if (mType.Equals(CommonUtil.ALERT))
                 {
                     string strMessage = XPathHelper.GetInstance().GetInnerValueFromNode(Nav, CommonUtil.MESSAGE);
-                    MessageBox.Show(strMessage.ToString(), CommonUtil.PRODUCTNAME, MessageBoxButtons.OK);
+                    MessageBox.Show(strMessage, CommonUtil.PRODUCTNAME, MessageBoxButtons.OK);
                 }
             }
         }
@@ -2999,14 +2997,14 @@ namespace LorriNor
         public void CopyCase()
         {
             StringBuilder fieldId = new StringBuilder();
-            int index = -1;
+            int index = CommonUtil.NOREPEATINDEX;
             bool bChangeIndex = false;
             if (!m_curPage.GetCurrentFieldID(fieldId, ref index))
             {
                 return;
             }
             StringBuilder applyArgs = new StringBuilder();
-            if (index.Equals(-1))
+            if (index.Equals(CommonUtil.NOREPEATINDEX))
             {
                 applyArgs.AppendFormat(CommonUtil.COPYCASE_REQUEST,
                     m_ID, m_curPage.ID, fieldId.ToString());
@@ -3263,7 +3261,7 @@ namespace LorriNor
                 if (strMessage.Length > 0)
                 {
                     result = MessageBox.Show(
-                         strMessage.ToString(),
+                         strMessage,
                          CommonUtil.PRODUCTNAME,
                          MessageBoxButtons.YesNoCancel);
                 }
@@ -3337,7 +3335,7 @@ namespace LorriNor
                     XPathDocument doc = new XPathDocument(new StringReader(buildRes.ToString()));
                     XPathNavigator Nav = doc.CreateNavigator();
                     string strMessage = XPathHelper.GetInstance().GetInnerValueFromNode(Nav, CommonUtil.MESSAGE);
-                    MessageBox.Show(strMessage.ToString(), CommonUtil.PRODUCTNAME,
+                    MessageBox.Show(strMessage, CommonUtil.PRODUCTNAME,
                         MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return true;
                 }
@@ -3370,7 +3368,7 @@ namespace LorriNor
                     XPathDocument doc = new XPathDocument(new StringReader(buildRes.ToString()));
                     XPathNavigator Nav = doc.CreateNavigator();
                     string strMessage = XPathHelper.GetInstance().GetInnerValueFromNode(Nav, CommonUtil.MESSAGE);
-                    MessageBox.Show(strMessage.ToString(), CommonUtil.PRODUCTNAME,
+                    MessageBox.Show(strMessage, CommonUtil.PRODUCTNAME,
                         MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return true;
                 }
@@ -3407,7 +3405,7 @@ namespace LorriNor
                     if (strMessage.Length > 0)
                     {
                         result = MessageBox.Show(
-                             strMessage.ToString(),
+                             strMessage,
                              CommonUtil.PRODUCTNAME,
                              MessageBoxButtons.YesNoCancel);
                     }

@@ -497,7 +497,7 @@ namespace LorriNor
         {
 
             RegistryKey currentUserRK = Registry.CurrentUser;
-            RegistryKey dirRK = currentUserRK.CreateSubKey(CommonUtil.ZYQADDIR);
+            RegistryKey dirRK = currentUserRK.CreateSubKey(CommonUtil.EXCELDATASHEETKEY_DIRECTORIES);
 
 
             //set temp file path
