@@ -365,7 +365,7 @@ internal static class CommonUtil {
   public const string PROGID_AUTOCAD_DRAWING = "AutoCAD.Drawing";
   public const string PROGID_WORD_DOCUMENT = "Word.Document";
   public const string OFFICE_EXCEL_PROG_MAJOR = "Excel.";
-  // requests the add-in must send that had no constant (answered by the server stand-in, stubs/Server)
+  // more requests that the add-in sends (answered by the server stand-in, stubs/Server)
   public const string LISTTEMPLATES_REQUEST_METHOD = @"ListTemplates";
   public const string LISTTEMPLATES_REQUEST = @"<XMLMessage><ListTemplates ClassView=""{0}""/></XMLMessage>";
   public const string LISTDOCUMENTS_REQUEST_METHOD = @"ListDocuments";
