@@ -459,22 +459,22 @@ processIndividualArea:
             }
             return null;
         }
-        private ArrayList SortProperties(ref ArrayList ATZYQADPropertiesList)
+        private ArrayList SortProperties(ref ArrayList propertiesList)
         {
             ArrayList sortedPropertiesList = new ArrayList();
 
-            while (ATZYQADPropertiesList.Count > 0)
+            while (propertiesList.Count > 0)
             {
-                StringTriple currentProperty = (StringTriple)ATZYQADPropertiesList[0];
+                StringTriple currentProperty = (StringTriple)propertiesList[0];
                 sortedPropertiesList.Add(currentProperty);
-                ATZYQADPropertiesList.RemoveAt(0);
-                for (int i = 0; i < ATZYQADPropertiesList.Count; ++i)
+                propertiesList.RemoveAt(0);
+                for (int i = 0; i < propertiesList.Count; ++i)
                 {
-                    if (string.Compare(((StringTriple)ATZYQADPropertiesList[i]).v3, ((StringTriple)sortedPropertiesList[sortedPropertiesList.Count - 1]).v3) == 0)
+                    if (string.Compare(((StringTriple)propertiesList[i]).v3, ((StringTriple)sortedPropertiesList[sortedPropertiesList.Count - 1]).v3) == 0)
                     {
-                        currentProperty = (StringTriple)ATZYQADPropertiesList[i];
+                        currentProperty = (StringTriple)propertiesList[i];
                         sortedPropertiesList.Add(currentProperty);
-                        ATZYQADPropertiesList.RemoveAt(i);
+                        propertiesList.RemoveAt(i);
                         --i;
                     }
                 }
