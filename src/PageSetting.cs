@@ -45,7 +45,7 @@ namespace LorriNor
         /// </summary>
         /// <param name="worksheet">需要修正的工作表</param>
         /// <returns>坐标转换比</returns>
-        public double GetCoordinateRatio(Excel.Worksheet worksheet, int datasheetType)
+        public double GetCoordinateRatio(Excel.Worksheet worksheet, int repeatDirection)
         {
             int zoom;
             try
@@ -87,7 +87,7 @@ namespace LorriNor
                 {
                     zoom = (int)worksheet.PageSetup.Zoom;
                 }
-                if (datasheetType == -1)
+                if (repeatDirection == -1)
                 {
                     worksheet.PageSetup.Zoom = false;
                     worksheet.PageSetup.FitToPagesWide = 1;
