@@ -72,8 +72,8 @@ namespace LorriNor
                         ValueArea value = pair.Value as ValueArea;
                         if (value != null)
                         {
-                            int row = (m_repeatType == 0) ? value.RANGE.Row + i * (m_Bottom - m_Top + 1) : value.RANGE.Row;
-                            int col = (m_repeatType == 1) ? value.RANGE.Column + i * (m_Right - m_Left + 1) : value.RANGE.Column;
+                            int row = (m_repeatType == RepeatDirectionValues.Down) ? value.RANGE.Row + i * (m_Bottom - m_Top + 1) : value.RANGE.Row;
+                            int col = (m_repeatType == RepeatDirectionValues.Across) ? value.RANGE.Column + i * (m_Right - m_Left + 1) : value.RANGE.Column;
 
                             Range range = m_worksheet.Cells[row, col];
                             if (range.MergeCells)
@@ -117,8 +117,8 @@ namespace LorriNor
                 foreach (KeyValuePair<string, IArea> pair in m_RepeatAreaFieldIdToAreaMapping)
                 {
                     IArea value = pair.Value;
-                    int row = (m_repeatType == 0) ? value.RANGE.Row + i * (m_Bottom - m_Top + 1) : value.RANGE.Row;
-                    int col = (m_repeatType == 1) ? value.RANGE.Column + i * (m_Right - m_Left + 1) : value.RANGE.Column;
+                    int row = (m_repeatType == RepeatDirectionValues.Down) ? value.RANGE.Row + i * (m_Bottom - m_Top + 1) : value.RANGE.Row;
+                    int col = (m_repeatType == RepeatDirectionValues.Across) ? value.RANGE.Column + i * (m_Right - m_Left + 1) : value.RANGE.Column;
 
                     Range range = m_worksheet.Cells[row, col];
                     if (range.MergeCells)
@@ -264,12 +264,12 @@ processIndividualArea:
                                 }
                                 if (currArea.REPEATINDEX == m_iRepeatCount)
                                 {
-                                    if (m_repeatType == 0)
+                                    if (m_repeatType == RepeatDirectionValues.Down)
                                     {
                                         AddExtraRow(m_iRepeatCount, 1, m_iRepeatCount);
                                         CloneAreasForNextRecord(currArea.REPEATINDEX + 1);
                                     }
-                                    else if(m_repeatType == 1)
+                                    else if(m_repeatType == RepeatDirectionValues.Across)
                                     {
                                         AddExtraColumn(m_iRepeatCount, 1, m_iRepeatCount);
                                         CloneAreasForNextRecord(currArea.REPEATINDEX + 1);
@@ -409,7 +409,7 @@ processIndividualArea:
         {
             int col = CurrentArea.COLUMN;
             int row = CurrentArea.ROW;
-            if (CurrentArea.REPEATINDEX == m_iRepeatCount && m_repeatType == 0)
+            if (CurrentArea.REPEATINDEX == m_iRepeatCount && m_repeatType == RepeatDirectionValues.Down)
             {
                 AddExtraRow(m_iRepeatCount, 1, m_iRepeatCount);
                 CloneAreasForNextRecord(CurrentArea.REPEATINDEX + 1);
@@ -436,7 +436,7 @@ processIndividualArea:
         {
             int row = CurrentArea.ROW;
             int col = CurrentArea.COLUMN;
-            if (CurrentArea.REPEATINDEX == m_iRepeatCount && m_repeatType == 1)
+            if (CurrentArea.REPEATINDEX == m_iRepeatCount && m_repeatType == RepeatDirectionValues.Across)
             {
                 AddExtraColumn(m_iRepeatCount, 1, m_iRepeatCount);
                 CloneAreasForNextRecord(CurrentArea.REPEATINDEX + 1);
@@ -666,7 +666,7 @@ processIndividualArea:
             foreach(KeyValuePair<IArea, IArea> pair in areaFields)
             {
                 int newIndex;
-                if (RepeatType == 0)
+                if (RepeatType == RepeatDirectionValues.Down)
                 {
                     newIndex = pair.Key.ROW;
                 } 

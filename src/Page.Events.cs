@@ -203,11 +203,11 @@ namespace LorriNor
 						{
 							area.REPEATINDEX -= nNum;
 							Range range = null;
-							if (this.m_repeatType == 0)
+							if (this.m_repeatType == RepeatDirectionValues.Down)
 							{
 								range = (excel.Range)this.m_worksheet.Cells[area.ROW - nNum * (this.m_Bottom - this.m_Top + 1), area.COLUMN];
 							}
-							else if (this.m_repeatType == 1)
+							else if (this.m_repeatType == RepeatDirectionValues.Across)
 							{
 								range = (excel.Range)this.m_worksheet.Cells[area.ROW, area.COLUMN - nNum * (this.m_Right - this.m_Left + 1)];
 							}
@@ -242,11 +242,11 @@ namespace LorriNor
 							if (key != null)
 							{
 								Range range = null;
-								if (this.m_repeatType == 0)
+								if (this.m_repeatType == RepeatDirectionValues.Down)
 								{
 									range = (excel.Range)this.m_worksheet.Cells[key.ROW + l * (this.m_Bottom - this.m_Top + 1), key.COLUMN];
 								}
-								else if (this.m_repeatType == 1)
+								else if (this.m_repeatType == RepeatDirectionValues.Across)
 								{
 									range = (excel.Range)this.m_worksheet.Cells[key.ROW, key.COLUMN + l * (this.m_Right - this.m_Left + 1)];
 								}

@@ -746,7 +746,7 @@ namespace LorriNor
                 }
 
                 //确保顺序从左上角到右下角
-                if (m_repeatType == 1)
+                if (m_repeatType == RepeatDirectionValues.Across)
                 {
                     SortRangeFromTopLeftToBottomRight_ColumnFirst sortDelegate = new
                         SortRangeFromTopLeftToBottomRight_ColumnFirst();
@@ -804,7 +804,7 @@ namespace LorriNor
                     {
 
                         //如果点击了ctrl键,确保顺序从左上角到右下角
-                        if (m_repeatType == 1)
+                        if (m_repeatType == RepeatDirectionValues.Across)
                         {
                             SortRangeFromTopLeftToBottomRight_ColumnFirst sortDelegate = new
                                 SortRangeFromTopLeftToBottomRight_ColumnFirst();

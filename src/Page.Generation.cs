@@ -33,10 +33,10 @@ namespace LorriNor
                     }
                     LoadPageData(new XPathDocument(new StringReader(response)), false);
                 }
-                if ((m_repeatType == 0 || m_repeatType == 1) && m_iRepeatCount > 0)
+                if ((m_repeatType == RepeatDirectionValues.Down || m_repeatType == RepeatDirectionValues.Across) && m_iRepeatCount > 0)
                 {
                     Range band = m_worksheet.Range[m_worksheet.Cells[m_Top, m_Left], m_worksheet.Cells[m_Bottom, m_Right]];
-                    if (m_repeatType == 0)
+                    if (m_repeatType == RepeatDirectionValues.Down)
                     {
                         CopyRowsForGenerateAreas(band);
                     }
@@ -131,7 +131,7 @@ namespace LorriNor
         /// <summary>Adds nNum blank records after record nIndex of a list that runs down, as copies of the template band.</summary>
         private void AddExtraRow(int nIndex, int nNum, int nRepeatCount)
         {
-            if (nNum <= 0 || m_repeatType != 0)
+            if (nNum <= 0 || m_repeatType != RepeatDirectionValues.Down)
             {
                 return;
             }
@@ -151,7 +151,7 @@ namespace LorriNor
         /// <summary>Adds nNum blank records after record nIndex of a list that runs across.</summary>
         private void AddExtraColumn(int nIndex, int nNum, int nRepeatCount)
         {
-            if (nNum <= 0 || m_repeatType != 1)
+            if (nNum <= 0 || m_repeatType != RepeatDirectionValues.Across)
             {
                 return;
             }
@@ -215,7 +215,7 @@ namespace LorriNor
         /// <summary>Removes records nIndex to nIndex + nNum - 1 of a list that runs down; the records below move up.</summary>
         private void RemoveRow(int nIndex, int nNum)
         {
-            if (nNum <= 0 || m_repeatType != 0 || nIndex >= m_iRepeatCount)
+            if (nNum <= 0 || m_repeatType != RepeatDirectionValues.Down || nIndex >= m_iRepeatCount)
             {
                 return;
             }
@@ -230,7 +230,7 @@ namespace LorriNor
         /// <summary>Removes records nIndex to nIndex + nNum - 1 of a list that runs across.</summary>
         private void RemoveColumn(int nIndex, int nNum)
         {
-            if (nNum <= 0 || m_repeatType != 1 || nIndex >= m_iRepeatCount)
+            if (nNum <= 0 || m_repeatType != RepeatDirectionValues.Across || nIndex >= m_iRepeatCount)
             {
                 return;
             }

@@ -150,13 +150,13 @@ namespace LorriNor
                                 {
                                     if (bRet)
                                     {
-                                        if (m_repeatType == 0)
+                                        if (m_repeatType == RepeatDirectionValues.Down)
                                         {
                                             AddExtraRow(m_iRepeatCount, 1, m_iRepeatCount);
                                             CloneAreasForNextRecord(currentField.REPEATINDEX + 1);
                                             bRet = currentValueArea.PerformSave() & bRet;
                                         }
-                                        else if (m_repeatType == 1)
+                                        else if (m_repeatType == RepeatDirectionValues.Across)
                                         {
                                             AddExtraColumn(m_iRepeatCount, 1, m_iRepeatCount);
                                             CloneAreasForNextRecord(currentField.REPEATINDEX + 1);
@@ -181,7 +181,7 @@ namespace LorriNor
         }
         public bool IsContinuousListDatasheet()
         {
-            if (-1 != m_repeatType)
+            if (RepeatDirectionValues.RepeatIgnore != m_repeatType)
             {
                 return true;
             }
@@ -389,14 +389,14 @@ namespace LorriNor
                     Range repeatRangeTop;
                     Range repeatRangeBottom;
 
-                    if (m_repeatType == 0)
+                    if (m_repeatType == RepeatDirectionValues.Down)
                     {
 
                         repeatRangeTop = (Range)m_worksheet.Cells[(m_Top + m_iRepeatCount * (m_Bottom - m_Top + 1)), m_Left];
                         repeatRangeBottom = (Range)m_worksheet.Cells[(m_Bottom + m_iRepeatCount * (m_Bottom - m_Top + 1)), m_Right];
 
                     }
-                    else if (m_repeatType == 1)
+                    else if (m_repeatType == RepeatDirectionValues.Across)
                     {
                         repeatRangeTop = (Range)m_worksheet.Cells[m_Top, (m_Left + m_iRepeatCount * (m_Right - m_Left + 1))];
                         repeatRangeBottom = (Range)m_worksheet.Cells[m_Bottom, (m_Right + m_iRepeatCount * (m_Right - m_Left + 1))];
@@ -506,7 +506,7 @@ namespace LorriNor
                 Border borderBottom = fieldRange.Borders[XlBordersIndex.xlEdgeBottom];
                 Border borderTop = fieldRange.Borders[XlBordersIndex.xlEdgeTop];
 
-                if (m_repeatType == 0)
+                if (m_repeatType == RepeatDirectionValues.Down)
                 {
                     object tempStyle = new object();
                     tempStyle = borderTop.LineStyle;

@@ -550,8 +550,8 @@ namespace LorriNor
 				if (area != null)
 				{
 					//EXLADDINEB384 Verify type is also needed
-					if (m_repeatType == 0 ||
-						m_repeatType == 1)
+					if (m_repeatType == RepeatDirectionValues.Down ||
+						m_repeatType == RepeatDirectionValues.Across)
 					{
 						if (m_ContListFields == null)
 						{
@@ -677,7 +677,7 @@ namespace LorriNor
                             area.ActionUnSelect();
                         }
                     }
-                    if (m_repeatType == 0 && count > 0)
+                    if (m_repeatType == RepeatDirectionValues.Down && count > 0)
                     {
                         AddExtraRow(m_iRepeatCount, count, m_iRepeatCount);
                     }
@@ -694,7 +694,7 @@ namespace LorriNor
                 {
                     int startidx = (int)entry.Key;
                     int count = (int)entry.Value;
-                    if (m_repeatType == 0)
+                    if (m_repeatType == RepeatDirectionValues.Down)
                     {
                         RemoveRow(startidx, count);
                     }

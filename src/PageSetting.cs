@@ -87,7 +87,7 @@ namespace LorriNor
                 {
                     zoom = (int)worksheet.PageSetup.Zoom;
                 }
-                if (repeatDirection == -1)
+                if (repeatDirection == RepeatDirectionValues.RepeatIgnore)
                 {
                     worksheet.PageSetup.Zoom = false;
                     worksheet.PageSetup.FitToPagesWide = 1;
