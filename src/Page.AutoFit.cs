@@ -21,7 +21,7 @@ namespace LorriNor
             {
                 ArrayList allMergedFieldsWithSameIndex = new ArrayList();
 
-                if (va.REPEATINDEX != -1)
+                if (va.REPEATINDEX != CommonUtil.NOREPEATINDEX)
                 {                 
                     allMergedFieldsWithSameIndex = FindRepeatFieldsWithWrappedText(va.REPEATINDEX);
                 }      
@@ -128,7 +128,7 @@ namespace LorriNor
 
             ArrayList allMergedFieldsWithSameIndex = new ArrayList();
 
-            if (va.REPEATINDEX != -1)
+            if (va.REPEATINDEX != CommonUtil.NOREPEATINDEX)
             {
                 allMergedFieldsWithSameIndex = FindRepeatFieldsWithWrappedText(va.REPEATINDEX);            
             }

@@ -189,7 +189,7 @@ namespace LorriNor
                 int iColOffset = 0;
 
                 IArea currArea = (IArea)selectedFields[0] ;
-                if (selectedFields.Count == 1 && currArea.REPEATINDEX == -1)
+                if (selectedFields.Count == 1 && currArea.REPEATINDEX == CommonUtil.NOREPEATINDEX)
                 {
                     bRetVal = currArea.CopyFrom(sCopied, false);
                     bRetVal &= currArea.PerformSave();

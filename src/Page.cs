@@ -563,7 +563,7 @@ namespace LorriNor
 						}
 					}
 
-					if (index == -1)
+					if (index == CommonUtil.NOREPEATINDEX)
 					{
 						area.Init(node, true);
 
