@@ -72,7 +72,7 @@ namespace LorriNor
                 string A1Address = aLayoutColumn.GetValue(0).ToString();
                 string PictureResourceLocation = aLayoutColumn.GetValue(1).ToString();
 
-                Range r = (Range)m_worksheet.Range[A1Address];
+                Range r = m_worksheet.Range[A1Address];
                 if (r != null)
                 {
                     // determine if the object was a merged range, if so, do the following

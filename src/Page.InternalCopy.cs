@@ -383,8 +383,8 @@ namespace LorriNor
                 for (int i = 1; i <= textBoxes.Count; i++)
                 {
                     aTextBox = (TextBox)textBoxes.Item(i);
-                    double textBoxTop = (double)aTextBox.Top;
-                    double textBoxLeft = (double)aTextBox.Left;
+                    double textBoxTop = aTextBox.Top;
+                    double textBoxLeft = aTextBox.Left;
 
                     Range repeatRangeTop;
                     Range repeatRangeBottom;

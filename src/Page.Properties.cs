@@ -493,7 +493,7 @@ namespace LorriNor
                     if (nIndex.Length>0)
                     {
                         iIndex = Convert.ToInt32(nIndex);
-                        string value = (string)curNode.GetAttribute("Value", "");
+                        string value = curNode.GetAttribute("Value", "");
                         if (value.Length > 0 && iIndex > this.m_iRepeatCount) 
                             m_iRepeatCount = iIndex;
                     }
