@@ -655,8 +655,7 @@ processIndividualArea:
         {
             Dictionary<IArea,IArea> areaFields = m_valueAreas.GetByRepeatIndex(RowIndex);
             var res = from s in areaFields where s.Key.RANGE.WrapText == true select s.Key;
-            ArrayList list = new ArrayList(res.ToArray());
-            return list;
+            return new ArrayList(res.ToArray());
         }
         public bool FindIfRepeatFieldsOnSameRows(int RepeatType)
         {

@@ -921,9 +921,7 @@ namespace LorriNor
 
             }
 
-            int xDimension = xRight - xLeft + 1;
-
-            return xDimension;
+            return xRight - xLeft + 1;
         }
 
         private int GetYDimension(IEnumerable data)
@@ -946,9 +944,7 @@ namespace LorriNor
 
             }
 
-            int yDimension = yBottom - yTop + 1;
-
-            return yDimension;
+            return yBottom - yTop + 1;
         }
         #endregion
 

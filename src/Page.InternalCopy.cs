@@ -114,8 +114,7 @@ namespace LorriNor
                             {
                                 bRet = currentValueArea.CopyFrom(copiedField, false, primaryFieldCopiedIsOnlyOne) & bRet;
 
-                                int iRepeatCount = m_iRepeatCount;
-                                if (!IsContinuousListDatasheet() || currentField.REPEATINDEX <= iRepeatCount)
+                                if (!IsContinuousListDatasheet() || currentField.REPEATINDEX <= m_iRepeatCount)
                                 {
                                     bRet = currentField.PerformSave() & bRet;
                                 }
@@ -145,8 +144,7 @@ namespace LorriNor
                                     }
                                 }
 
-                                iRepeatCount = m_iRepeatCount;
-                                if (currentField.REPEATINDEX == iRepeatCount)
+                                if (currentField.REPEATINDEX == m_iRepeatCount)
                                 {
                                     if (bRet)
                                     {
@@ -508,17 +506,11 @@ namespace LorriNor
 
                 if (m_repeatType == RepeatDirectionValues.Down)
                 {
-                    object tempStyle = new object();
-                    tempStyle = borderTop.LineStyle;
-                    m_fieldIdToTopBorderStyleMapping.Add(fieldid, tempStyle);
+                    m_fieldIdToTopBorderStyleMapping.Add(fieldid, borderTop.LineStyle);
 
-                    object tempWeight = new object();
-                    tempWeight = borderTop.Weight;
-                    m_fieldIdToTopBorderWeightMapping.Add(fieldid, tempWeight);
+                    m_fieldIdToTopBorderWeightMapping.Add(fieldid, borderTop.Weight);
 
-                    object tempColor = new object();
-                    tempColor = borderTop.Color;
-                    m_fieldIdToTopBorderColorMapping.Add(fieldid, tempColor);
+                    m_fieldIdToTopBorderColorMapping.Add(fieldid, borderTop.Color);
                     //以上がother lineの端を保存します
 
                     borderTop.LineStyle = borderBottom.LineStyle;

@@ -374,8 +374,7 @@ namespace LorriNor
 
         public bool SelectedFieldsHaveProperties()
         {
-            ArrayList selectedList = m_selectedFields;
-            foreach (Object obj1 in selectedList)
+            foreach (Object obj1 in m_selectedFields)
             {
                 if (obj1 is RealValueArea  ||
                     obj1 is IntegerValueArea ||

@@ -35,11 +35,9 @@ namespace LorriNor
 			while (xpathNodeIterator.MoveNext())
 			{
 				XPathNavigator current = xpathNodeIterator.Current;
-				object attribute = current.GetAttribute(CommonUtil.NAME, "");
-				object attribute2 = current.GetAttribute(CommonUtil.TITLE, "");
 				StringPair stringPair;
-				stringPair.v1 = attribute.ToString();
-				stringPair.v2 = attribute2.ToString();
+				stringPair.v1 = current.GetAttribute(CommonUtil.NAME, "");
+				stringPair.v2 = current.GetAttribute(CommonUtil.TITLE, "");
 				this.m_pair.Add(stringPair);
 			}
 			for (int i = 0; i < this.m_pair.Count; i++)
