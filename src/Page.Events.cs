@@ -90,11 +90,11 @@ namespace LorriNor
 
 		private string OpenPageFromWorkspaceReponse(string pageID) 
 		{
-			StringBuilder stringBuilder = new StringBuilder();
-			StringBuilder stringBuilder2 = new StringBuilder();
+			StringBuilder request = new StringBuilder();
+			StringBuilder response = new StringBuilder();
 			if (!string.IsNullOrEmpty(this.m_comparedDocID))
 			{
-				stringBuilder.AppendFormat(CommonUtil.COMPAREPAGE_REQUEST, new object[]
+				request.AppendFormat(CommonUtil.COMPAREPAGE_REQUEST, new object[]
 				{
 					this.m_datasheetID,
 					((int)this.m_status + 1).ToString(),
@@ -102,13 +102,13 @@ namespace LorriNor
 					this.m_comparedDocID,
 					this.m_comparedDocStatus
 				});
-				RequestDelegate.GetInstance().PostRequest(CommonUtil.TELVOVIA_MAIN, CommonUtil.COMPAREPAGE_REQUEST_METHOD, stringBuilder.ToString(), stringBuilder2, true);
+				RequestDelegate.GetInstance().PostRequest(CommonUtil.TELVOVIA_MAIN, CommonUtil.COMPAREPAGE_REQUEST_METHOD, request.ToString(), response, true);
 			}
 			else
 			{
-				RequestDelegate.GetInstance().PostRequest(CommonUtil.TELVOVIA_MAIN, CommonUtil.OPENPAGE_REQUEST_METHOD, pageID, stringBuilder2, true);
+				RequestDelegate.GetInstance().PostRequest(CommonUtil.TELVOVIA_MAIN, CommonUtil.OPENPAGE_REQUEST_METHOD, pageID, response, true);
 			}
-			return stringBuilder2.ToString();
+			return response.ToString();
 		}
 
         private void PreparsePageUpdate(List<XPathNavigator> nodelist, out Hashtable deleteRowSegments, out int lastCLShowFieldIndex, out ArrayList ShowFieldNodes)
@@ -126,12 +126,12 @@ namespace LorriNor
             List<int> list = new List<int>();
             foreach (XPathNavigator xpathNavigator in nodelist)
             {
-                string attribute = xpathNavigator.GetAttribute(CommonUtil.PAGEID, CommonUtil.NOTHING);
-                if (attribute.Equals(this.m_ID))
+                string pageId = xpathNavigator.GetAttribute(CommonUtil.PAGEID, CommonUtil.NOTHING);
+                if (pageId.Equals(this.m_ID))
                 {
-                    string attribute2 = xpathNavigator.GetAttribute(CommonUtil.INDEX, CommonUtil.NOTHING);
+                    string indexText = xpathNavigator.GetAttribute(CommonUtil.INDEX, CommonUtil.NOTHING);
                     num++;
-                    if (attribute2 != null && attribute2.Length > 0 && int.TryParse(attribute2, out index))
+                    if (indexText != null && indexText.Length > 0 && int.TryParse(indexText, out index))
                     {
                         if (xpathNavigator.Name.Equals("RemoveRow"))
                         {
@@ -238,17 +238,17 @@ namespace LorriNor
 					{
 						foreach (KeyValuePair<IArea, IArea> item2 in areasByIdAndRepeatIndex)
 						{
-							IArea key = item2.Key;
-							if (key != null)
+							IArea lastArea = item2.Key;
+							if (lastArea != null)
 							{
 								Range range = null;
 								if (this.m_repeatType == RepeatDirectionValues.Down)
 								{
-									range = (excel.Range)this.m_worksheet.Cells[key.ROW + l * (this.m_Bottom - this.m_Top + 1), key.COLUMN];
+									range = (excel.Range)this.m_worksheet.Cells[lastArea.ROW + l * (this.m_Bottom - this.m_Top + 1), lastArea.COLUMN];
 								}
 								else if (this.m_repeatType == RepeatDirectionValues.Across)
 								{
-									range = (excel.Range)this.m_worksheet.Cells[key.ROW, key.COLUMN + l * (this.m_Right - this.m_Left + 1)];
+									range = (excel.Range)this.m_worksheet.Cells[lastArea.ROW, lastArea.COLUMN + l * (this.m_Right - this.m_Left + 1)];
 								}
 								if (range != null)
 								{
@@ -256,17 +256,17 @@ namespace LorriNor
 									{
 										range = range.MergeArea;
 									}
-									IArea area2 = (IArea)key.Clone();
-									area2.REPEATINDEX = this.m_iRepeatCount + l;
-									area2.RANGE = range;
-									area2.SetReferenceValueToNull(-1, false);
-									area2.RANGE = range;
-									StringValueArea stringValueArea = area2 as StringValueArea;
+									IArea newArea = (IArea)lastArea.Clone();
+									newArea.REPEATINDEX = this.m_iRepeatCount + l;
+									newArea.RANGE = range;
+									newArea.SetReferenceValueToNull(-1, false);
+									newArea.RANGE = range;
+									StringValueArea stringValueArea = newArea as StringValueArea;
 									if (stringValueArea != null && stringValueArea.ISENUMERATION && !this.m_Enumerations.Contains(stringValueArea))
 									{
 										this.m_Enumerations.Add(stringValueArea);
 									}
-									m_valueAreas.Add(area2);
+									m_valueAreas.Add(newArea);
 								}
 							}
 						}
@@ -355,15 +355,15 @@ namespace LorriNor
 							area.ActionUnSelect();
 							area.UpdateFieldStyle(false, false, false);
 						}
-						IArea area2 = (IArea)selectedFields[0];
-						area2.ActionSelect();
-						area2.UpdateFieldStyle(true, false, false);
+						IArea selectedArea = (IArea)selectedFields[0];
+						selectedArea.ActionSelect();
+						selectedArea.UpdateFieldStyle(true, false, false);
 						this.m_selectedFields = selectedFields;
 						if (this.m_status == DatasheetStatus.CURRENT)
 						{
 							SetOtherMenuItemStatus(true);
 						}
-						if (area2 is SketchArea)
+						if (selectedArea is SketchArea)
 						{
 							return;
 						}
@@ -372,9 +372,9 @@ namespace LorriNor
 					{
 						for (int j = 0; j < this.m_selectedFields.Count; j++)
 						{
-							IArea area3 = (IArea)this.m_selectedFields[j];
-							area3.ActionUnSelect();
-							area3.UpdateFieldStyle(false, false, false);
+							IArea area = (IArea)this.m_selectedFields[j];
+							area.ActionUnSelect();
+							area.UpdateFieldStyle(false, false, false);
 						}
 						this.m_selectedFields.Clear();
 						if (this.m_status == DatasheetStatus.CURRENT)
@@ -386,19 +386,19 @@ namespace LorriNor
 					{
 						for (int k = 0; k < this.m_selectedFields.Count; k++)
 						{
-							IArea area4 = (IArea)this.m_selectedFields[k];
-							area4.ActionUnSelect();
-							area4.UpdateFieldStyle(false, false, false);
+							IArea area = (IArea)this.m_selectedFields[k];
+							area.ActionUnSelect();
+							area.UpdateFieldStyle(false, false, false);
 						}
 						for (int l = 0; l < selectedFields.Count; l++)
 						{
-							IArea area5 = (IArea)selectedFields[l];
+							IArea area = (IArea)selectedFields[l];
 							if (this.m_status != DatasheetStatus.CURRENT || this.m_bReadOnly)
 							{
-								area5.READONLY = true;
+								area.READONLY = true;
 							}
-							area5.ActionSelect();
-							area5.UpdateFieldStyle(true, false, false);
+							area.ActionSelect();
+							area.UpdateFieldStyle(true, false, false);
 						}
 						this.m_selectedFields = selectedFields;
 						if (this.m_status == DatasheetStatus.CURRENT)
@@ -408,40 +408,40 @@ namespace LorriNor
 					}
 					for (int m = 0; m < this.m_selectedFields.Count; m++)
 					{
-						IArea area6 = (IArea)this.m_selectedFields[m];
-						if (area6 is UnitArea)
+						IArea area = (IArea)this.m_selectedFields[m];
+						if (area is UnitArea)
 						{
-							area6.PerformEdit();
+							area.PerformEdit();
 						}
-						if (area6 is StringValueArea)
+						if (area is StringValueArea)
 						{
-							StringValueArea stringValueArea = (StringValueArea)area6;
+							StringValueArea stringValueArea = (StringValueArea)area;
 							if (stringValueArea.ISENUMERATION)
 							{
 								stringValueArea.PerformEdit();
 							}
 						}
-						if (area6 is RealValueArea)
+						if (area is RealValueArea)
 						{
-							RealValueArea realValueArea = (RealValueArea)area6;
+							RealValueArea realValueArea = (RealValueArea)area;
 							realValueArea.PerformEdit();
 						}
-						if (area6 is IntegerValueArea)
+						if (area is IntegerValueArea)
 						{
-							IntegerValueArea integerValueArea = (IntegerValueArea)area6;
+							IntegerValueArea integerValueArea = (IntegerValueArea)area;
 							integerValueArea.PerformEdit();
 						}
 					}
-					using (Dictionary<string, QualifierArea>.KeyCollection.Enumerator enumerator2 = this.m_QualifierAreas.Keys.GetEnumerator())
+					using (Dictionary<string, QualifierArea>.KeyCollection.Enumerator enumerator = this.m_QualifierAreas.Keys.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (enumerator.MoveNext())
 						{
-							string current2 = enumerator2.Current;
+							string qualifierId = enumerator.Current;
 
-                            if (!m_ButtonQualifiers.Contains(current2))
+                            if (!m_ButtonQualifiers.Contains(qualifierId))
                             {
                                 Dictionary<string, string> SelectedPos = new Dictionary<string, string>();
-                                if (this.m_StrikeQualifierIDAndPositionPair.TryGetValue(current2, out SelectedPos))
+                                if (this.m_StrikeQualifierIDAndPositionPair.TryGetValue(qualifierId, out SelectedPos))
                                 {
                                     string strAddress = Target.get_AddressLocal(Missing.Value,
                                         Missing.Value,
@@ -450,7 +450,7 @@ namespace LorriNor
                                         Missing.Value);
                                     if (SelectedPos.ContainsKey(strAddress))
                                     {
-                                        this.m_QualifierAreas[current2].PerformSave(SelectedPos[strAddress]);
+                                        this.m_QualifierAreas[qualifierId].PerformSave(SelectedPos[strAddress]);
                                     }
                                 }
                             }
@@ -483,8 +483,8 @@ namespace LorriNor
 			{
 				return;
 			}
-			bool b = false;
-			ArrayList selectedFields = this.GetSelectedFields(ref b, Target);
+			bool bCtrlClicked = false;
+			ArrayList selectedFields = this.GetSelectedFields(ref bCtrlClicked, Target);
 			for (int i = 0; i < selectedFields.Count; i++)
 			{
 				IArea area = (IArea)selectedFields[i];
@@ -519,14 +519,14 @@ namespace LorriNor
 							num = range.Dependents.Count;
 							if (num > 0)
 							{
-								foreach (excel.Range range2 in range.Dependents)
+								foreach (excel.Range dependentCell in range.Dependents)
 								{
 									
-									IArea area2 = this.m_valueAreas.Get(range2.Row, range2.Column);
-                                    ExcelBandageBase.Release(range2, false);
-									if (area2 != null && !list.Contains(area2))
+									IArea dependentArea = this.m_valueAreas.Get(dependentCell.Row, dependentCell.Column);
+                                    ExcelBandageBase.Release(dependentCell, false);
+									if (dependentArea != null && !list.Contains(dependentArea))
 									{
-										list.Add(area2);
+										list.Add(dependentArea);
 									}
 								}
 							}
@@ -535,17 +535,17 @@ namespace LorriNor
 					catch (Exception ex2)
 					{
 					}
-					foreach (IArea area3 in list)
+					foreach (IArea dependentArea in list)
 					{
-						if (area3 != null)
+						if (dependentArea != null)
 						{
 							try
 							{
-								area3.PerformSave();
+								dependentArea.PerformSave();
 							}
 							catch (Exception e2)
 							{
-								ExceptionMessage.getInstance().ShowMsg("Failed to update field " + area3.ADDRESS + " Error: ", e2, this.m_datasheet.DATASHEETDIRECTOR.getHWND());
+								ExceptionMessage.getInstance().ShowMsg("Failed to update field " + dependentArea.ADDRESS + " Error: ", e2, this.m_datasheet.DATASHEETDIRECTOR.getHWND());
 							}
 						}
 					}

@@ -206,17 +206,17 @@ namespace LorriNor
         public static string GetClipboardContent()
         {
             string strRet = "";
-            IDataObject obj2 = Clipboard.GetDataObject();
-            if (obj2 != null)
+            IDataObject dataObject = Clipboard.GetDataObject();
+            if (dataObject != null)
             {
-                string[] formats = obj2.GetFormats();
-                if (obj2.GetDataPresent(DataFormats.Text))
+                string[] formats = dataObject.GetFormats();
+                if (dataObject.GetDataPresent(DataFormats.Text))
                 {
-                    strRet = (string)obj2.GetData(DataFormats.Text);
+                    strRet = (string)dataObject.GetData(DataFormats.Text);
                 }
-                else if (obj2.GetDataPresent(DataFormats.UnicodeText))
+                else if (dataObject.GetDataPresent(DataFormats.UnicodeText))
                 {
-                    strRet = (string)obj2.GetData(DataFormats.UnicodeText);
+                    strRet = (string)dataObject.GetData(DataFormats.UnicodeText);
                 }
 
                 if (null == strRet)
