@@ -236,9 +236,9 @@ namespace LorriNor
 					Dictionary<IArea, IArea> areasByIdAndRepeatIndex = this.m_valueAreas.GetAreasByIdAndRepeatIndex(item.Value.ID, this.m_iRepeatCount);
 					if (areasByIdAndRepeatIndex != null)
 					{
-						foreach (KeyValuePair<IArea, IArea> item2 in areasByIdAndRepeatIndex)
+						foreach (KeyValuePair<IArea, IArea> areaPair in areasByIdAndRepeatIndex)
 						{
-							IArea lastArea = item2.Key;
+							IArea lastArea = areaPair.Key;
 							if (lastArea != null)
 							{
 								Range range = null;
@@ -276,17 +276,17 @@ namespace LorriNor
 			for (int m = nIndex + 1; m <= this.m_iRepeatCount; m++)
 			{
 				Dictionary<IArea, IArea> byRepeatIndex = this.m_valueAreas.GetByRepeatIndex(m);
-				foreach (KeyValuePair<IArea, IArea> item3 in byRepeatIndex)
+				foreach (KeyValuePair<IArea, IArea> areaPair in byRepeatIndex)
 				{
                     Range range = null;
-                    range = (excel.Range)this.m_worksheet.Cells[item3.Key.ROW, item3.Key.COLUMN];
+                    range = (excel.Range)this.m_worksheet.Cells[areaPair.Key.ROW, areaPair.Key.COLUMN];
 					if (range != null)
 					{
 						if (range.MergeCells)
 						{
 							range = range.MergeArea;
 						}
-						item3.Key.RANGE = range;
+						areaPair.Key.RANGE = range;
 					}
 				}
 			}

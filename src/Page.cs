@@ -717,8 +717,8 @@ namespace LorriNor
             ArrayList tobeRemoved = new ArrayList();//EXL-8080,EXL-7744
             foreach (XPathNavigator node in nodeList)
             {
-                string Oattr = node.GetAttribute(CommonUtil.INDEX, CommonUtil.NOTHING);
-                if (Oattr != null && Oattr.Length > 0 && int.TryParse(Oattr, out index) && index <= lastCLIndexWithData)
+                string indexText = node.GetAttribute(CommonUtil.INDEX, CommonUtil.NOTHING);
+                if (indexText != null && indexText.Length > 0 && int.TryParse(indexText, out index) && index <= lastCLIndexWithData)
                 {
                     tobeRemoved.Add(node);//EXL-8080,EXL-7744
                 }

@@ -42,8 +42,8 @@ namespace LorriNor
 			}
 			for (int i = 0; i < this.m_pair.Count; i++)
 			{
-				StringPair stringPair2 = (StringPair)this.m_pair[i];
-				this.listBox1.Items.Add(stringPair2.v2);
+				StringPair stringPair = (StringPair)this.m_pair[i];
+				this.listBox1.Items.Add(stringPair.v2);
 			}
 			return true;
 		}
