@@ -582,18 +582,18 @@ namespace LorriNor
                 ExcelBandageBase.Release(caculateRange, false);
                 ExcelBandageBase.Release(usedRange, false);
                 ExcelBandageBase.Release(usedRows, false);
-                int linesPerPage;
-                linesPerPage = ((rowCount - m_Bottom) / ((m_Bottom - m_Top) + 1)) + 1;
-                for (int remainingPages = 1; remainingPages <= linesPerPage; remainingPages++)
+                int bandCount;
+                bandCount = ((rowCount - m_Bottom) / ((m_Bottom - m_Top) + 1)) + 1;
+                for (int band = 1; band <= bandCount; band++)
                 {
-                    int biasFactor = m_Top + remainingPages * (m_Bottom - m_Top + 1);
-                    for (int remainingLines = biasFactor, finishRestLines = biasFactor + (m_Bottom - m_Top) + 1; remainingLines <= finishRestLines; remainingLines++)
+                    int bandTop = m_Top + band * (m_Bottom - m_Top + 1);
+                    for (int row = bandTop, lastRow = bandTop + (m_Bottom - m_Top) + 1; row <= lastRow; row++)
                     {
-                        if (null != RowHeightMap[(remainingLines - biasFactor)])
+                        if (null != RowHeightMap[(row - bandTop)])
                         {
-                            Range theR = (Range)m_worksheet.Cells[remainingLines, 1];
+                            Range theR = (Range)m_worksheet.Cells[row, 1];
                             Range theC = theR.EntireRow;
-                            theC.RowHeight = RowHeightMap[(remainingLines - biasFactor)];
+                            theC.RowHeight = RowHeightMap[(row - bandTop)];
                             ExcelBandageBase.Release(theR, false);
                             ExcelBandageBase.Release(theC, false);
                         }
