@@ -591,11 +591,11 @@ namespace LorriNor
                     {
                         if (null != RowHeightMap[(row - bandTop)])
                         {
-                            Range theR = (Range)m_worksheet.Cells[row, 1];
-                            Range theC = theR.EntireRow;
-                            theC.RowHeight = RowHeightMap[(row - bandTop)];
-                            ExcelBandageBase.Release(theR, false);
-                            ExcelBandageBase.Release(theC, false);
+                            Range rowRange = (Range)m_worksheet.Cells[row, 1];
+                            Range theRow = rowRange.EntireRow;
+                            theRow.RowHeight = RowHeightMap[(row - bandTop)];
+                            ExcelBandageBase.Release(rowRange, false);
+                            ExcelBandageBase.Release(theRow, false);
                         }
                     }
                 }
