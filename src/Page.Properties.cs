@@ -487,18 +487,18 @@ namespace LorriNor
                     XPathNavigator curNode = nodesIt.Current.Clone();
                     if (curNode.Name.Equals(CommonUtil.PAGE)) continue;
                     if (curNode.GetAttribute(CommonUtil.PAGEID, CommonUtil.NOTHING) != m_ID) continue;
-                    string nIndex = curNode.GetAttribute("Index", "");
+                    string indexText = curNode.GetAttribute("Index", "");
                     int iIndex = -1;
-                    if (nIndex.Length>0)
+                    if (indexText.Length>0)
                     {
-                        iIndex = Convert.ToInt32(nIndex);
+                        iIndex = Convert.ToInt32(indexText);
                         string value = curNode.GetAttribute("Value", "");
                         if (value.Length > 0 && iIndex > this.m_iRepeatCount) 
                             m_iRepeatCount = iIndex;
                     }
                     else
                     {
-                        nIndex = "-1";
+                        indexText = "-1";
                     }
                     if (iIndex <= 0)
                     {

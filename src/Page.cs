@@ -953,12 +953,12 @@ namespace LorriNor
 								id = node.GetAttribute(CommonUtil.QUALIFIER_ID, CommonUtil.NOTHING);
 							}
 						}
-						string iRepeatIndex =  XPathHelper.GetInstance().GetAttrValueFromNode(node, CommonUtil.INDEX);
+						string indexText =  XPathHelper.GetInstance().GetAttrValueFromNode(node, CommonUtil.INDEX);
 
 						int rowindex = -1;
-						if (iRepeatIndex.Length != 0)
+						if (indexText.Length != 0)
 						{
-							rowindex = int.Parse(iRepeatIndex.ToString());
+							rowindex = int.Parse(indexText.ToString());
 						}
 						UpdateDatafieldValue(id, rowindex, node, false);
 					}
