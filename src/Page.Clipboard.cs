@@ -72,8 +72,8 @@ namespace LorriNor
                         ValueArea value = pair.Value as ValueArea;
                         if (value != null)
                         {
-                            int row = (m_repeatType == 0) ? value.RANGE.Row + i * (m_Bottom - m_Top + 1) : value.RANGE.Row;
-                            int col = (m_repeatType == 1) ? value.RANGE.Column + i * (m_Right - m_Left + 1) : value.RANGE.Column;
+                            int row = (m_repeatType == RepeatDirectionValues.Down) ? value.RANGE.Row + i * (m_Bottom - m_Top + 1) : value.RANGE.Row;
+                            int col = (m_repeatType == RepeatDirectionValues.Across) ? value.RANGE.Column + i * (m_Right - m_Left + 1) : value.RANGE.Column;
 
                             Range range = m_worksheet.Cells[row, col];
                             if (range.MergeCells)
@@ -117,8 +117,8 @@ namespace LorriNor
                 foreach (KeyValuePair<string, IArea> pair in m_RepeatAreaFieldIdToAreaMapping)
                 {
                     IArea value = pair.Value;
-                    int row = (m_repeatType == 0) ? value.RANGE.Row + i * (m_Bottom - m_Top + 1) : value.RANGE.Row;
-                    int col = (m_repeatType == 1) ? value.RANGE.Column + i * (m_Right - m_Left + 1) : value.RANGE.Column;
+                    int row = (m_repeatType == RepeatDirectionValues.Down) ? value.RANGE.Row + i * (m_Bottom - m_Top + 1) : value.RANGE.Row;
+                    int col = (m_repeatType == RepeatDirectionValues.Across) ? value.RANGE.Column + i * (m_Right - m_Left + 1) : value.RANGE.Column;
 
                     Range range = m_worksheet.Cells[row, col];
                     if (range.MergeCells)
@@ -189,7 +189,7 @@ namespace LorriNor
                 int iColOffset = 0;
 
                 IArea currArea = (IArea)selectedFields[0] ;
-                if (selectedFields.Count == 1 && currArea.REPEATINDEX == -1)
+                if (selectedFields.Count == 1 && currArea.REPEATINDEX == CommonUtil.NOREPEATINDEX)
                 {
                     bRetVal = currArea.CopyFrom(sCopied, false);
                     bRetVal &= currArea.PerformSave();
@@ -264,12 +264,12 @@ processIndividualArea:
                                 }
                                 if (currArea.REPEATINDEX == m_iRepeatCount)
                                 {
-                                    if (m_repeatType == 0)
+                                    if (m_repeatType == RepeatDirectionValues.Down)
                                     {
                                         AddExtraRow(m_iRepeatCount, 1, m_iRepeatCount);
                                         CloneAreasForNextRecord(currArea.REPEATINDEX + 1);
                                     }
-                                    else if(m_repeatType == 1)
+                                    else if(m_repeatType == RepeatDirectionValues.Across)
                                     {
                                         AddExtraColumn(m_iRepeatCount, 1, m_iRepeatCount);
                                         CloneAreasForNextRecord(currArea.REPEATINDEX + 1);
@@ -409,7 +409,7 @@ processIndividualArea:
         {
             int col = CurrentArea.COLUMN;
             int row = CurrentArea.ROW;
-            if (CurrentArea.REPEATINDEX == m_iRepeatCount && m_repeatType == 0)
+            if (CurrentArea.REPEATINDEX == m_iRepeatCount && m_repeatType == RepeatDirectionValues.Down)
             {
                 AddExtraRow(m_iRepeatCount, 1, m_iRepeatCount);
                 CloneAreasForNextRecord(CurrentArea.REPEATINDEX + 1);
@@ -436,7 +436,7 @@ processIndividualArea:
         {
             int row = CurrentArea.ROW;
             int col = CurrentArea.COLUMN;
-            if (CurrentArea.REPEATINDEX == m_iRepeatCount && m_repeatType == 1)
+            if (CurrentArea.REPEATINDEX == m_iRepeatCount && m_repeatType == RepeatDirectionValues.Across)
             {
                 AddExtraColumn(m_iRepeatCount, 1, m_iRepeatCount);
                 CloneAreasForNextRecord(CurrentArea.REPEATINDEX + 1);
@@ -459,22 +459,22 @@ processIndividualArea:
             }
             return null;
         }
-        private ArrayList SortProperties(ref ArrayList ATZYQADPropertiesList)
+        private ArrayList SortProperties(ref ArrayList propertiesList)
         {
             ArrayList sortedPropertiesList = new ArrayList();
 
-            while (ATZYQADPropertiesList.Count > 0)
+            while (propertiesList.Count > 0)
             {
-                StringTriple currentProperty = (StringTriple)ATZYQADPropertiesList[0];
+                StringTriple currentProperty = (StringTriple)propertiesList[0];
                 sortedPropertiesList.Add(currentProperty);
-                ATZYQADPropertiesList.RemoveAt(0);
-                for (int i = 0; i < ATZYQADPropertiesList.Count; ++i)
+                propertiesList.RemoveAt(0);
+                for (int i = 0; i < propertiesList.Count; ++i)
                 {
-                    if (string.Compare(((StringTriple)ATZYQADPropertiesList[i]).v3, ((StringTriple)sortedPropertiesList[sortedPropertiesList.Count - 1]).v3) == 0)
+                    if (string.Compare(((StringTriple)propertiesList[i]).v3, ((StringTriple)sortedPropertiesList[sortedPropertiesList.Count - 1]).v3) == 0)
                     {
-                        currentProperty = (StringTriple)ATZYQADPropertiesList[i];
+                        currentProperty = (StringTriple)propertiesList[i];
                         sortedPropertiesList.Add(currentProperty);
-                        ATZYQADPropertiesList.RemoveAt(i);
+                        propertiesList.RemoveAt(i);
                         --i;
                     }
                 }
@@ -655,8 +655,7 @@ processIndividualArea:
         {
             Dictionary<IArea,IArea> areaFields = m_valueAreas.GetByRepeatIndex(RowIndex);
             var res = from s in areaFields where s.Key.RANGE.WrapText == true select s.Key;
-            ArrayList list = new ArrayList(res.ToArray());
-            return list;
+            return new ArrayList(res.ToArray());
         }
         public bool FindIfRepeatFieldsOnSameRows(int RepeatType)
         {
@@ -666,7 +665,7 @@ processIndividualArea:
             foreach(KeyValuePair<IArea, IArea> pair in areaFields)
             {
                 int newIndex;
-                if (RepeatType == 0)
+                if (RepeatType == RepeatDirectionValues.Down)
                 {
                     newIndex = pair.Key.ROW;
                 } 

@@ -114,8 +114,7 @@ namespace LorriNor
                             {
                                 bRet = currentValueArea.CopyFrom(copiedField, false, primaryFieldCopiedIsOnlyOne) & bRet;
 
-                                int iRepeatCount = m_iRepeatCount;
-                                if (!IsContinuousListDatasheet() || currentField.REPEATINDEX <= iRepeatCount)
+                                if (!IsContinuousListDatasheet() || currentField.REPEATINDEX <= m_iRepeatCount)
                                 {
                                     bRet = currentField.PerformSave() & bRet;
                                 }
@@ -145,18 +144,17 @@ namespace LorriNor
                                     }
                                 }
 
-                                iRepeatCount = m_iRepeatCount;
-                                if (currentField.REPEATINDEX == iRepeatCount)
+                                if (currentField.REPEATINDEX == m_iRepeatCount)
                                 {
                                     if (bRet)
                                     {
-                                        if (m_repeatType == 0)
+                                        if (m_repeatType == RepeatDirectionValues.Down)
                                         {
                                             AddExtraRow(m_iRepeatCount, 1, m_iRepeatCount);
                                             CloneAreasForNextRecord(currentField.REPEATINDEX + 1);
                                             bRet = currentValueArea.PerformSave() & bRet;
                                         }
-                                        else if (m_repeatType == 1)
+                                        else if (m_repeatType == RepeatDirectionValues.Across)
                                         {
                                             AddExtraColumn(m_iRepeatCount, 1, m_iRepeatCount);
                                             CloneAreasForNextRecord(currentField.REPEATINDEX + 1);
@@ -181,7 +179,7 @@ namespace LorriNor
         }
         public bool IsContinuousListDatasheet()
         {
-            if (-1 != m_repeatType)
+            if (RepeatDirectionValues.RepeatIgnore != m_repeatType)
             {
                 return true;
             }
@@ -208,17 +206,17 @@ namespace LorriNor
         public static string GetClipboardContent()
         {
             string strRet = "";
-            IDataObject obj2 = Clipboard.GetDataObject();
-            if (obj2 != null)
+            IDataObject dataObject = Clipboard.GetDataObject();
+            if (dataObject != null)
             {
-                string[] formats = obj2.GetFormats();
-                if (obj2.GetDataPresent(DataFormats.Text))
+                string[] formats = dataObject.GetFormats();
+                if (dataObject.GetDataPresent(DataFormats.Text))
                 {
-                    strRet = (string)obj2.GetData(DataFormats.Text);
+                    strRet = (string)dataObject.GetData(DataFormats.Text);
                 }
-                else if (obj2.GetDataPresent(DataFormats.UnicodeText))
+                else if (dataObject.GetDataPresent(DataFormats.UnicodeText))
                 {
-                    strRet = (string)obj2.GetData(DataFormats.UnicodeText);
+                    strRet = (string)dataObject.GetData(DataFormats.UnicodeText);
                 }
 
                 if (null == strRet)
@@ -383,20 +381,20 @@ namespace LorriNor
                 for (int i = 1; i <= textBoxes.Count; i++)
                 {
                     aTextBox = (TextBox)textBoxes.Item(i);
-                    double textBoxTop = (double)aTextBox.Top;
-                    double textBoxLeft = (double)aTextBox.Left;
+                    double textBoxTop = aTextBox.Top;
+                    double textBoxLeft = aTextBox.Left;
 
                     Range repeatRangeTop;
                     Range repeatRangeBottom;
 
-                    if (m_repeatType == 0)
+                    if (m_repeatType == RepeatDirectionValues.Down)
                     {
 
                         repeatRangeTop = (Range)m_worksheet.Cells[(m_Top + m_iRepeatCount * (m_Bottom - m_Top + 1)), m_Left];
                         repeatRangeBottom = (Range)m_worksheet.Cells[(m_Bottom + m_iRepeatCount * (m_Bottom - m_Top + 1)), m_Right];
 
                     }
-                    else if (m_repeatType == 1)
+                    else if (m_repeatType == RepeatDirectionValues.Across)
                     {
                         repeatRangeTop = (Range)m_worksheet.Cells[m_Top, (m_Left + m_iRepeatCount * (m_Right - m_Left + 1))];
                         repeatRangeBottom = (Range)m_worksheet.Cells[m_Bottom, (m_Right + m_iRepeatCount * (m_Right - m_Left + 1))];
@@ -506,19 +504,13 @@ namespace LorriNor
                 Border borderBottom = fieldRange.Borders[XlBordersIndex.xlEdgeBottom];
                 Border borderTop = fieldRange.Borders[XlBordersIndex.xlEdgeTop];
 
-                if (m_repeatType == 0)
+                if (m_repeatType == RepeatDirectionValues.Down)
                 {
-                    object tempStyle = new object();
-                    tempStyle = borderTop.LineStyle;
-                    m_fieldIdToTopBorderStyleMapping.Add(fieldid, tempStyle);
+                    m_fieldIdToTopBorderStyleMapping.Add(fieldid, borderTop.LineStyle);
 
-                    object tempWeight = new object();
-                    tempWeight = borderTop.Weight;
-                    m_fieldIdToTopBorderWeightMapping.Add(fieldid, tempWeight);
+                    m_fieldIdToTopBorderWeightMapping.Add(fieldid, borderTop.Weight);
 
-                    object tempColor = new object();
-                    tempColor = borderTop.Color;
-                    m_fieldIdToTopBorderColorMapping.Add(fieldid, tempColor);
+                    m_fieldIdToTopBorderColorMapping.Add(fieldid, borderTop.Color);
                     //以上がother lineの端を保存します
 
                     borderTop.LineStyle = borderBottom.LineStyle;
@@ -590,20 +582,20 @@ namespace LorriNor
                 ExcelBandageBase.Release(caculateRange, false);
                 ExcelBandageBase.Release(usedRange, false);
                 ExcelBandageBase.Release(usedRows, false);
-                int linesPerPage;
-                linesPerPage = ((rowCount - m_Bottom) / ((m_Bottom - m_Top) + 1)) + 1;
-                for (int remainingPages = 1; remainingPages <= linesPerPage; remainingPages++)
+                int bandCount;
+                bandCount = ((rowCount - m_Bottom) / ((m_Bottom - m_Top) + 1)) + 1;
+                for (int band = 1; band <= bandCount; band++)
                 {
-                    int biasFactor = m_Top + remainingPages * (m_Bottom - m_Top + 1);
-                    for (int remainingLines = biasFactor, finishRestLines = biasFactor + (m_Bottom - m_Top) + 1; remainingLines <= finishRestLines; remainingLines++)
+                    int bandTop = m_Top + band * (m_Bottom - m_Top + 1);
+                    for (int row = bandTop, lastRow = bandTop + (m_Bottom - m_Top) + 1; row <= lastRow; row++)
                     {
-                        if (null != RowHeightMap[(remainingLines - biasFactor)])
+                        if (null != RowHeightMap[(row - bandTop)])
                         {
-                            Range theR = (Range)m_worksheet.Cells[remainingLines, 1];
-                            Range theC = theR.EntireRow;
-                            theC.RowHeight = RowHeightMap[(remainingLines - biasFactor)];
-                            ExcelBandageBase.Release(theR, false);
-                            ExcelBandageBase.Release(theC, false);
+                            Range rowRange = (Range)m_worksheet.Cells[row, 1];
+                            Range theRow = rowRange.EntireRow;
+                            theRow.RowHeight = RowHeightMap[(row - bandTop)];
+                            ExcelBandageBase.Release(rowRange, false);
+                            ExcelBandageBase.Release(theRow, false);
                         }
                     }
                 }

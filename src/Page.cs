@@ -550,8 +550,8 @@ namespace LorriNor
 				if (area != null)
 				{
 					//EXLADDINEB384 Verify type is also needed
-					if (m_repeatType == 0 ||
-						m_repeatType == 1)
+					if (m_repeatType == RepeatDirectionValues.Down ||
+						m_repeatType == RepeatDirectionValues.Across)
 					{
 						if (m_ContListFields == null)
 						{
@@ -563,7 +563,7 @@ namespace LorriNor
 						}
 					}
 
-					if (index == -1)
+					if (index == CommonUtil.NOREPEATINDEX)
 					{
 						area.Init(node, true);
 
@@ -677,7 +677,7 @@ namespace LorriNor
                             area.ActionUnSelect();
                         }
                     }
-                    if (m_repeatType == 0 && count > 0)
+                    if (m_repeatType == RepeatDirectionValues.Down && count > 0)
                     {
                         AddExtraRow(m_iRepeatCount, count, m_iRepeatCount);
                     }
@@ -694,7 +694,7 @@ namespace LorriNor
                 {
                     int startidx = (int)entry.Key;
                     int count = (int)entry.Value;
-                    if (m_repeatType == 0)
+                    if (m_repeatType == RepeatDirectionValues.Down)
                     {
                         RemoveRow(startidx, count);
                     }
@@ -717,8 +717,8 @@ namespace LorriNor
             ArrayList tobeRemoved = new ArrayList();//EXL-8080,EXL-7744
             foreach (XPathNavigator node in nodeList)
             {
-                string Oattr = node.GetAttribute(CommonUtil.INDEX, CommonUtil.NOTHING);
-                if (Oattr != null && Oattr.Length > 0 && int.TryParse(Oattr, out index) && index <= lastCLIndexWithData)
+                string indexText = node.GetAttribute(CommonUtil.INDEX, CommonUtil.NOTHING);
+                if (indexText != null && indexText.Length > 0 && int.TryParse(indexText, out index) && index <= lastCLIndexWithData)
                 {
                     tobeRemoved.Add(node);//EXL-8080,EXL-7744
                 }
@@ -953,12 +953,12 @@ namespace LorriNor
 								id = node.GetAttribute(CommonUtil.QUALIFIER_ID, CommonUtil.NOTHING);
 							}
 						}
-						string iRepeatIndex =  XPathHelper.GetInstance().GetAttrValueFromNode(node, CommonUtil.INDEX);
+						string indexText =  XPathHelper.GetInstance().GetAttrValueFromNode(node, CommonUtil.INDEX);
 
 						int rowindex = -1;
-						if (iRepeatIndex.Length != 0)
+						if (indexText.Length != 0)
 						{
-							rowindex = int.Parse(iRepeatIndex.ToString());
+							rowindex = int.Parse(indexText.ToString());
 						}
 						UpdateDatafieldValue(id, rowindex, node, false);
 					}
