@@ -11,7 +11,7 @@ namespace LorriNor
 		protected Microsoft.Office.Interop.Excel.Range m_range;
 		protected string m_strAddr;
 		protected int m_iRepeatIndex;
-		protected bool m_bRealonly;
+		protected bool m_bReadOnly;
 		protected string m_strState = CommonUtil.NOTHING;
 		protected int m_FontSetting = 256;
 		protected int m_StatusFlags;
@@ -138,11 +138,11 @@ namespace LorriNor
 		{
 			get
 			{
-				return this.m_bRealonly;
+				return this.m_bReadOnly;
 			}
 			set
 			{
-				this.m_bRealonly = value;
+				this.m_bReadOnly = value;
 			}
 		}
 		public virtual bool SHOWSPECIALMASK

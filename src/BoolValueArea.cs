@@ -29,7 +29,7 @@ namespace LorriNor
             base.Init(messageNode, bProcessValueAndLabel);
 
             if (m_page.STATUS == DatasheetStatus.CURRENT)
-                m_bRealonly = Convert.ToBoolean(m_range.Locked);
+                m_bReadOnly = Convert.ToBoolean(m_range.Locked);
 
             string strAlign = messageNode.GetAttribute(CommonUtil.ALIGNMENT, CommonUtil.NOTHING);
             SetAlignment(strAlign);
@@ -41,12 +41,12 @@ namespace LorriNor
             string strState = messageNode.GetAttribute(CommonUtil.STATE, CommonUtil.NOTHING);
 
             m_strState = "-1"; // use the current font state instead of the state passed in.
-            if (!m_bRealonly && strState != null && strState.Length > 0)
+            if (!m_bReadOnly && strState != null && strState.Length > 0)
             {
                 int states = int.Parse(strState);
                 if ((states & 2048) > 0)
                 {
-                    m_bRealonly = true;
+                    m_bReadOnly = true;
                 }
             }
 
@@ -79,7 +79,7 @@ namespace LorriNor
 
         public bool PerformEdit()
         {
-            if (m_bRealonly)
+            if (m_bReadOnly)
                 return false;
 
             using (m_page.UnprotectPage())
@@ -275,7 +275,7 @@ namespace LorriNor
 
         public void SetProperties(PropertyDlgUniformSelection dlg)
         {
-            if (!m_bRealonly)
+            if (!m_bReadOnly)
             {
                 StringBuilder sbAlignTitleFormat = new StringBuilder();
                 StringBuilder sbFormat = new StringBuilder();
@@ -334,7 +334,7 @@ namespace LorriNor
 
         public override bool CopyFrom(string sValue, bool bShowErrMessage)
         {
-            if (m_bRealonly)
+            if (m_bReadOnly)
                 return true;
 
             try

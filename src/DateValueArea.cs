@@ -62,9 +62,9 @@ namespace LorriNor
             bool ret = false;
             if (m_page.STATUS == DatasheetStatus.CURRENT)
             {
-                m_bRealonly = Convert.ToBoolean(m_range.Locked);
+                m_bReadOnly = Convert.ToBoolean(m_range.Locked);
             }
-            if (m_bRealonly)
+            if (m_bReadOnly)
             {
                 return true;
             }

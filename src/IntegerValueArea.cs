@@ -106,7 +106,7 @@ namespace LorriNor
             bool bRetVal = false;
 
             // Integer edit method is not supported in readonly mode
-            if (m_bRealonly)
+            if (m_bReadOnly)
                 return true;
 
             bool OnClientCall;
@@ -343,7 +343,7 @@ namespace LorriNor
 
         public void SetProperties(PropertyDlgUniformSelection dlg)
         {
-            if (!m_bRealonly)
+            if (!m_bReadOnly)
             {
                 StringBuilder descriptive = new StringBuilder();
                 string postfix = null;
@@ -440,7 +440,7 @@ namespace LorriNor
 
         public override bool CopyFrom(string sValue, bool bShowErrMessage)
         {
-            if (m_bRealonly)
+            if (m_bReadOnly)
             {
                 return true;
             }

@@ -300,7 +300,7 @@ namespace LorriNor
       {
          bool bRet = false;
 
-         if (m_bRealonly)
+         if (m_bReadOnly)
          {
             return true;
          }
@@ -591,7 +591,7 @@ namespace LorriNor
       
       public void SetProperties(PropertyDlgUniformSelection dlg)
       {
-         if (!m_bRealonly)
+         if (!m_bReadOnly)
          {
             // Parse modified values from dialog
             StringBuilder sbPrefix = new StringBuilder();
@@ -713,7 +713,7 @@ namespace LorriNor
       /// </summary>
       public override bool CopyFrom(string sValue, bool bShowErrMessage)
       {
-         if (m_bRealonly)
+         if (m_bReadOnly)
          {
             return true;
          }

@@ -13,7 +13,7 @@ namespace LorriNor
         public override void Init(XPathNavigator messageNode, bool bProcessValueAndLabel)
         {
             base.Init(messageNode, bProcessValueAndLabel);
-            m_bRealonly = true;
+            m_bReadOnly = true;
             m_range.Locked = true;
         }
 

@@ -54,9 +54,9 @@ namespace LorriNor
         /// <summary>An enumeration field gets the server's options as a drop-down list.</summary>
         public bool PerformEdit()
         {
-            if (m_bRealonly || !ISENUMERATION)
+            if (m_bReadOnly || !ISENUMERATION)
             {
-                return m_bRealonly;
+                return m_bReadOnly;
             }
             StringBuilder request = new StringBuilder();
             if (m_iRepeatIndex == CommonUtil.NOREPEATINDEX)

@@ -32,7 +32,7 @@ namespace LorriNor
         {
             if (m_page.STATUS == DatasheetStatus.CURRENT)
             {
-                m_bRealonly = Convert.ToBoolean(m_range.Locked);
+                m_bReadOnly = Convert.ToBoolean(m_range.Locked);
             }
 
             // get the alignment
@@ -134,7 +134,7 @@ namespace LorriNor
                 return true;
             }
 
-            if (m_bRealonly)
+            if (m_bReadOnly)
             {
                 return true;
             }

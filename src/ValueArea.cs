@@ -316,7 +316,7 @@ namespace LorriNor
 
         public virtual void ActionSelect()
         {
-            if(m_bRealonly)
+            if(m_bReadOnly)
                 return; 
 
             //Here we should keep the background color of the read only field invariant;
@@ -347,7 +347,7 @@ namespace LorriNor
 
         public virtual void ActionUnSelect()
         {
-            if(m_bRealonly)
+            if(m_bReadOnly)
                 return;
             try
             {  
@@ -899,7 +899,7 @@ namespace LorriNor
             SetVerticalAlignment(this.m_verticalAlignment);
 
             //deal with newly extended mask for read-only fields
-            this.m_bRealonly = (State & 2048) > 0 || !(m_page.STATUS == DatasheetStatus.CURRENT);
+            this.m_bReadOnly = (State & 2048) > 0 || !(m_page.STATUS == DatasheetStatus.CURRENT);
 
             //mask 256 = hide in issued and mask 4096 = hide in missing are kept as font setting
             int topMask = State & (256 + 4096);
@@ -974,8 +974,8 @@ namespace LorriNor
                 readonly1 = (bool)this.m_range.Locked;
             }
             catch (Exception) { }
-            if (this.m_bRealonly != readonly1)
-                this.m_range.Locked = this.m_bRealonly;
+            if (this.m_bReadOnly != readonly1)
+                this.m_range.Locked = this.m_bReadOnly;
 
             if (this.m_iRepeatIndex <= 0)
             {
@@ -1082,7 +1082,7 @@ namespace LorriNor
 
             if ((iState & 2048) > 0)
             {
-                if (!m_bRealonly)
+                if (!m_bReadOnly)
                 {
                     m_range.Locked = true;
                     if (!(this is RevisionArea))
@@ -1090,11 +1090,11 @@ namespace LorriNor
                         SetReadOnlyBackGround();
                     }
                 }
-                m_bRealonly = true;
+                m_bReadOnly = true;
             }
             else
             {
-                if (m_bRealonly)
+                if (m_bReadOnly)
                 {
                     m_range.Locked = false;
                     if (!(this is RevisionArea))
@@ -1102,7 +1102,7 @@ namespace LorriNor
                         ClearReadOnlyBackGround();
                     }
                 }
-                m_bRealonly = false;
+                m_bReadOnly = false;
             }
 
             return bSuccess;
@@ -1168,7 +1168,7 @@ namespace LorriNor
                 {
                     m_range.Value2 = m_value;
                     //If the field was not readonly, make the field unlocked.
-                    if (!m_bRealonly)
+                    if (!m_bReadOnly)
                         m_range.Locked = false;
                 }
             }
@@ -1210,7 +1210,7 @@ namespace LorriNor
         public bool CopyFrom(IArea area, bool bCopyProperties, bool bShowErrMessage)
         {
             //if readonly, return directly
-            if (m_bRealonly)
+            if (m_bReadOnly)
                 return true;
 
             if (area != null && area.RANGE != null && RANGE != null)
@@ -1264,7 +1264,7 @@ namespace LorriNor
         public override bool CopyFrom(string sValue, bool bShowErrMessage)
         {
             //If it is readonly, return
-            if (m_bRealonly)
+            if (m_bReadOnly)
                 return true;
             
             if (RANGE != null && sValue != null)
@@ -1291,7 +1291,7 @@ namespace LorriNor
             {
                 if (bWM)
                 {
-                    if (m_bRealonly && m_page.STATUS == DatasheetStatus.CURRENT)
+                    if (m_bReadOnly && m_page.STATUS == DatasheetStatus.CURRENT)
                     {
                         if (!(this is RevisionArea))
                         {
@@ -1334,11 +1334,11 @@ namespace LorriNor
                         bool bHasRightToSecuredValue = PrivilegeCheck.GetInstance().CANSECURE;//the setting for Secured Fields Values show in excel.
                         if (!bHasRightToSecuredValue)
                         {
-                            if (!m_bRealonly)
+                            if (!m_bReadOnly)
                             {
                                 m_range.Value2 = CommonUtil.NOTHING;
                                 SetReadOnlyBackGround();
-                                m_bRealonly = true;
+                                m_bReadOnly = true;
                                 m_range.Locked = true;
                             }
                         }
@@ -1508,7 +1508,7 @@ namespace LorriNor
             try
             {
                 ClearReadOnlyBackGround();
-                m_bRealonly = false;
+                m_bReadOnly = false;
                 m_range.Locked = false;
             }
             catch (Exception ) { } 
