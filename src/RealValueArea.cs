@@ -724,17 +724,17 @@ namespace LorriNor
             {
                sValue.Trim();
                string prfix = CommonUtil.NOTHING, pstfix = CommonUtil.NOTHING,
-                      dval = CommonUtil.NOTHING, subs = CommonUtil.NOTHING, updFmt = CommonUtil.NOTHING;
+                      substitution = CommonUtil.NOTHING, formatted = CommonUtil.NOTHING, updFmt = CommonUtil.NOTHING;
                double dTmpDbl = RequestDelegate.GetInstance().UnFormatRealField(sValue, ref updFmt,
-                  out prfix, out pstfix, out dval);
+                  out prfix, out pstfix, out substitution);
 
                if( updFmt.Contains(CommonUtil.ASTERISK) )
                   updFmt = updFmt.Remove(updFmt.IndexOf('*'), 1);
                if( updFmt.Contains(CommonUtil.ADD) )
                   updFmt = updFmt.Remove(updFmt.IndexOf('+'), 1);
 
-               subs = RequestDelegate.GetInstance().FormatRealField(dTmpDbl, prfix, pstfix, dval, updFmt);
-               m_range.Value2 = subs;
+               formatted = RequestDelegate.GetInstance().FormatRealField(dTmpDbl, prfix, pstfix, substitution, updFmt);
+               m_range.Value2 = formatted;
             }
             catch (Exception)
             {
@@ -806,10 +806,10 @@ namespace LorriNor
             }
          }
 
-         int picCtlID = -1;
+         int datasheetId = -1;
          if (m_page.DATASHEET.ID != null)
          {
-            picCtlID = Int32.Parse(m_page.DATASHEET.ID);
+            datasheetId = Int32.Parse(m_page.DATASHEET.ID);
          }
 
          XPathDocument doc = new XPathDocument(new StringReader(requestResponse));
@@ -822,7 +822,7 @@ namespace LorriNor
             if (!m_page.ExportOrSaveInProgress && !CopyInProgress)
             {
                string funcName = string.Empty;
-               string callType = string.Empty;
+               string objectId = string.Empty;
                XPathNodeIterator it = nav.Select("//Option");
                int ii = 0;
                while (it.MoveNext())
@@ -831,12 +831,12 @@ namespace LorriNor
                   if (ii == 1)
                      continue;
                   if (ii == 2)
-                     callType = it.Current.Value;
+                     objectId = it.Current.Value;
                   if (ii == 3)
                      funcName = it.Current.Value;
                }
                RequestDelegate.GetInstance().RunMethod(funcName,
-                  System.Convert.ToInt32(callType), false, picCtlID);
+                  System.Convert.ToInt32(objectId), false, datasheetId);
                fieldMethodWasInitialized = true;
             }
             OnClientCall = true;
