@@ -543,10 +543,10 @@ namespace LorriNor
                 }
             }
 
-            int webserverrequestid = -1;
+            int datasheetId = -1;
             if (m_page.DATASHEET.ID != null)
             {
-                webserverrequestid = Int32.Parse(m_page.DATASHEET.ID);
+                datasheetId = Int32.Parse(m_page.DATASHEET.ID);
             }
 
             // Ok, got valid response, parse it for .NET method reflection
@@ -556,15 +556,15 @@ namespace LorriNor
             // Try to open the response XML.
             doc = new XPathDocument(new StringReader(sResponse));
             nav = doc.CreateNavigator();
-            XPathNavigator iterator = nav.SelectSingleNode("//*[text()=\"ONCLIENTCALL\"]");
+            XPathNavigator onClientCallNode = nav.SelectSingleNode("//*[text()=\"ONCLIENTCALL\"]");
 
 
-            if (iterator != null)
+            if (onClientCallNode != null)
             {
                 if (!m_page.ExportOrSaveInProgress) // Suppress on export
                 {
                     string methodString = string.Empty;
-                    string assemblyString = string.Empty;
+                    string objectId = string.Empty;
 
                     XPathNodeIterator all_options = nav.Select("//Option");
                     int p = 0;
@@ -575,7 +575,7 @@ namespace LorriNor
                         {
                             if (p == 2)
                             {
-                                assemblyString = all_options.Current.Value;
+                                objectId = all_options.Current.Value;
                             }
 
                             if (p == 3)
@@ -585,7 +585,7 @@ namespace LorriNor
                         }
                     }
 
-                    RequestDelegate.GetInstance().RunMethod(methodString, System.Convert.ToInt32(assemblyString), false, webserverrequestid);
+                    RequestDelegate.GetInstance().RunMethod(methodString, System.Convert.ToInt32(objectId), false, datasheetId);
                     fieldMethodWasInitialized = true; // workaround for NI203928
                 }
 
