@@ -164,7 +164,7 @@ namespace LorriNor
 
             if (sValue.ToString().Length > 0)
             {
-                bool hasPostfix = false;
+                bool descFmtChanged = false;
                 bool bUnformatError = false;
 
                 string tempprefix = string.Empty;
@@ -194,7 +194,7 @@ namespace LorriNor
                         m_Prefix = tempprefix;
                     else
                         m_Prefix = CommonUtil.NOTHING;
-                    hasPostfix = true;
+                    descFmtChanged = true;
                 }
 
                 if (String.Compare(temppostfix, m_Postfix, false) != 0)
@@ -203,7 +203,7 @@ namespace LorriNor
                         m_Postfix = temppostfix;
                     else
                         m_Postfix = CommonUtil.NOTHING;
-                    hasPostfix = true;
+                    descFmtChanged = true;
                 }
 
                 if (String.Compare(tempsubstitution, m_Substitution, false) != 0)
@@ -212,14 +212,14 @@ namespace LorriNor
                         m_Substitution = tempsubstitution;
                     else
                         m_Substitution = CommonUtil.NOTHING;
-                    hasPostfix = true;
+                    descFmtChanged = true;
                 }
 
                 if (tempprefix == CommonUtil.NOTHING && temppostfix == CommonUtil.NOTHING && tempsubstitution == CommonUtil.NOTHING)
                 {
-                    hasPostfix = false;
+                    descFmtChanged = false;
                 }
-                if (!hasPostfix && bUnformatError) // user error
+                if (!descFmtChanged && bUnformatError) // user error
                 {
                     MessageBox.Show("Invalid descriptive text!", CommonUtil.PRODUCTNAME, MessageBoxButtons.OK);
                     m_range.Value2 = m_value;
@@ -355,13 +355,13 @@ namespace LorriNor
                 string alignment = null;
                 bool alignUpdate = dlg.GetAlignment(ref alignment);
 
-                bool bShowPound = false;
+                bool bShowAsterisk = false;
                 bool bAddPlusSign = false;
-                alignUpdate = dlg.GetIntGroup(ref bShowPound, ref bAddPlusSign) | alignUpdate;
+                alignUpdate = dlg.GetIntGroup(ref bShowAsterisk, ref bAddPlusSign) | alignUpdate;
 
                 StringBuilder sbFormatNoDescrip = new StringBuilder();
                 sbFormatNoDescrip.Append(CommonUtil.PERCENT);
-                if (bShowPound)
+                if (bShowAsterisk)
                     sbFormatNoDescrip.Append(CommonUtil.ASTERISK);
                 if (bAddPlusSign)
                     sbFormatNoDescrip.Append(CommonUtil.ADD);
