@@ -215,15 +215,15 @@ namespace LorriNor
                     catch (System.Exception) { }
 
                     // Alignment, Format have been set already.
-                    string strField = node.GetAttribute(CommonUtil.FORMAT, "");
-                    if (strField == null)
-                        strField = "";
+                    string strFormat = node.GetAttribute(CommonUtil.FORMAT, "");
+                    if (strFormat == null)
+                        strFormat = "";
                     
-                    if (strField.Length > 0)
+                    if (strFormat.Length > 0)
                     {
-                        ParseBoolFormat(strField);
+                        ParseBoolFormat(strFormat);
                     }
-                    else if (!strField.Equals(m_rawFieldFormat) || ((strValue.Length > 0 && m_rawFieldFormat.Length == 0)))
+                    else if (!strFormat.Equals(m_rawFieldFormat) || ((strValue.Length > 0 && m_rawFieldFormat.Length == 0)))
                     {
                         // no format string in XML. 
                         // Could be one from GetProperty request being set just now.
@@ -256,10 +256,10 @@ namespace LorriNor
                     }
 
                     // set state
-                    string strField1 = node.GetAttribute(CommonUtil.STATE, "");
-                    if (string.Compare(strField1, m_strState, true) != 0)
+                    string strState = node.GetAttribute(CommonUtil.STATE, "");
+                    if (string.Compare(strState, m_strState, true) != 0)
                     {
-                        m_strState = strField1;
+                        m_strState = strState;
                         InitFont(!bInit, false, false);
                         InitFieldStatus();
                     }
