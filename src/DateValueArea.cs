@@ -106,8 +106,8 @@ namespace LorriNor
 
                         if (DateTime.TryParse(range_value, out dateValue))
                         {
-                            int iLowString = (int)dateValue.ToOADate();
-                            string value = iLowString.ToString();
+                            int dayNumber = (int)dateValue.ToOADate();
+                            string value = dayNumber.ToString();
 
                             NumberFormatInfo numberFormatInfo = new CultureInfo("en-US", false).NumberFormat;
                             double fValue = double.Parse(value, numberFormatInfo);

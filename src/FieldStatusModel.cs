@@ -33,11 +33,11 @@ namespace LorriNor
             }
             XPathDocument request = new XPathDocument(new System.IO.StringReader(responseSB.ToString()));
             XPathNavigator xp = request.CreateNavigator();
-            XPathNavigator BgScanPopStatus = xp.SelectSingleNode("//" + CommonUtil.POPSTATUS);
-            m_Locked = Int32.Parse(BgScanPopStatus.GetAttribute(CommonUtil.LOCK, ""));
-            m_Secured = Int32.Parse(BgScanPopStatus.GetAttribute(CommonUtil.SECURE, ""));
-            m_Held = Int32.Parse(BgScanPopStatus.GetAttribute(CommonUtil.HOLD, ""));
-            m_strHoldReason = BgScanPopStatus.GetAttribute(CommonUtil.HOLDREASON, "");
+            XPathNavigator popStatus = xp.SelectSingleNode("//" + CommonUtil.POPSTATUS);
+            m_Locked = Int32.Parse(popStatus.GetAttribute(CommonUtil.LOCK, ""));
+            m_Secured = Int32.Parse(popStatus.GetAttribute(CommonUtil.SECURE, ""));
+            m_Held = Int32.Parse(popStatus.GetAttribute(CommonUtil.HOLD, ""));
+            m_strHoldReason = popStatus.GetAttribute(CommonUtil.HOLDREASON, "");
         }
 
         private string formatRequest()

@@ -968,13 +968,13 @@ namespace LorriNor
             {
                 InitFieldStatus();
            }
-            bool readonly1 = true;
+            bool bLocked = true;
             try
             {
-                readonly1 = (bool)this.m_range.Locked;
+                bLocked = (bool)this.m_range.Locked;
             }
             catch (Exception) { }
-            if (this.m_bReadOnly != readonly1)
+            if (this.m_bReadOnly != bLocked)
                 this.m_range.Locked = this.m_bReadOnly;
 
             if (this.m_iRepeatIndex <= 0)
