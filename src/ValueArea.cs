@@ -362,17 +362,17 @@ namespace LorriNor
         protected void SetAlignment(string strAlign)
         {
            
-            if (strAlign.ToString().Equals(CommonUtil.ZERO))
+            if (strAlign.Equals(CommonUtil.ZERO))
             {//"0")
                 if (!m_range.HorizontalAlignment.Equals(XlHAlign.xlHAlignLeft))
                     m_range.HorizontalAlignment = XlHAlign.xlHAlignLeft;
             }
-            else if (strAlign.ToString().Equals(CommonUtil.ONE))//"1")
+            else if (strAlign.Equals(CommonUtil.ONE))//"1")
             {
                 if (!m_range.HorizontalAlignment.Equals(XlHAlign.xlHAlignRight))
                     m_range.HorizontalAlignment = XlHAlign.xlHAlignRight;
             }
-            else if (strAlign.ToString().Equals(CommonUtil.TWO))//"2")
+            else if (strAlign.Equals(CommonUtil.TWO))//"2")
             {
                 if (!m_range.HorizontalAlignment.Equals(XlHAlign.xlHAlignCenter))
                     m_range.HorizontalAlignment = XlHAlign.xlHAlignCenter;
@@ -452,7 +452,7 @@ namespace LorriNor
                     }
 
                     sb.Append(CommonUtil.RIGHTBRACKET);
-                    if (((String)sb.ToString()).Equals("()"))
+                    if (sb.ToString().Equals("()"))
                     {
                         sb = new StringBuilder();
                     }
@@ -486,7 +486,7 @@ namespace LorriNor
         public static TextBox CreateLabelBox(Microsoft.Office.Interop.Excel.Range range)
         {
             TextBox textBox = null;
-            TextBoxes textBoxes = (TextBoxes)((Worksheet)range.Worksheet).TextBoxes(Type.Missing);
+            TextBoxes textBoxes = (TextBoxes)range.Worksheet.TextBoxes(Type.Missing);
             double newLeft = (double)range.Left + (double)range.Width + 2;
             double newTop = (double)range.Top + 0;
             double height = 10;
@@ -566,7 +566,7 @@ namespace LorriNor
                 {
                     Characters chr = m_textBox.Characters((pos + 1), 1);
                     Microsoft.Office.Interop.Excel.Font font = chr.Font;
-                   font.Color = ColorTranslator.ToOle((Color)Color.Red);
+                   font.Color = ColorTranslator.ToOle(Color.Red);
                     ExcelBandageBase.Release(font);
 
                 }
@@ -576,7 +576,7 @@ namespace LorriNor
                 {
                     Characters chr = m_textBox.Characters((pos + 1), 1);
                    Microsoft.Office.Interop.Excel.Font font = chr.Font;
-                   font.Color = ColorTranslator.ToOle((Color)Color.Blue);
+                   font.Color = ColorTranslator.ToOle(Color.Blue);
                     ExcelBandageBase.Release(font);
                 }
 
@@ -586,7 +586,7 @@ namespace LorriNor
                 {
                     Characters chr = m_textBox.Characters((pos + 1), 1);
                    Microsoft.Office.Interop.Excel.Font font = chr.Font;
-                   font.Color = ColorTranslator.ToOle((Color)Color.Green);
+                   font.Color = ColorTranslator.ToOle(Color.Green);
                     ExcelBandageBase.Release(font);
                 }
                 pos = strStatus.IndexOf("D");
@@ -594,7 +594,7 @@ namespace LorriNor
                 {
                     Characters chr = m_textBox.Characters((pos + 1), 1);
                     Microsoft.Office.Interop.Excel.Font font = chr.Font;
-                    font.Color = ColorTranslator.ToOle((Color)Color.DeepPink);
+                    font.Color = ColorTranslator.ToOle(Color.DeepPink);
                     ExcelBandageBase.Release(font);
                 }
                 //ABIT-572 End
@@ -1016,7 +1016,7 @@ namespace LorriNor
                 return false;
             }
 
-            if (sRepeatingIndex.ToString().Length > 0 && !sRepeatingIndex.ToString().Equals(m_iRepeatIndex.ToString()))
+            if (sRepeatingIndex.Length > 0 && !sRepeatingIndex.Equals(m_iRepeatIndex.ToString()))
             {
                 return false;
             }
@@ -1024,7 +1024,7 @@ namespace LorriNor
             int iState = -1;
             if (!int.TryParse(sState, out iState))
                 return false;
-            this.m_strState = sState.ToString();
+            this.m_strState = sState;
             this.m_bSecured = (iState & 2) > 0;
 
             if (this.m_bSecured)
@@ -1058,8 +1058,8 @@ namespace LorriNor
 
             if (String.Compare(this.m_sAlignment, sAlignment, true) != 0)
             {
-                this.m_sAlignment = sAlignment.ToString();
-                SetAlignment(sAlignment.ToString());
+                this.m_sAlignment = sAlignment;
+                SetAlignment(sAlignment);
             }
             if (this.m_verticalAlignment != verticalAlignment)
             {
@@ -1312,17 +1312,17 @@ namespace LorriNor
                     return;
                 
                 //ABIT-561 temporary workaround
-                if ((iState & (int) 0x2) > 0)
+                if ((iState & 0x2) > 0)
                     bFlagSecured = true;
 
                 if (bOption)
                 {
 
-                    if ((iState & (int) 0x08) > 0)
+                    if ((iState & 0x08) > 0)
                         bFlagDerived = true;
-                    if ((iState & (int) 0x01) > 0)
+                    if ((iState & 0x01) > 0)
                         bFlagLocked = true;
-                    if ((iState & (int) 0x04) > 0)
+                    if ((iState & 0x04) > 0)
                         bFlagHeld = true;
                 }
 
@@ -1520,7 +1520,7 @@ namespace LorriNor
             int n;
             if (int.TryParse(this.m_strState, out n))
             {
-                bool secured = (n & (int) 0x2) > 0;                
+                bool secured = (n & 0x2) > 0;                
                 bool bSecured = GlobalConfig.GetInstance().GetFieldSecuredValues();
                 if (val == null || val.Length == 0)
                 {
