@@ -260,7 +260,7 @@ namespace LorriNor
                     border.Weight = XlBorderWeight.xlThin;
                     ArrayList colors = new ArrayList(20);
                     GlobalConfig.GetInstance().GetColorsConfig(colors);
-                    Color c = (Color)colors[0];
+                    Color c = (Color)colors[(int)GlobalConfig.MarkupConfig.FieldColor];
                     border.Color = ColorTranslator.ToOle(c);
                 }
                 ExcelBandageBase.Release(border);
@@ -299,7 +299,7 @@ namespace LorriNor
                 GlobalConfig.GetInstance().GetColorsConfig(colors);
                 Characters c = m_range.Characters;
                 Microsoft.Office.Interop.Excel.Font font = c.Font;
-                font.Color = ColorTranslator.ToOle((Color)colors[1]);
+                font.Color = ColorTranslator.ToOle((Color)colors[(int)GlobalConfig.MarkupConfig.ModifiedFieldColor]);
               
                 SetFontEmphasis(false,font);
 
@@ -329,9 +329,9 @@ namespace LorriNor
                 GlobalConfig.GetInstance().GetColorsConfig(colors);
                 Color c = (Color)colors[4];
                 interior.Pattern = (int)XlPattern.xlPatternSolid;
-                interior.PatternColor = ColorTranslator.ToOle((Color)colors[4]);
+                interior.PatternColor = ColorTranslator.ToOle((Color)colors[(int)GlobalConfig.MarkupConfig.SelectedBgColor]);
                 c = (Color)colors[3];
-                border.Color = ColorTranslator.ToOle((Color)colors[3]);
+                border.Color = ColorTranslator.ToOle((Color)colors[(int)GlobalConfig.MarkupConfig.SelectedColor]);
                 return; 
             }
             catch(Exception e) 
@@ -558,7 +558,7 @@ namespace LorriNor
 
                 ArrayList colors = new ArrayList(20);
                 GlobalConfig.GetInstance().GetColorsConfig(colors);
-                m_textBox.Font.Color = ColorTranslator.ToOle((Color)colors[1]);
+                m_textBox.Font.Color = ColorTranslator.ToOle((Color)colors[(int)GlobalConfig.MarkupConfig.ModifiedFieldColor]);
 
                 int pos = -1;
                 pos = strStatus.IndexOf("L");
@@ -645,7 +645,7 @@ namespace LorriNor
             bool bInitUnderline = false;
             try
             {
-                int iOriginalUl = -4142;
+                int iOriginalUl = (int)XlUnderlineStyle.xlUnderlineStyleNone;
                 bInitUnderline = (iOriginalUl != (int)m_range.Font.Underline);
             }
             catch (Exception) { }
@@ -899,7 +899,7 @@ namespace LorriNor
             SetVerticalAlignment(this.m_verticalAlignment);
 
             //deal with newly extended mask for read-only fields
-            this.m_bReadOnly = (State & 2048) > 0 || !(m_page.STATUS == DatasheetStatus.CURRENT);
+            this.m_bReadOnly = (State & (int)SketchState.SketchContentReadOnly) > 0 || !(m_page.STATUS == DatasheetStatus.CURRENT);
 
             //mask 256 = hide in issued and mask 4096 = hide in missing are kept as font setting
             int topMask = State & (256 + 4096);
@@ -950,7 +950,7 @@ namespace LorriNor
             bool bInitUnderline = false;
             try
             {
-                int nTempOriginalUl = -4142;
+                int nTempOriginalUl = (int)XlUnderlineStyle.xlUnderlineStyleNone;
                 bInitUnderline = (nTempOriginalUl != (int)this.m_range.Font.Underline);
             }
             catch (Exception) { }
@@ -1080,7 +1080,7 @@ namespace LorriNor
 
             InitFieldStatus();
 
-            if ((iState & 2048) > 0)
+            if ((iState & (int)SketchState.SketchContentReadOnly) > 0)
             {
                 if (!m_bReadOnly)
                 {
@@ -1491,7 +1491,7 @@ namespace LorriNor
             Interior interior = m_range.Interior;
             ArrayList colors = new ArrayList();
             GlobalConfig.GetInstance().GetColorsConfig(colors);
-            Color c = (Color)colors[5];
+            Color c = (Color)colors[(int)GlobalConfig.MarkupConfig.ReadOnlyBgColor];
             interior.Color = ColorTranslator.ToOle(c);
             ExcelBandageBase.Release(interior);
         }
