@@ -327,10 +327,8 @@ namespace LorriNor
             {
                 ArrayList colors = new ArrayList();
                 GlobalConfig.GetInstance().GetColorsConfig(colors);
-                Color c = (Color)colors[4];
                 interior.Pattern = (int)XlPattern.xlPatternSolid;
                 interior.PatternColor = ColorTranslator.ToOle((Color)colors[(int)GlobalConfig.MarkupConfig.SelectedBgColor]);
-                c = (Color)colors[3];
                 border.Color = ColorTranslator.ToOle((Color)colors[(int)GlobalConfig.MarkupConfig.SelectedColor]);
                 return; 
             }
