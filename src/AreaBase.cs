@@ -208,17 +208,17 @@ namespace LorriNor
 				{
 					try
 					{
-						this.RANGEHEIGHT = (double)((this.m_range.Height != null) ? Convert.ToDouble(this.m_range.Height) : 0.0);
-						this.RANGEWIDTH = (double)((this.m_range.Width != null) ? Convert.ToDouble(this.m_range.Width) : 0.0);
-						this.ROWHEIGHT = (double)((this.m_range.RowHeight != null) ? Convert.ToDouble(this.m_range.RowHeight) : 0.0);
-						this.COLWIDTH = (double)((this.m_range.ColumnWidth != null) ? Convert.ToDouble(this.m_range.ColumnWidth) : 0.0);
+						this.RANGEHEIGHT = (this.m_range.Height != null) ? Convert.ToDouble(this.m_range.Height) : 0.0;
+						this.RANGEWIDTH = (this.m_range.Width != null) ? Convert.ToDouble(this.m_range.Width) : 0.0;
+						this.ROWHEIGHT = (this.m_range.RowHeight != null) ? Convert.ToDouble(this.m_range.RowHeight) : 0.0;
+						this.COLWIDTH = (this.m_range.ColumnWidth != null) ? Convert.ToDouble(this.m_range.ColumnWidth) : 0.0;
 					}
 					catch (Exception)
 					{
 						if ((bool)this.m_range.MergeCells)
 						{
-							this.ROWHEIGHT = (double)((((Microsoft.Office.Interop.Excel.Range)this.m_range.Cells.get__Default(1, 1)).EntireRow.RowHeight != null) ? Convert.ToDouble(((Microsoft.Office.Interop.Excel.Range)this.m_range.Cells.get__Default(1, 1)).EntireRow.RowHeight) : 0.0);
-							this.COLWIDTH = (double)((((Microsoft.Office.Interop.Excel.Range)this.m_range.Cells.get__Default(1, 1)).EntireColumn.ColumnWidth != null) ? Convert.ToDouble(((Microsoft.Office.Interop.Excel.Range)this.m_range.Cells.get__Default(1, 1)).EntireColumn.ColumnWidth) : 0.0);
+							this.ROWHEIGHT = (((Microsoft.Office.Interop.Excel.Range)this.m_range.Cells.get__Default(1, 1)).EntireRow.RowHeight != null) ? Convert.ToDouble(((Microsoft.Office.Interop.Excel.Range)this.m_range.Cells.get__Default(1, 1)).EntireRow.RowHeight) : 0.0;
+							this.COLWIDTH = (((Microsoft.Office.Interop.Excel.Range)this.m_range.Cells.get__Default(1, 1)).EntireColumn.ColumnWidth != null) ? Convert.ToDouble(((Microsoft.Office.Interop.Excel.Range)this.m_range.Cells.get__Default(1, 1)).EntireColumn.ColumnWidth) : 0.0;
 						}
 					}
 				}
