@@ -248,7 +248,7 @@ namespace LorriNor
 
                     if (value.Length > 0)
                     {
-                        m_sPreviousText = value.ToString();
+                        m_sPreviousText = value;
                     }
                 }
             }

@@ -32,7 +32,7 @@ namespace LorriNor
 
                 DecoderClass dc = new DecoderClass();
                 dc.DecodeToFile(response.ToString(), strPath, 1);
-                FileKeeper.GetInstance().SetFileInfo(strFilename, strPath.ToString());
+                FileKeeper.GetInstance().SetFileInfo(strFilename, strPath);
             }
 
             Microsoft.Office.Interop.Excel.Shape shp = m_range.Worksheet.Shapes.AddPicture(strPath, MsoTriState.msoFalse, MsoTriState.msoTrue, (float)(double)m_range.Left + 6.0f, (float)(double)m_range.Top + 6.0f, (float)Math.Max(1d, (double)m_range.Width * 0.85), (float)Math.Max(1d, (double)m_range.Height * 0.85));

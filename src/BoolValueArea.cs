@@ -286,11 +286,11 @@ namespace LorriNor
                 bool bNeedRefresh = dlg.GetAlignment(ref strAlign);
 
                 bNeedRefresh = dlg.GetFormat(ref strFormat) || bNeedRefresh;
-                if(strFormat.ToString().Equals(CommonUtil.BOOLFORMATS[1]))
+                if(strFormat.Equals(CommonUtil.BOOLFORMATS[1]))
                     sbFormat.Append(CommonUtil.Y);
-                else if(strFormat.ToString().Equals(CommonUtil.BOOLFORMATS[2]))
+                else if(strFormat.Equals(CommonUtil.BOOLFORMATS[2]))
                     sbFormat.Append(CommonUtil.T);
-                else if(strFormat.ToString().Equals(CommonUtil.BOOLFORMATS[3]))
+                else if(strFormat.Equals(CommonUtil.BOOLFORMATS[3]))
                     sbFormat.Append(CommonUtil.O);
                 else
                     sbFormat.Append(CommonUtil.Ylc);
@@ -323,9 +323,9 @@ namespace LorriNor
 
                     StringBuilder sbRequest = new StringBuilder();
                     if(m_iRepeatIndex == CommonUtil.NOREPEATINDEX)
-                        sbRequest.AppendFormat(CommonUtil.SETBOOLFIELD_REQUEST, m_targetId, m_pageId, ID, strValueToSet.ToString(), sbValue.ToString());
+                        sbRequest.AppendFormat(CommonUtil.SETBOOLFIELD_REQUEST, m_targetId, m_pageId, ID, strValueToSet, sbValue.ToString());
                     else
-                        sbRequest.AppendFormat(CommonUtil.SETBOOLFIELD_REQUEST_CL, m_targetId, m_pageId, ID, strValueToSet.ToString(), m_iRepeatIndex.ToString(), sbValue.ToString());
+                        sbRequest.AppendFormat(CommonUtil.SETBOOLFIELD_REQUEST_CL, m_targetId, m_pageId, ID, strValueToSet, m_iRepeatIndex.ToString(), sbValue.ToString());
                     StringBuilder sbResponse = new StringBuilder();
                     RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.SETBOOLFIELD_REQUEST_METHOD, sbRequest.ToString(), sbResponse, true);
                 }
@@ -506,17 +506,17 @@ namespace LorriNor
             m_Formats.Clear();
 
             string[] values = null;
-            if (strBoolFormat.ToString().IndexOf(CommonUtil.Y, StringComparison.InvariantCulture) >= 0)
+            if (strBoolFormat.IndexOf(CommonUtil.Y, StringComparison.InvariantCulture) >= 0)
             {
                 values = CommonUtil.BOOLVALUES4;
                 m_rawFieldFormat = "%Y";
             }
-            else if (strBoolFormat.ToString().IndexOf(CommonUtil.O, StringComparison.OrdinalIgnoreCase) >= 0)
+            else if (strBoolFormat.IndexOf(CommonUtil.O, StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 values = CommonUtil.BOOLVALUES2;
                 m_rawFieldFormat = "%o";
             }
-            else if (strBoolFormat.ToString().IndexOf(CommonUtil.T, StringComparison.OrdinalIgnoreCase) >= 0)
+            else if (strBoolFormat.IndexOf(CommonUtil.T, StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 values = CommonUtil.BOOLVALUES3;
                 m_rawFieldFormat = "%t";

@@ -176,7 +176,7 @@ namespace LorriNor
             for (int i = 0; i < CommonUtil.DATEFORMATS.Length; i++)
             {
                 string item = CommonUtil.DATEFORMATS[i];
-                if (String.Compare(item, newFormat.ToString(), true) == 0)
+                if (String.Compare(item, newFormat, true) == 0)
                 {
                     idx = i;
                     break;

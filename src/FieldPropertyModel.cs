@@ -146,8 +146,8 @@ namespace LorriNor
                     string v2 = xpn.GetAttribute(CommonUtil.UNITS, "");
 
                     StringPair sp;
-                    sp.v1 = v1.ToString();
-                    sp.v2 = v2.ToString();
+                    sp.v1 = v1;
+                    sp.v2 = v2;
                     UnitsPairList.Add(sp);
 
                     if (ActualUnits.Equals(v2))

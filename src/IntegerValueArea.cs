@@ -49,7 +49,7 @@ namespace LorriNor
             }
 
             string sValue = XPathHelper.GetInstance().GetAttrValueFromNode(node, CommonUtil.VALUE);
-            m_realValue = sValue.ToString();
+            m_realValue = sValue;
             m_Format = XPathHelper.GetInstance().GetAttrValueFromNode(node, CommonUtil.FORMAT);
 
             if (m_Format.Length == 0 || m_Format.IndexOf(CommonUtil.ASTERISK) > 0)
@@ -68,9 +68,9 @@ namespace LorriNor
             m_Postfix = postfix;
 
             string displayText;
-            if (sValue.ToString().Length > 0)
+            if (sValue.Length > 0)
             {
-                int number = Int32.Parse(sValue.ToString());
+                int number = Int32.Parse(sValue);
                 if (m_ShowDescriptiveText)
                 {
                     displayText = RequestDelegate.GetInstance().FormatIntegerField(number, m_Prefix, m_Postfix, m_Substitution, m_Format);
@@ -162,7 +162,7 @@ namespace LorriNor
             string descriptorFormat = string.Empty;
             int val = 0;
 
-            if (sValue.ToString().Length > 0)
+            if (sValue.Length > 0)
             {
                 bool descFmtChanged = false;
                 bool bUnformatError = false;
@@ -171,7 +171,7 @@ namespace LorriNor
                 string temppostfix = string.Empty;
                 string tempsubstitution = string.Empty;
 
-                if (String.Compare(sValue.ToString().Trim(), m_value.Trim(), false) == 0)
+                if (String.Compare(sValue.Trim(), m_value.Trim(), false) == 0)
                 {
                     return true;
                 }
@@ -180,7 +180,7 @@ namespace LorriNor
 
                 try
                 {
-                    val = RequestDelegate.GetInstance().UnFormatIntegerField(sValue.ToString(), ref s, out tempprefix, out temppostfix, out tempsubstitution);
+                    val = RequestDelegate.GetInstance().UnFormatIntegerField(sValue, ref s, out tempprefix, out temppostfix, out tempsubstitution);
 
                 }
                 catch (Exception)
@@ -404,12 +404,12 @@ namespace LorriNor
                     if (m_iRepeatIndex == CommonUtil.NOREPEATINDEX)
                     {
                         sRequest.AppendFormat(CommonUtil.SETINTEGERFIELD_REQUEST,
-                m_targetId, m_pageId, ID, sValueAttr.ToString(), stringF.ToString());
+                m_targetId, m_pageId, ID, sValueAttr, stringF.ToString());
                     }
                     else
                     {
                         sRequest.AppendFormat(CommonUtil.SETINTEGERFIELD_REQUEST_CL,
-                            m_targetId, m_pageId, ID, sValueAttr.ToString(), m_iRepeatIndex.ToString(), stringF.ToString());
+                            m_targetId, m_pageId, ID, sValueAttr, m_iRepeatIndex.ToString(), stringF.ToString());
                     }
 
                     StringBuilder sResponse = new StringBuilder();

@@ -597,7 +597,7 @@ namespace LorriNor
             StringBuilder sbPrefix = new StringBuilder();
             string strPostfix = null, strSubstitution = null, editValue = null;
             bool dialogEditValueChanged =
-               dlg.GetEditValue(ref sbPrefix, ref strPostfix, ref strSubstitution, ref editValue, m_realValue.ToString());
+               dlg.GetEditValue(ref sbPrefix, ref strPostfix, ref strSubstitution, ref editValue, m_realValue);
 
             string realFormat = null;
             string precision = "";
