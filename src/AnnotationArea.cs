@@ -543,11 +543,11 @@ namespace LorriNor
                 // m_sAppVersion example 11.x 
                 if (m_sAppVersion.StartsWith(CommonUtil.MAJOR_VERSION_EXCEL_2003.ToString()))
                 {
-                    return (double)CommonUtil.ANNOTATION_POSITION_OFFSET_X_2003;
+                    return CommonUtil.ANNOTATION_POSITION_OFFSET_X_2003;
                 }
                 else
                 {
-                    return (double)CommonUtil.ANNOTATION_POSITION_OFFSET_X_2007;
+                    return CommonUtil.ANNOTATION_POSITION_OFFSET_X_2007;
                 }
             }
         }
@@ -560,11 +560,11 @@ namespace LorriNor
                 // m_sAppVersion example 11.x 
                 if (m_sAppVersion.StartsWith(CommonUtil.MAJOR_VERSION_EXCEL_2003.ToString()))
                 {
-                    return (double)CommonUtil.ANNOTATION_POSITION_OFFSET_Y_2003;
+                    return CommonUtil.ANNOTATION_POSITION_OFFSET_Y_2003;
                 }
                 else
                 {
-                    return (double)CommonUtil.ANNOTATION_POSITION_OFFSET_Y_2007;
+                    return CommonUtil.ANNOTATION_POSITION_OFFSET_Y_2007;
                 }
             }
         }
