@@ -395,9 +395,7 @@ namespace LorriNor
                 XPathDocument doc = new XPathDocument(new System.IO.StringReader(sbResponse.ToString()));
                 XPathNavigator path = doc.CreateNavigator();
 
-                string strBoolFormat = XPathHelper.GetInstance().GetAttrValueFromDoc(path, CommonUtil.POPPROPERTIES, CommonUtil.BOOLFORMAT);
-
-                return strBoolFormat;
+                return XPathHelper.GetInstance().GetAttrValueFromDoc(path, CommonUtil.POPPROPERTIES, CommonUtil.BOOLFORMAT);
             }
             catch (System.Exception)
             {

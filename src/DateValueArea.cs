@@ -59,7 +59,6 @@ namespace LorriNor
 
         public bool PerformEdit()
         {
-            bool ret = false;
             if (m_page.STATUS == DatasheetStatus.CURRENT)
             {
                 m_bReadOnly = Convert.ToBoolean(m_range.Locked);
@@ -68,7 +67,7 @@ namespace LorriNor
             {
                 return true;
             }
-            return ret;
+            return false;
         }
 
         public bool PerformSave()

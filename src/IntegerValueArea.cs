@@ -103,8 +103,6 @@ namespace LorriNor
         public bool PerformEdit()
         {
 
-            bool bRetVal = false;
-
             // Integer edit method is not supported in readonly mode
             if (m_bReadOnly)
                 return true;
@@ -115,7 +113,7 @@ namespace LorriNor
                 return false;
             }
 
-            return bRetVal;
+            return false;
         }
 
         public string ValueFromRange()

@@ -298,8 +298,6 @@ namespace LorriNor
       /// </summary>
       public bool PerformEdit()
       {
-         bool bRet = false;
-
          if (m_bReadOnly)
          {
             return true;
@@ -311,7 +309,7 @@ namespace LorriNor
             return false;
          }
 
-         return bRet;
+         return false;
       }
 
       public string ValueFromRange()

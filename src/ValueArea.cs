@@ -994,8 +994,6 @@ namespace LorriNor
         */
         public virtual bool SetValue(XPathNavigator node, bool bInit)
         {
-            bool bSuccess = true;
-
             String sRepeatingIndex = "", sAlignment = "", sState = "";
 
             FieldPropertyModel.VerticalAlignmentEnum verticalAlignment = FieldPropertyModel.VerticalAlignmentEnum.Bottom;
@@ -1103,7 +1101,7 @@ namespace LorriNor
                 m_bReadOnly = false;
             }
 
-            return bSuccess;
+            return true;
         }
 
         protected string ParseAlignment(string str)
@@ -1228,11 +1226,11 @@ namespace LorriNor
                             string strDisplay = "";
                             if ((oNewArea is RealValueArea) && (area is RealValueArea))
                             {
-                                double nValue = RequestDelegate.GetInstance().UnFormatRealField(sRange, ref strRight, out strExpr, out strFormat, out strDisplay);
+                                RequestDelegate.GetInstance().UnFormatRealField(sRange, ref strRight, out strExpr, out strFormat, out strDisplay);
                             }
                             else if ((oNewArea is IntegerValueArea) && (area is IntegerValueArea))
                             {
-                                Int32 nValue = RequestDelegate.GetInstance().UnFormatIntegerField(sRange, ref strRight, out strExpr, out strFormat, out strDisplay);
+                                RequestDelegate.GetInstance().UnFormatIntegerField(sRange, ref strRight, out strExpr, out strFormat, out strDisplay);
                             }
                             if (strDisplay != null && strDisplay.Length > 0)
                             {
