@@ -1220,24 +1220,24 @@ namespace LorriNor
                     {
                         if ((oNewArea is LorriNor.RealValueArea) || (oNewArea is LorriNor.IntegerValueArea))
                         {
-                            string strRight = "";
-                            string strExpr;
-                            string strFormat;
-                            string strDisplay = "";
+                            string format = "";
+                            string prefix;
+                            string postfix;
+                            string substitution = "";
                             if ((oNewArea is RealValueArea) && (area is RealValueArea))
                             {
-                                RequestDelegate.GetInstance().UnFormatRealField(sRange, ref strRight, out strExpr, out strFormat, out strDisplay);
+                                RequestDelegate.GetInstance().UnFormatRealField(sRange, ref format, out prefix, out postfix, out substitution);
                             }
                             else if ((oNewArea is IntegerValueArea) && (area is IntegerValueArea))
                             {
-                                RequestDelegate.GetInstance().UnFormatIntegerField(sRange, ref strRight, out strExpr, out strFormat, out strDisplay);
+                                RequestDelegate.GetInstance().UnFormatIntegerField(sRange, ref format, out prefix, out postfix, out substitution);
                             }
-                            if (strDisplay != null && strDisplay.Length > 0)
+                            if (substitution != null && substitution.Length > 0)
                             {
                                 ValueArea vArea = oNewArea as ValueArea;
                                 ValueArea sArea = area as ValueArea;
                                 vArea.m_realValue = sArea.m_realValue;
-                                vArea.m_range.Value2 = strDisplay;
+                                vArea.m_range.Value2 = substitution;
                                 vArea.m_Format = sArea.m_Format;
                                 return true;
                             }
