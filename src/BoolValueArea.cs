@@ -303,12 +303,12 @@ namespace LorriNor
                 }
 
                 StringBuilder sbValue = new StringBuilder();
-                string strFormat2 = null;
-                string strValueFormat = null;
+                string strPostfix = null;
+                string strSubstitution = null;
                 string strValue = null;
-                bool bNeedRefresh1 = dlg.GetEditValue(ref sbValue, ref strFormat2, ref strValueFormat, ref strValue, m_value);
+                bool bValueChanged = dlg.GetEditValue(ref sbValue, ref strPostfix, ref strSubstitution, ref strValue, m_value);
 
-                if (bNeedRefresh1)
+                if (bValueChanged)
                 {
                     // Update format
                     sbValue.Remove(0, sbValue.Length);

@@ -343,12 +343,12 @@ namespace LorriNor
         {
             if (!m_bReadOnly)
             {
-                StringBuilder descriptive = new StringBuilder();
+                StringBuilder prefix = new StringBuilder();
                 string postfix = null;
                 string substitution = null;
                 string sValueAttr = null;
 
-                bool bFormatUpdate = dlg.GetEditValue(ref descriptive, ref postfix, ref substitution, ref sValueAttr, m_realValue);
+                bool bFormatUpdate = dlg.GetEditValue(ref prefix, ref postfix, ref substitution, ref sValueAttr, m_realValue);
 
                 string alignment = null;
                 bool alignUpdate = dlg.GetAlignment(ref alignment);
@@ -390,7 +390,7 @@ namespace LorriNor
                     else
                     {
                         StringBuilder sbPre = new StringBuilder();
-                        sbPre.AppendFormat(CommonUtil.PREFIX1, HttpUtility.HtmlEncode(descriptive.ToString()));
+                        sbPre.AppendFormat(CommonUtil.PREFIX1, HttpUtility.HtmlEncode(prefix.ToString()));
                         stringF.Append(sbPre.ToString());
                         StringBuilder sbPost = new StringBuilder();
                         sbPost.AppendFormat(CommonUtil.POSTFIX1, HttpUtility.HtmlEncode(postfix));
