@@ -230,13 +230,13 @@ namespace LorriNor
                     // send back format string associated with substitution  
                     if (m_Format.Length > 0)
                     {
-                        StringBuilder sbSubstString = new StringBuilder();
-                        sbSubstString.AppendFormat(CommonUtil.FORMAT1, HttpUtility.HtmlEncode(m_Format));
-                        p.Append(sbSubstString.ToString());
+                        StringBuilder sbFormatString = new StringBuilder();
+                        sbFormatString.AppendFormat(CommonUtil.FORMAT1, HttpUtility.HtmlEncode(m_Format));
+                        p.Append(sbFormatString.ToString());
                     }
-                    StringBuilder sbFormatString = new StringBuilder();
-                    sbFormatString.AppendFormat(CommonUtil.SUBSTITUTION1, HttpUtility.HtmlEncode(m_Substitution));
-                    p.Append(sbFormatString.ToString());
+                    StringBuilder sbSubstString = new StringBuilder();
+                    sbSubstString.AppendFormat(CommonUtil.SUBSTITUTION1, HttpUtility.HtmlEncode(m_Substitution));
+                    p.Append(sbSubstString.ToString());
                     if (m_realValue.Length > 0)
                         descriptor = m_realValue;
                     else
