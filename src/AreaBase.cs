@@ -11,7 +11,7 @@ namespace LorriNor
 		protected Microsoft.Office.Interop.Excel.Range m_range;
 		protected string m_strAddr;
 		protected int m_iRepeatIndex;
-		protected bool m_bRealonly;
+		protected bool m_bReadOnly;
 		protected string m_strState = CommonUtil.NOTHING;
 		protected int m_FontSetting = 256;
 		protected int m_StatusFlags;
@@ -138,11 +138,11 @@ namespace LorriNor
 		{
 			get
 			{
-				return this.m_bRealonly;
+				return this.m_bReadOnly;
 			}
 			set
 			{
-				this.m_bRealonly = value;
+				this.m_bReadOnly = value;
 			}
 		}
 		public virtual bool SHOWSPECIALMASK
@@ -208,17 +208,17 @@ namespace LorriNor
 				{
 					try
 					{
-						this.RANGEHEIGHT = (double)((this.m_range.Height != null) ? Convert.ToDouble(this.m_range.Height) : 0.0);
-						this.RANGEWIDTH = (double)((this.m_range.Width != null) ? Convert.ToDouble(this.m_range.Width) : 0.0);
-						this.ROWHEIGHT = (double)((this.m_range.RowHeight != null) ? Convert.ToDouble(this.m_range.RowHeight) : 0.0);
-						this.COLWIDTH = (double)((this.m_range.ColumnWidth != null) ? Convert.ToDouble(this.m_range.ColumnWidth) : 0.0);
+						this.RANGEHEIGHT = (this.m_range.Height != null) ? Convert.ToDouble(this.m_range.Height) : 0.0;
+						this.RANGEWIDTH = (this.m_range.Width != null) ? Convert.ToDouble(this.m_range.Width) : 0.0;
+						this.ROWHEIGHT = (this.m_range.RowHeight != null) ? Convert.ToDouble(this.m_range.RowHeight) : 0.0;
+						this.COLWIDTH = (this.m_range.ColumnWidth != null) ? Convert.ToDouble(this.m_range.ColumnWidth) : 0.0;
 					}
 					catch (Exception)
 					{
 						if ((bool)this.m_range.MergeCells)
 						{
-							this.ROWHEIGHT = (double)((((Microsoft.Office.Interop.Excel.Range)this.m_range.Cells.get__Default(1, 1)).EntireRow.RowHeight != null) ? Convert.ToDouble(((Microsoft.Office.Interop.Excel.Range)this.m_range.Cells.get__Default(1, 1)).EntireRow.RowHeight) : 0.0);
-							this.COLWIDTH = (double)((((Microsoft.Office.Interop.Excel.Range)this.m_range.Cells.get__Default(1, 1)).EntireColumn.ColumnWidth != null) ? Convert.ToDouble(((Microsoft.Office.Interop.Excel.Range)this.m_range.Cells.get__Default(1, 1)).EntireColumn.ColumnWidth) : 0.0);
+							this.ROWHEIGHT = (((Microsoft.Office.Interop.Excel.Range)this.m_range.Cells.get__Default(1, 1)).EntireRow.RowHeight != null) ? Convert.ToDouble(((Microsoft.Office.Interop.Excel.Range)this.m_range.Cells.get__Default(1, 1)).EntireRow.RowHeight) : 0.0;
+							this.COLWIDTH = (((Microsoft.Office.Interop.Excel.Range)this.m_range.Cells.get__Default(1, 1)).EntireColumn.ColumnWidth != null) ? Convert.ToDouble(((Microsoft.Office.Interop.Excel.Range)this.m_range.Cells.get__Default(1, 1)).EntireColumn.ColumnWidth) : 0.0;
 						}
 					}
 				}

@@ -29,7 +29,7 @@ namespace LorriNor
             base.Init(messageNode, bProcessValueAndLabel);
 
             if (m_page.STATUS == DatasheetStatus.CURRENT)
-                m_bRealonly = Convert.ToBoolean(m_range.Locked);
+                m_bReadOnly = Convert.ToBoolean(m_range.Locked);
 
             string strAlign = messageNode.GetAttribute(CommonUtil.ALIGNMENT, CommonUtil.NOTHING);
             SetAlignment(strAlign);
@@ -41,12 +41,12 @@ namespace LorriNor
             string strState = messageNode.GetAttribute(CommonUtil.STATE, CommonUtil.NOTHING);
 
             m_strState = "-1"; // use the current font state instead of the state passed in.
-            if (!m_bRealonly && strState != null && strState.Length > 0)
+            if (!m_bReadOnly && strState != null && strState.Length > 0)
             {
                 int states = int.Parse(strState);
-                if ((states & 2048) > 0)
+                if ((states & (int)SketchState.SketchContentReadOnly) > 0)
                 {
-                    m_bRealonly = true;
+                    m_bReadOnly = true;
                 }
             }
 
@@ -79,7 +79,7 @@ namespace LorriNor
 
         public bool PerformEdit()
         {
-            if (m_bRealonly)
+            if (m_bReadOnly)
                 return false;
 
             using (m_page.UnprotectPage())
@@ -215,15 +215,15 @@ namespace LorriNor
                     catch (System.Exception) { }
 
                     // Alignment, Format have been set already.
-                    string strField = node.GetAttribute(CommonUtil.FORMAT, "");
-                    if (strField == null)
-                        strField = "";
+                    string strFormat = node.GetAttribute(CommonUtil.FORMAT, "");
+                    if (strFormat == null)
+                        strFormat = "";
                     
-                    if (strField.Length > 0)
+                    if (strFormat.Length > 0)
                     {
-                        ParseBoolFormat(strField);
+                        ParseBoolFormat(strFormat);
                     }
-                    else if (!strField.Equals(m_rawFieldFormat) || ((strValue.Length > 0 && m_rawFieldFormat.Length == 0)))
+                    else if (!strFormat.Equals(m_rawFieldFormat) || ((strValue.Length > 0 && m_rawFieldFormat.Length == 0)))
                     {
                         // no format string in XML. 
                         // Could be one from GetProperty request being set just now.
@@ -256,10 +256,10 @@ namespace LorriNor
                     }
 
                     // set state
-                    string strField1 = node.GetAttribute(CommonUtil.STATE, "");
-                    if (string.Compare(strField1, m_strState, true) != 0)
+                    string strState = node.GetAttribute(CommonUtil.STATE, "");
+                    if (string.Compare(strState, m_strState, true) != 0)
                     {
-                        m_strState = strField1;
+                        m_strState = strState;
                         InitFont(!bInit, false, false);
                         InitFieldStatus();
                     }
@@ -275,7 +275,7 @@ namespace LorriNor
 
         public void SetProperties(PropertyDlgUniformSelection dlg)
         {
-            if (!m_bRealonly)
+            if (!m_bReadOnly)
             {
                 StringBuilder sbAlignTitleFormat = new StringBuilder();
                 StringBuilder sbFormat = new StringBuilder();
@@ -286,11 +286,11 @@ namespace LorriNor
                 bool bNeedRefresh = dlg.GetAlignment(ref strAlign);
 
                 bNeedRefresh = dlg.GetFormat(ref strFormat) || bNeedRefresh;
-                if(strFormat.ToString().Equals(CommonUtil.BOOLFORMATS[1]))
+                if(strFormat.Equals(CommonUtil.BOOLFORMATS[1]))
                     sbFormat.Append(CommonUtil.Y);
-                else if(strFormat.ToString().Equals(CommonUtil.BOOLFORMATS[2]))
+                else if(strFormat.Equals(CommonUtil.BOOLFORMATS[2]))
                     sbFormat.Append(CommonUtil.T);
-                else if(strFormat.ToString().Equals(CommonUtil.BOOLFORMATS[3]))
+                else if(strFormat.Equals(CommonUtil.BOOLFORMATS[3]))
                     sbFormat.Append(CommonUtil.O);
                 else
                     sbFormat.Append(CommonUtil.Ylc);
@@ -303,12 +303,12 @@ namespace LorriNor
                 }
 
                 StringBuilder sbValue = new StringBuilder();
-                string strFormat2 = null;
-                string strValueFormat = null;
+                string strPostfix = null;
+                string strSubstitution = null;
                 string strValue = null;
-                bool bNeedRefresh1 = dlg.GetEditValue(ref sbValue, ref strFormat2, ref strValueFormat, ref strValue, m_value);
+                bool bValueChanged = dlg.GetEditValue(ref sbValue, ref strPostfix, ref strSubstitution, ref strValue, m_value);
 
-                if (bNeedRefresh1)
+                if (bValueChanged)
                 {
                     // Update format
                     sbValue.Remove(0, sbValue.Length);
@@ -323,9 +323,9 @@ namespace LorriNor
 
                     StringBuilder sbRequest = new StringBuilder();
                     if(m_iRepeatIndex == CommonUtil.NOREPEATINDEX)
-                        sbRequest.AppendFormat(CommonUtil.SETBOOLFIELD_REQUEST, m_targetId, m_pageId, ID, strValueToSet.ToString(), sbValue.ToString());
+                        sbRequest.AppendFormat(CommonUtil.SETBOOLFIELD_REQUEST, m_targetId, m_pageId, ID, strValueToSet, sbValue.ToString());
                     else
-                        sbRequest.AppendFormat(CommonUtil.SETBOOLFIELD_REQUEST_CL, m_targetId, m_pageId, ID, strValueToSet.ToString(), m_iRepeatIndex.ToString(), sbValue.ToString());
+                        sbRequest.AppendFormat(CommonUtil.SETBOOLFIELD_REQUEST_CL, m_targetId, m_pageId, ID, strValueToSet, m_iRepeatIndex.ToString(), sbValue.ToString());
                     StringBuilder sbResponse = new StringBuilder();
                     RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.SETBOOLFIELD_REQUEST_METHOD, sbRequest.ToString(), sbResponse, true);
                 }
@@ -334,7 +334,7 @@ namespace LorriNor
 
         public override bool CopyFrom(string sValue, bool bShowErrMessage)
         {
-            if (m_bRealonly)
+            if (m_bReadOnly)
                 return true;
 
             try
@@ -395,9 +395,7 @@ namespace LorriNor
                 XPathDocument doc = new XPathDocument(new System.IO.StringReader(sbResponse.ToString()));
                 XPathNavigator path = doc.CreateNavigator();
 
-                string strBoolFormat = XPathHelper.GetInstance().GetAttrValueFromDoc(path, CommonUtil.POPPROPERTIES, CommonUtil.BOOLFORMAT);
-
-                return strBoolFormat;
+                return XPathHelper.GetInstance().GetAttrValueFromDoc(path, CommonUtil.POPPROPERTIES, CommonUtil.BOOLFORMAT);
             }
             catch (System.Exception)
             {
@@ -506,17 +504,17 @@ namespace LorriNor
             m_Formats.Clear();
 
             string[] values = null;
-            if (strBoolFormat.ToString().IndexOf(CommonUtil.Y, StringComparison.InvariantCulture) >= 0)
+            if (strBoolFormat.IndexOf(CommonUtil.Y, StringComparison.InvariantCulture) >= 0)
             {
                 values = CommonUtil.BOOLVALUES4;
                 m_rawFieldFormat = "%Y";
             }
-            else if (strBoolFormat.ToString().IndexOf(CommonUtil.O, StringComparison.OrdinalIgnoreCase) >= 0)
+            else if (strBoolFormat.IndexOf(CommonUtil.O, StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 values = CommonUtil.BOOLVALUES2;
                 m_rawFieldFormat = "%o";
             }
-            else if (strBoolFormat.ToString().IndexOf(CommonUtil.T, StringComparison.OrdinalIgnoreCase) >= 0)
+            else if (strBoolFormat.IndexOf(CommonUtil.T, StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 values = CommonUtil.BOOLVALUES3;
                 m_rawFieldFormat = "%t";

@@ -59,16 +59,15 @@ namespace LorriNor
 
         public bool PerformEdit()
         {
-            bool ret = false;
             if (m_page.STATUS == DatasheetStatus.CURRENT)
             {
-                m_bRealonly = Convert.ToBoolean(m_range.Locked);
+                m_bReadOnly = Convert.ToBoolean(m_range.Locked);
             }
-            if (m_bRealonly)
+            if (m_bReadOnly)
             {
                 return true;
             }
-            return ret;
+            return false;
         }
 
         public bool PerformSave()
@@ -106,8 +105,8 @@ namespace LorriNor
 
                         if (DateTime.TryParse(range_value, out dateValue))
                         {
-                            int iLowString = (int)dateValue.ToOADate();
-                            string value = iLowString.ToString();
+                            int dayNumber = (int)dateValue.ToOADate();
+                            string value = dayNumber.ToString();
 
                             NumberFormatInfo numberFormatInfo = new CultureInfo("en-US", false).NumberFormat;
                             double fValue = double.Parse(value, numberFormatInfo);
@@ -176,7 +175,7 @@ namespace LorriNor
             for (int i = 0; i < CommonUtil.DATEFORMATS.Length; i++)
             {
                 string item = CommonUtil.DATEFORMATS[i];
-                if (String.Compare(item, newFormat.ToString(), true) == 0)
+                if (String.Compare(item, newFormat, true) == 0)
                 {
                     idx = i;
                     break;

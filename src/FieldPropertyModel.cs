@@ -99,7 +99,7 @@ namespace LorriNor
             int nState;
             if (Int32.TryParse(state, out nState))
             {
-                ReadOnly = (nState & 0x0800) == 0x0800;
+                ReadOnly = (nState & (int)SketchState.SketchContentReadOnly) == (int)SketchState.SketchContentReadOnly;
             }
 
             this.Alignment = CommonUtil.ALIGNS[Int32.Parse(p.GetAttribute("Alignment", ""))];
@@ -146,8 +146,8 @@ namespace LorriNor
                     string v2 = xpn.GetAttribute(CommonUtil.UNITS, "");
 
                     StringPair sp;
-                    sp.v1 = v1.ToString();
-                    sp.v2 = v2.ToString();
+                    sp.v1 = v1;
+                    sp.v2 = v2;
                     UnitsPairList.Add(sp);
 
                     if (ActualUnits.Equals(v2))

@@ -49,7 +49,7 @@ namespace LorriNor
             }
 
             string sValue = XPathHelper.GetInstance().GetAttrValueFromNode(node, CommonUtil.VALUE);
-            m_realValue = sValue.ToString();
+            m_realValue = sValue;
             m_Format = XPathHelper.GetInstance().GetAttrValueFromNode(node, CommonUtil.FORMAT);
 
             if (m_Format.Length == 0 || m_Format.IndexOf(CommonUtil.ASTERISK) > 0)
@@ -68,9 +68,9 @@ namespace LorriNor
             m_Postfix = postfix;
 
             string displayText;
-            if (sValue.ToString().Length > 0)
+            if (sValue.Length > 0)
             {
-                int number = Int32.Parse(sValue.ToString());
+                int number = Int32.Parse(sValue);
                 if (m_ShowDescriptiveText)
                 {
                     displayText = RequestDelegate.GetInstance().FormatIntegerField(number, m_Prefix, m_Postfix, m_Substitution, m_Format);
@@ -103,10 +103,8 @@ namespace LorriNor
         public bool PerformEdit()
         {
 
-            bool bRetVal = false;
-
             // Integer edit method is not supported in readonly mode
-            if (m_bRealonly)
+            if (m_bReadOnly)
                 return true;
 
             bool OnClientCall;
@@ -115,7 +113,7 @@ namespace LorriNor
                 return false;
             }
 
-            return bRetVal;
+            return false;
         }
 
         public string ValueFromRange()
@@ -162,16 +160,16 @@ namespace LorriNor
             string descriptorFormat = string.Empty;
             int val = 0;
 
-            if (sValue.ToString().Length > 0)
+            if (sValue.Length > 0)
             {
-                bool hasPostfix = false;
+                bool descFmtChanged = false;
                 bool bUnformatError = false;
 
                 string tempprefix = string.Empty;
                 string temppostfix = string.Empty;
                 string tempsubstitution = string.Empty;
 
-                if (String.Compare(sValue.ToString().Trim(), m_value.Trim(), false) == 0)
+                if (String.Compare(sValue.Trim(), m_value.Trim(), false) == 0)
                 {
                     return true;
                 }
@@ -180,7 +178,7 @@ namespace LorriNor
 
                 try
                 {
-                    val = RequestDelegate.GetInstance().UnFormatIntegerField(sValue.ToString(), ref s, out tempprefix, out temppostfix, out tempsubstitution);
+                    val = RequestDelegate.GetInstance().UnFormatIntegerField(sValue, ref s, out tempprefix, out temppostfix, out tempsubstitution);
 
                 }
                 catch (Exception)
@@ -194,7 +192,7 @@ namespace LorriNor
                         m_Prefix = tempprefix;
                     else
                         m_Prefix = CommonUtil.NOTHING;
-                    hasPostfix = true;
+                    descFmtChanged = true;
                 }
 
                 if (String.Compare(temppostfix, m_Postfix, false) != 0)
@@ -203,7 +201,7 @@ namespace LorriNor
                         m_Postfix = temppostfix;
                     else
                         m_Postfix = CommonUtil.NOTHING;
-                    hasPostfix = true;
+                    descFmtChanged = true;
                 }
 
                 if (String.Compare(tempsubstitution, m_Substitution, false) != 0)
@@ -212,14 +210,14 @@ namespace LorriNor
                         m_Substitution = tempsubstitution;
                     else
                         m_Substitution = CommonUtil.NOTHING;
-                    hasPostfix = true;
+                    descFmtChanged = true;
                 }
 
                 if (tempprefix == CommonUtil.NOTHING && temppostfix == CommonUtil.NOTHING && tempsubstitution == CommonUtil.NOTHING)
                 {
-                    hasPostfix = false;
+                    descFmtChanged = false;
                 }
-                if (!hasPostfix && bUnformatError) // user error
+                if (!descFmtChanged && bUnformatError) // user error
                 {
                     MessageBox.Show("Invalid descriptive text!", CommonUtil.PRODUCTNAME, MessageBoxButtons.OK);
                     m_range.Value2 = m_value;
@@ -232,13 +230,13 @@ namespace LorriNor
                     // send back format string associated with substitution  
                     if (m_Format.Length > 0)
                     {
-                        StringBuilder sbSubstString = new StringBuilder();
-                        sbSubstString.AppendFormat(CommonUtil.FORMAT1, HttpUtility.HtmlEncode(m_Format));
-                        p.Append(sbSubstString.ToString());
+                        StringBuilder sbFormatString = new StringBuilder();
+                        sbFormatString.AppendFormat(CommonUtil.FORMAT1, HttpUtility.HtmlEncode(m_Format));
+                        p.Append(sbFormatString.ToString());
                     }
-                    StringBuilder sbFormatString = new StringBuilder();
-                    sbFormatString.AppendFormat(CommonUtil.SUBSTITUTION1, HttpUtility.HtmlEncode(m_Substitution));
-                    p.Append(sbFormatString.ToString());
+                    StringBuilder sbSubstString = new StringBuilder();
+                    sbSubstString.AppendFormat(CommonUtil.SUBSTITUTION1, HttpUtility.HtmlEncode(m_Substitution));
+                    p.Append(sbSubstString.ToString());
                     if (m_realValue.Length > 0)
                         descriptor = m_realValue;
                     else
@@ -343,25 +341,25 @@ namespace LorriNor
 
         public void SetProperties(PropertyDlgUniformSelection dlg)
         {
-            if (!m_bRealonly)
+            if (!m_bReadOnly)
             {
-                StringBuilder descriptive = new StringBuilder();
+                StringBuilder prefix = new StringBuilder();
                 string postfix = null;
                 string substitution = null;
                 string sValueAttr = null;
 
-                bool bFormatUpdate = dlg.GetEditValue(ref descriptive, ref postfix, ref substitution, ref sValueAttr, m_realValue);
+                bool bFormatUpdate = dlg.GetEditValue(ref prefix, ref postfix, ref substitution, ref sValueAttr, m_realValue);
 
                 string alignment = null;
                 bool alignUpdate = dlg.GetAlignment(ref alignment);
 
-                bool bShowPound = false;
+                bool bShowAsterisk = false;
                 bool bAddPlusSign = false;
-                alignUpdate = dlg.GetIntGroup(ref bShowPound, ref bAddPlusSign) | alignUpdate;
+                alignUpdate = dlg.GetIntGroup(ref bShowAsterisk, ref bAddPlusSign) | alignUpdate;
 
                 StringBuilder sbFormatNoDescrip = new StringBuilder();
                 sbFormatNoDescrip.Append(CommonUtil.PERCENT);
-                if (bShowPound)
+                if (bShowAsterisk)
                     sbFormatNoDescrip.Append(CommonUtil.ASTERISK);
                 if (bAddPlusSign)
                     sbFormatNoDescrip.Append(CommonUtil.ADD);
@@ -392,7 +390,7 @@ namespace LorriNor
                     else
                     {
                         StringBuilder sbPre = new StringBuilder();
-                        sbPre.AppendFormat(CommonUtil.PREFIX1, HttpUtility.HtmlEncode(descriptive.ToString()));
+                        sbPre.AppendFormat(CommonUtil.PREFIX1, HttpUtility.HtmlEncode(prefix.ToString()));
                         stringF.Append(sbPre.ToString());
                         StringBuilder sbPost = new StringBuilder();
                         sbPost.AppendFormat(CommonUtil.POSTFIX1, HttpUtility.HtmlEncode(postfix));
@@ -404,12 +402,12 @@ namespace LorriNor
                     if (m_iRepeatIndex == CommonUtil.NOREPEATINDEX)
                     {
                         sRequest.AppendFormat(CommonUtil.SETINTEGERFIELD_REQUEST,
-                m_targetId, m_pageId, ID, sValueAttr.ToString(), stringF.ToString());
+                m_targetId, m_pageId, ID, sValueAttr, stringF.ToString());
                     }
                     else
                     {
                         sRequest.AppendFormat(CommonUtil.SETINTEGERFIELD_REQUEST_CL,
-                            m_targetId, m_pageId, ID, sValueAttr.ToString(), m_iRepeatIndex.ToString(), stringF.ToString());
+                            m_targetId, m_pageId, ID, sValueAttr, m_iRepeatIndex.ToString(), stringF.ToString());
                     }
 
                     StringBuilder sResponse = new StringBuilder();
@@ -440,7 +438,7 @@ namespace LorriNor
 
         public override bool CopyFrom(string sValue, bool bShowErrMessage)
         {
-            if (m_bRealonly)
+            if (m_bReadOnly)
             {
                 return true;
             }
@@ -543,10 +541,10 @@ namespace LorriNor
                 }
             }
 
-            int webserverrequestid = -1;
+            int datasheetId = -1;
             if (m_page.DATASHEET.ID != null)
             {
-                webserverrequestid = Int32.Parse(m_page.DATASHEET.ID);
+                datasheetId = Int32.Parse(m_page.DATASHEET.ID);
             }
 
             // Ok, got valid response, parse it for .NET method reflection
@@ -556,15 +554,15 @@ namespace LorriNor
             // Try to open the response XML.
             doc = new XPathDocument(new StringReader(sResponse));
             nav = doc.CreateNavigator();
-            XPathNavigator iterator = nav.SelectSingleNode("//*[text()=\"ONCLIENTCALL\"]");
+            XPathNavigator onClientCallNode = nav.SelectSingleNode("//*[text()=\"ONCLIENTCALL\"]");
 
 
-            if (iterator != null)
+            if (onClientCallNode != null)
             {
                 if (!m_page.ExportOrSaveInProgress) // Suppress on export
                 {
                     string methodString = string.Empty;
-                    string assemblyString = string.Empty;
+                    string objectId = string.Empty;
 
                     XPathNodeIterator all_options = nav.Select("//Option");
                     int p = 0;
@@ -575,7 +573,7 @@ namespace LorriNor
                         {
                             if (p == 2)
                             {
-                                assemblyString = all_options.Current.Value;
+                                objectId = all_options.Current.Value;
                             }
 
                             if (p == 3)
@@ -585,7 +583,7 @@ namespace LorriNor
                         }
                     }
 
-                    RequestDelegate.GetInstance().RunMethod(methodString, System.Convert.ToInt32(assemblyString), false, webserverrequestid);
+                    RequestDelegate.GetInstance().RunMethod(methodString, System.Convert.ToInt32(objectId), false, datasheetId);
                     fieldMethodWasInitialized = true; // workaround for NI203928
                 }
 

@@ -298,9 +298,7 @@ namespace LorriNor
       /// </summary>
       public bool PerformEdit()
       {
-         bool bRet = false;
-
-         if (m_bRealonly)
+         if (m_bReadOnly)
          {
             return true;
          }
@@ -311,7 +309,7 @@ namespace LorriNor
             return false;
          }
 
-         return bRet;
+         return false;
       }
 
       public string ValueFromRange()
@@ -591,13 +589,13 @@ namespace LorriNor
       
       public void SetProperties(PropertyDlgUniformSelection dlg)
       {
-         if (!m_bRealonly)
+         if (!m_bReadOnly)
          {
             // Parse modified values from dialog
             StringBuilder sbPrefix = new StringBuilder();
             string strPostfix = null, strSubstitution = null, editValue = null;
             bool dialogEditValueChanged =
-               dlg.GetEditValue(ref sbPrefix, ref strPostfix, ref strSubstitution, ref editValue, m_realValue.ToString());
+               dlg.GetEditValue(ref sbPrefix, ref strPostfix, ref strSubstitution, ref editValue, m_realValue);
 
             string realFormat = null;
             string precision = "";
@@ -713,7 +711,7 @@ namespace LorriNor
       /// </summary>
       public override bool CopyFrom(string sValue, bool bShowErrMessage)
       {
-         if (m_bRealonly)
+         if (m_bReadOnly)
          {
             return true;
          }
@@ -724,17 +722,17 @@ namespace LorriNor
             {
                sValue.Trim();
                string prfix = CommonUtil.NOTHING, pstfix = CommonUtil.NOTHING,
-                      dval = CommonUtil.NOTHING, subs = CommonUtil.NOTHING, updFmt = CommonUtil.NOTHING;
+                      substitution = CommonUtil.NOTHING, formatted = CommonUtil.NOTHING, updFmt = CommonUtil.NOTHING;
                double dTmpDbl = RequestDelegate.GetInstance().UnFormatRealField(sValue, ref updFmt,
-                  out prfix, out pstfix, out dval);
+                  out prfix, out pstfix, out substitution);
 
                if( updFmt.Contains(CommonUtil.ASTERISK) )
                   updFmt = updFmt.Remove(updFmt.IndexOf('*'), 1);
                if( updFmt.Contains(CommonUtil.ADD) )
                   updFmt = updFmt.Remove(updFmt.IndexOf('+'), 1);
 
-               subs = RequestDelegate.GetInstance().FormatRealField(dTmpDbl, prfix, pstfix, dval, updFmt);
-               m_range.Value2 = subs;
+               formatted = RequestDelegate.GetInstance().FormatRealField(dTmpDbl, prfix, pstfix, substitution, updFmt);
+               m_range.Value2 = formatted;
             }
             catch (Exception)
             {
@@ -806,10 +804,10 @@ namespace LorriNor
             }
          }
 
-         int picCtlID = -1;
+         int datasheetId = -1;
          if (m_page.DATASHEET.ID != null)
          {
-            picCtlID = Int32.Parse(m_page.DATASHEET.ID);
+            datasheetId = Int32.Parse(m_page.DATASHEET.ID);
          }
 
          XPathDocument doc = new XPathDocument(new StringReader(requestResponse));
@@ -822,7 +820,7 @@ namespace LorriNor
             if (!m_page.ExportOrSaveInProgress && !CopyInProgress)
             {
                string funcName = string.Empty;
-               string callType = string.Empty;
+               string objectId = string.Empty;
                XPathNodeIterator it = nav.Select("//Option");
                int ii = 0;
                while (it.MoveNext())
@@ -831,12 +829,12 @@ namespace LorriNor
                   if (ii == 1)
                      continue;
                   if (ii == 2)
-                     callType = it.Current.Value;
+                     objectId = it.Current.Value;
                   if (ii == 3)
                      funcName = it.Current.Value;
                }
                RequestDelegate.GetInstance().RunMethod(funcName,
-                  System.Convert.ToInt32(callType), false, picCtlID);
+                  System.Convert.ToInt32(objectId), false, datasheetId);
                fieldMethodWasInitialized = true;
             }
             OnClientCall = true;

@@ -260,7 +260,7 @@ namespace LorriNor
                     border.Weight = XlBorderWeight.xlThin;
                     ArrayList colors = new ArrayList(20);
                     GlobalConfig.GetInstance().GetColorsConfig(colors);
-                    Color c = (Color)colors[0];
+                    Color c = (Color)colors[(int)GlobalConfig.MarkupConfig.FieldColor];
                     border.Color = ColorTranslator.ToOle(c);
                 }
                 ExcelBandageBase.Release(border);
@@ -299,7 +299,7 @@ namespace LorriNor
                 GlobalConfig.GetInstance().GetColorsConfig(colors);
                 Characters c = m_range.Characters;
                 Microsoft.Office.Interop.Excel.Font font = c.Font;
-                font.Color = ColorTranslator.ToOle((Color)colors[1]);
+                font.Color = ColorTranslator.ToOle((Color)colors[(int)GlobalConfig.MarkupConfig.ModifiedFieldColor]);
               
                 SetFontEmphasis(false,font);
 
@@ -316,7 +316,7 @@ namespace LorriNor
 
         public virtual void ActionSelect()
         {
-            if(m_bRealonly)
+            if(m_bReadOnly)
                 return; 
 
             //Here we should keep the background color of the read only field invariant;
@@ -327,11 +327,9 @@ namespace LorriNor
             {
                 ArrayList colors = new ArrayList();
                 GlobalConfig.GetInstance().GetColorsConfig(colors);
-                Color c = (Color)colors[4];
                 interior.Pattern = (int)XlPattern.xlPatternSolid;
-                interior.PatternColor = ColorTranslator.ToOle((Color)colors[4]);
-                c = (Color)colors[3];
-                border.Color = ColorTranslator.ToOle((Color)colors[3]);
+                interior.PatternColor = ColorTranslator.ToOle((Color)colors[(int)GlobalConfig.MarkupConfig.SelectedBgColor]);
+                border.Color = ColorTranslator.ToOle((Color)colors[(int)GlobalConfig.MarkupConfig.SelectedColor]);
                 return; 
             }
             catch(Exception e) 
@@ -347,7 +345,7 @@ namespace LorriNor
 
         public virtual void ActionUnSelect()
         {
-            if(m_bRealonly)
+            if(m_bReadOnly)
                 return;
             try
             {  
@@ -362,17 +360,17 @@ namespace LorriNor
         protected void SetAlignment(string strAlign)
         {
            
-            if (strAlign.ToString().Equals(CommonUtil.ZERO))
+            if (strAlign.Equals(CommonUtil.ZERO))
             {//"0")
                 if (!m_range.HorizontalAlignment.Equals(XlHAlign.xlHAlignLeft))
                     m_range.HorizontalAlignment = XlHAlign.xlHAlignLeft;
             }
-            else if (strAlign.ToString().Equals(CommonUtil.ONE))//"1")
+            else if (strAlign.Equals(CommonUtil.ONE))//"1")
             {
                 if (!m_range.HorizontalAlignment.Equals(XlHAlign.xlHAlignRight))
                     m_range.HorizontalAlignment = XlHAlign.xlHAlignRight;
             }
-            else if (strAlign.ToString().Equals(CommonUtil.TWO))//"2")
+            else if (strAlign.Equals(CommonUtil.TWO))//"2")
             {
                 if (!m_range.HorizontalAlignment.Equals(XlHAlign.xlHAlignCenter))
                     m_range.HorizontalAlignment = XlHAlign.xlHAlignCenter;
@@ -452,7 +450,7 @@ namespace LorriNor
                     }
 
                     sb.Append(CommonUtil.RIGHTBRACKET);
-                    if (((String)sb.ToString()).Equals("()"))
+                    if (sb.ToString().Equals("()"))
                     {
                         sb = new StringBuilder();
                     }
@@ -486,7 +484,7 @@ namespace LorriNor
         public static TextBox CreateLabelBox(Microsoft.Office.Interop.Excel.Range range)
         {
             TextBox textBox = null;
-            TextBoxes textBoxes = (TextBoxes)((Worksheet)range.Worksheet).TextBoxes(Type.Missing);
+            TextBoxes textBoxes = (TextBoxes)range.Worksheet.TextBoxes(Type.Missing);
             double newLeft = (double)range.Left + (double)range.Width + 2;
             double newTop = (double)range.Top + 0;
             double height = 10;
@@ -558,7 +556,7 @@ namespace LorriNor
 
                 ArrayList colors = new ArrayList(20);
                 GlobalConfig.GetInstance().GetColorsConfig(colors);
-                m_textBox.Font.Color = ColorTranslator.ToOle((Color)colors[1]);
+                m_textBox.Font.Color = ColorTranslator.ToOle((Color)colors[(int)GlobalConfig.MarkupConfig.ModifiedFieldColor]);
 
                 int pos = -1;
                 pos = strStatus.IndexOf("L");
@@ -566,7 +564,7 @@ namespace LorriNor
                 {
                     Characters chr = m_textBox.Characters((pos + 1), 1);
                     Microsoft.Office.Interop.Excel.Font font = chr.Font;
-                   font.Color = ColorTranslator.ToOle((Color)Color.Red);
+                   font.Color = ColorTranslator.ToOle(Color.Red);
                     ExcelBandageBase.Release(font);
 
                 }
@@ -576,7 +574,7 @@ namespace LorriNor
                 {
                     Characters chr = m_textBox.Characters((pos + 1), 1);
                    Microsoft.Office.Interop.Excel.Font font = chr.Font;
-                   font.Color = ColorTranslator.ToOle((Color)Color.Blue);
+                   font.Color = ColorTranslator.ToOle(Color.Blue);
                     ExcelBandageBase.Release(font);
                 }
 
@@ -586,7 +584,7 @@ namespace LorriNor
                 {
                     Characters chr = m_textBox.Characters((pos + 1), 1);
                    Microsoft.Office.Interop.Excel.Font font = chr.Font;
-                   font.Color = ColorTranslator.ToOle((Color)Color.Green);
+                   font.Color = ColorTranslator.ToOle(Color.Green);
                     ExcelBandageBase.Release(font);
                 }
                 pos = strStatus.IndexOf("D");
@@ -594,7 +592,7 @@ namespace LorriNor
                 {
                     Characters chr = m_textBox.Characters((pos + 1), 1);
                     Microsoft.Office.Interop.Excel.Font font = chr.Font;
-                    font.Color = ColorTranslator.ToOle((Color)Color.DeepPink);
+                    font.Color = ColorTranslator.ToOle(Color.DeepPink);
                     ExcelBandageBase.Release(font);
                 }
                 //ABIT-572 End
@@ -645,7 +643,7 @@ namespace LorriNor
             bool bInitUnderline = false;
             try
             {
-                int iOriginalUl = -4142;
+                int iOriginalUl = (int)XlUnderlineStyle.xlUnderlineStyleNone;
                 bInitUnderline = (iOriginalUl != (int)m_range.Font.Underline);
             }
             catch (Exception) { }
@@ -899,7 +897,7 @@ namespace LorriNor
             SetVerticalAlignment(this.m_verticalAlignment);
 
             //deal with newly extended mask for read-only fields
-            this.m_bRealonly = (State & 2048) > 0 || !(m_page.STATUS == DatasheetStatus.CURRENT);
+            this.m_bReadOnly = (State & (int)SketchState.SketchContentReadOnly) > 0 || !(m_page.STATUS == DatasheetStatus.CURRENT);
 
             //mask 256 = hide in issued and mask 4096 = hide in missing are kept as font setting
             int topMask = State & (256 + 4096);
@@ -950,7 +948,7 @@ namespace LorriNor
             bool bInitUnderline = false;
             try
             {
-                int nTempOriginalUl = -4142;
+                int nTempOriginalUl = (int)XlUnderlineStyle.xlUnderlineStyleNone;
                 bInitUnderline = (nTempOriginalUl != (int)this.m_range.Font.Underline);
             }
             catch (Exception) { }
@@ -968,14 +966,14 @@ namespace LorriNor
             {
                 InitFieldStatus();
            }
-            bool readonly1 = true;
+            bool bLocked = true;
             try
             {
-                readonly1 = (bool)this.m_range.Locked;
+                bLocked = (bool)this.m_range.Locked;
             }
             catch (Exception) { }
-            if (this.m_bRealonly != readonly1)
-                this.m_range.Locked = this.m_bRealonly;
+            if (this.m_bReadOnly != bLocked)
+                this.m_range.Locked = this.m_bReadOnly;
 
             if (this.m_iRepeatIndex <= 0)
             {
@@ -996,8 +994,6 @@ namespace LorriNor
         */
         public virtual bool SetValue(XPathNavigator node, bool bInit)
         {
-            bool bSuccess = true;
-
             String sRepeatingIndex = "", sAlignment = "", sState = "";
 
             FieldPropertyModel.VerticalAlignmentEnum verticalAlignment = FieldPropertyModel.VerticalAlignmentEnum.Bottom;
@@ -1016,7 +1012,7 @@ namespace LorriNor
                 return false;
             }
 
-            if (sRepeatingIndex.ToString().Length > 0 && !sRepeatingIndex.ToString().Equals(m_iRepeatIndex.ToString()))
+            if (sRepeatingIndex.Length > 0 && !sRepeatingIndex.Equals(m_iRepeatIndex.ToString()))
             {
                 return false;
             }
@@ -1024,7 +1020,7 @@ namespace LorriNor
             int iState = -1;
             if (!int.TryParse(sState, out iState))
                 return false;
-            this.m_strState = sState.ToString();
+            this.m_strState = sState;
             this.m_bSecured = (iState & 2) > 0;
 
             if (this.m_bSecured)
@@ -1058,8 +1054,8 @@ namespace LorriNor
 
             if (String.Compare(this.m_sAlignment, sAlignment, true) != 0)
             {
-                this.m_sAlignment = sAlignment.ToString();
-                SetAlignment(sAlignment.ToString());
+                this.m_sAlignment = sAlignment;
+                SetAlignment(sAlignment);
             }
             if (this.m_verticalAlignment != verticalAlignment)
             {
@@ -1080,9 +1076,9 @@ namespace LorriNor
 
             InitFieldStatus();
 
-            if ((iState & 2048) > 0)
+            if ((iState & (int)SketchState.SketchContentReadOnly) > 0)
             {
-                if (!m_bRealonly)
+                if (!m_bReadOnly)
                 {
                     m_range.Locked = true;
                     if (!(this is RevisionArea))
@@ -1090,11 +1086,11 @@ namespace LorriNor
                         SetReadOnlyBackGround();
                     }
                 }
-                m_bRealonly = true;
+                m_bReadOnly = true;
             }
             else
             {
-                if (m_bRealonly)
+                if (m_bReadOnly)
                 {
                     m_range.Locked = false;
                     if (!(this is RevisionArea))
@@ -1102,10 +1098,10 @@ namespace LorriNor
                         ClearReadOnlyBackGround();
                     }
                 }
-                m_bRealonly = false;
+                m_bReadOnly = false;
             }
 
-            return bSuccess;
+            return true;
         }
 
         protected string ParseAlignment(string str)
@@ -1168,7 +1164,7 @@ namespace LorriNor
                 {
                     m_range.Value2 = m_value;
                     //If the field was not readonly, make the field unlocked.
-                    if (!m_bRealonly)
+                    if (!m_bReadOnly)
                         m_range.Locked = false;
                 }
             }
@@ -1210,7 +1206,7 @@ namespace LorriNor
         public bool CopyFrom(IArea area, bool bCopyProperties, bool bShowErrMessage)
         {
             //if readonly, return directly
-            if (m_bRealonly)
+            if (m_bReadOnly)
                 return true;
 
             if (area != null && area.RANGE != null && RANGE != null)
@@ -1224,24 +1220,24 @@ namespace LorriNor
                     {
                         if ((oNewArea is LorriNor.RealValueArea) || (oNewArea is LorriNor.IntegerValueArea))
                         {
-                            string strRight = "";
-                            string strExpr;
-                            string strFormat;
-                            string strDisplay = "";
+                            string format = "";
+                            string prefix;
+                            string postfix;
+                            string substitution = "";
                             if ((oNewArea is RealValueArea) && (area is RealValueArea))
                             {
-                                double nValue = RequestDelegate.GetInstance().UnFormatRealField(sRange, ref strRight, out strExpr, out strFormat, out strDisplay);
+                                RequestDelegate.GetInstance().UnFormatRealField(sRange, ref format, out prefix, out postfix, out substitution);
                             }
                             else if ((oNewArea is IntegerValueArea) && (area is IntegerValueArea))
                             {
-                                Int32 nValue = RequestDelegate.GetInstance().UnFormatIntegerField(sRange, ref strRight, out strExpr, out strFormat, out strDisplay);
+                                RequestDelegate.GetInstance().UnFormatIntegerField(sRange, ref format, out prefix, out postfix, out substitution);
                             }
-                            if (strDisplay != null && strDisplay.Length > 0)
+                            if (substitution != null && substitution.Length > 0)
                             {
                                 ValueArea vArea = oNewArea as ValueArea;
                                 ValueArea sArea = area as ValueArea;
                                 vArea.m_realValue = sArea.m_realValue;
-                                vArea.m_range.Value2 = strDisplay;
+                                vArea.m_range.Value2 = substitution;
                                 vArea.m_Format = sArea.m_Format;
                                 return true;
                             }
@@ -1264,7 +1260,7 @@ namespace LorriNor
         public override bool CopyFrom(string sValue, bool bShowErrMessage)
         {
             //If it is readonly, return
-            if (m_bRealonly)
+            if (m_bReadOnly)
                 return true;
             
             if (RANGE != null && sValue != null)
@@ -1291,7 +1287,7 @@ namespace LorriNor
             {
                 if (bWM)
                 {
-                    if (m_bRealonly && m_page.STATUS == DatasheetStatus.CURRENT)
+                    if (m_bReadOnly && m_page.STATUS == DatasheetStatus.CURRENT)
                     {
                         if (!(this is RevisionArea))
                         {
@@ -1312,17 +1308,17 @@ namespace LorriNor
                     return;
                 
                 //ABIT-561 temporary workaround
-                if ((iState & (int) 0x2) > 0)
+                if ((iState & 0x2) > 0)
                     bFlagSecured = true;
 
                 if (bOption)
                 {
 
-                    if ((iState & (int) 0x08) > 0)
+                    if ((iState & 0x08) > 0)
                         bFlagDerived = true;
-                    if ((iState & (int) 0x01) > 0)
+                    if ((iState & 0x01) > 0)
                         bFlagLocked = true;
-                    if ((iState & (int) 0x04) > 0)
+                    if ((iState & 0x04) > 0)
                         bFlagHeld = true;
                 }
 
@@ -1334,11 +1330,11 @@ namespace LorriNor
                         bool bHasRightToSecuredValue = PrivilegeCheck.GetInstance().CANSECURE;//the setting for Secured Fields Values show in excel.
                         if (!bHasRightToSecuredValue)
                         {
-                            if (!m_bRealonly)
+                            if (!m_bReadOnly)
                             {
                                 m_range.Value2 = CommonUtil.NOTHING;
                                 SetReadOnlyBackGround();
-                                m_bRealonly = true;
+                                m_bReadOnly = true;
                                 m_range.Locked = true;
                             }
                         }
@@ -1491,7 +1487,7 @@ namespace LorriNor
             Interior interior = m_range.Interior;
             ArrayList colors = new ArrayList();
             GlobalConfig.GetInstance().GetColorsConfig(colors);
-            Color c = (Color)colors[5];
+            Color c = (Color)colors[(int)GlobalConfig.MarkupConfig.ReadOnlyBgColor];
             interior.Color = ColorTranslator.ToOle(c);
             ExcelBandageBase.Release(interior);
         }
@@ -1508,7 +1504,7 @@ namespace LorriNor
             try
             {
                 ClearReadOnlyBackGround();
-                m_bRealonly = false;
+                m_bReadOnly = false;
                 m_range.Locked = false;
             }
             catch (Exception ) { } 
@@ -1520,7 +1516,7 @@ namespace LorriNor
             int n;
             if (int.TryParse(this.m_strState, out n))
             {
-                bool secured = (n & (int) 0x2) > 0;                
+                bool secured = (n & 0x2) > 0;                
                 bool bSecured = GlobalConfig.GetInstance().GetFieldSecuredValues();
                 if (val == null || val.Length == 0)
                 {
