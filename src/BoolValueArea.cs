@@ -44,7 +44,7 @@ namespace LorriNor
             if (!m_bReadOnly && strState != null && strState.Length > 0)
             {
                 int states = int.Parse(strState);
-                if ((states & (int)SketchState.SketchContentReadOnly) > 0)
+                if ((states & 2048) > 0)
                 {
                     m_bReadOnly = true;
                 }

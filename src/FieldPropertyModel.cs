@@ -99,7 +99,7 @@ namespace LorriNor
             int nState;
             if (Int32.TryParse(state, out nState))
             {
-                ReadOnly = (nState & (int)SketchState.SketchContentReadOnly) == (int)SketchState.SketchContentReadOnly;
+                ReadOnly = (nState & 0x0800) == 0x0800;
             }
 
             this.Alignment = CommonUtil.ALIGNS[Int32.Parse(p.GetAttribute("Alignment", ""))];

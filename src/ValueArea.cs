@@ -897,7 +897,7 @@ namespace LorriNor
             SetVerticalAlignment(this.m_verticalAlignment);
 
             //deal with newly extended mask for read-only fields
-            this.m_bReadOnly = (State & (int)SketchState.SketchContentReadOnly) > 0 || !(m_page.STATUS == DatasheetStatus.CURRENT);
+            this.m_bReadOnly = (State & 2048) > 0 || !(m_page.STATUS == DatasheetStatus.CURRENT);
 
             //mask 256 = hide in issued and mask 4096 = hide in missing are kept as font setting
             int topMask = State & (256 + 4096);
@@ -1076,7 +1076,7 @@ namespace LorriNor
 
             InitFieldStatus();
 
-            if ((iState & (int)SketchState.SketchContentReadOnly) > 0)
+            if ((iState & 2048) > 0)
             {
                 if (!m_bReadOnly)
                 {
