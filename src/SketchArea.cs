@@ -144,8 +144,8 @@ namespace LorriNor
 					}
 				}
 				string param = SketchDataEncoder.Encode(EditSketchFieldForm.PreviewFilePath, EditSketchFieldForm.PreviewFileName, EditSketchFieldForm.AttachmentFilePath, EditSketchFieldForm.AttachmentFileName, oleFilePath);
-				StringBuilder stringBuilder = new StringBuilder();
-				stringBuilder.AppendFormat(CommonUtil.SETSKETCHFIELD_REQUEST, new object[]
+				StringBuilder request = new StringBuilder();
+				request.AppendFormat(CommonUtil.SETSKETCHFIELD_REQUEST, new object[]
 				{
 					this.TargetId,
 					this.PAGE_ID,
@@ -157,7 +157,7 @@ namespace LorriNor
 					param
 				});
 				StringBuilder builder = new StringBuilder();
-				RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.SETSKETCHFIELD_REQUEST_METHOD, stringBuilder.ToString(), builder, true);
+				RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.SETSKETCHFIELD_REQUEST_METHOD, request.ToString(), builder, true);
 				if (File.Exists(oleFilePath))
 				{
 					File.Delete(oleFilePath);
@@ -285,8 +285,8 @@ namespace LorriNor
 				oleFilePath = sketchAreaOle.FilePath;
 			}
 			string param = SketchDataEncoder.Encode(pictureFilePath, pictureFileName, attachmentFilePath, attachmentFileName, oleFilePath);
-			StringBuilder stringBuilder = new StringBuilder();
-			stringBuilder.AppendFormat(CommonUtil.SETSKETCHFIELD_REQUEST, new object[]
+			StringBuilder request = new StringBuilder();
+			request.AppendFormat(CommonUtil.SETSKETCHFIELD_REQUEST, new object[]
 			{
 				this.TargetId,
 				this.PAGE_ID,
@@ -298,7 +298,7 @@ namespace LorriNor
 				param
 			});
 			StringBuilder builder = new StringBuilder();
-			RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.SETSKETCHFIELD_REQUEST_METHOD, stringBuilder.ToString(), builder, true);
+			RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.SETSKETCHFIELD_REQUEST_METHOD, request.ToString(), builder, true);
 			if (File.Exists(oleFilePath))
 			{
 				File.Delete(oleFilePath);
@@ -461,8 +461,8 @@ namespace LorriNor
 				oleFilePath = sketchAreaOle.FilePath;
 			}
 			string param = SketchDataEncoder.Encode(pictureFilePath, pictureFileName, attachmentFilePath, attachmentFileName, oleFilePath);
-			StringBuilder stringBuilder = new StringBuilder();
-			stringBuilder.AppendFormat(CommonUtil.SETSKETCHFIELD_REQUEST, new object[]
+			StringBuilder request = new StringBuilder();
+			request.AppendFormat(CommonUtil.SETSKETCHFIELD_REQUEST, new object[]
 			{
 				this.TargetId,
 				this.PAGE_ID,
@@ -474,7 +474,7 @@ namespace LorriNor
 				param
 			});
 			StringBuilder builder = new StringBuilder();
-			RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.SETSKETCHFIELD_REQUEST_METHOD, stringBuilder.ToString(), builder, true);
+			RequestDelegate.GetInstance().PostRequest(CommonUtil.AZDBDATASHEETSVCS_MAIN, CommonUtil.SETSKETCHFIELD_REQUEST_METHOD, request.ToString(), builder, true);
 			if (File.Exists(oleFilePath))
 			{
 				File.Delete(oleFilePath);
