@@ -122,7 +122,7 @@ namespace LorriNor
             }
             int index = 0;
             int nDeleteRows = 0;
-            int num = 0;
+            int nodesOfPage = 0;
             List<int> list = new List<int>();
             foreach (XPathNavigator xpathNavigator in nodelist)
             {
@@ -130,7 +130,7 @@ namespace LorriNor
                 if (pageId.Equals(this.m_ID))
                 {
                     string indexText = xpathNavigator.GetAttribute(CommonUtil.INDEX, CommonUtil.NOTHING);
-                    num++;
+                    nodesOfPage++;
                     if (indexText != null && indexText.Length > 0 && int.TryParse(indexText, out index))
                     {
                         if (xpathNavigator.Name.Equals("RemoveRow"))
@@ -144,7 +144,7 @@ namespace LorriNor
                             {
                                 deleteRowSegments.Add(index, nDeleteRows);
                             }
-                            if (num == nodelist.Count)
+                            if (nodesOfPage == nodelist.Count)
                             {
                                 var key = index + 1 - nDeleteRows;
                                 deleteRowSegments[key] = nDeleteRows;
@@ -509,15 +509,15 @@ namespace LorriNor
 					{
 						ExceptionMessage.getInstance().ShowMsg("Failed to update field " + Target.Name + " Error: ", e, this.m_datasheet.DATASHEETDIRECTOR.getHWND());
 					}
-					int num = 0;
+					int dependentCount = 0;
 
 					List<IArea> list = new List<IArea>();
 					try
 					{
 						if (range.Dependents != null)
 						{
-							num = range.Dependents.Count;
-							if (num > 0)
+							dependentCount = range.Dependents.Count;
+							if (dependentCount > 0)
 							{
 								foreach (excel.Range dependentCell in range.Dependents)
 								{

@@ -374,13 +374,13 @@ namespace LorriNor
 
         public bool SelectedFieldsHaveProperties()
         {
-            foreach (Object obj1 in m_selectedFields)
+            foreach (Object field in m_selectedFields)
             {
-                if (obj1 is RealValueArea  ||
-                    obj1 is IntegerValueArea ||
-                    obj1 is BoolValueArea    ||
-                    obj1 is DateValueArea    ||
-                    obj1 is StringValueArea)
+                if (field is RealValueArea  ||
+                    field is IntegerValueArea ||
+                    field is BoolValueArea    ||
+                    field is DateValueArea    ||
+                    field is StringValueArea)
                 {
                     return true;
                 }
