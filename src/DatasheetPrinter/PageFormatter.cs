@@ -108,13 +108,13 @@ namespace LorriNor.DatasheetPrinter
             pageSetup.FitToPagesTall = 1;
             pageSetup.FitToPagesWide = 1;
             Excel.Range usedRange = worksheet.UsedRange;
-            bool flag = (double)usedRange.Width > (double)usedRange.Height;
+            bool wide = (double)usedRange.Width > (double)usedRange.Height;
             if (!this.Page.DATASHEET.IsMixedDatasheets)
             {
                 if (worksheet.Name == ((Excel.Worksheet)((Excel.Workbook)worksheet.Parent).Worksheets[2]).Name)
-                    this.Page.DATASHEET.PrintLandscape = flag;
+                    this.Page.DATASHEET.PrintLandscape = wide;
             }
-            pageSetup.Orientation = this.Page.DATASHEET.IsMixedDatasheets ? (flag ? Excel.XlPageOrientation.xlLandscape : Excel.XlPageOrientation.xlPortrait) : (this.Page.DATASHEET.PrintLandscape ? Excel.XlPageOrientation.xlLandscape : Excel.XlPageOrientation.xlPortrait);
+            pageSetup.Orientation = this.Page.DATASHEET.IsMixedDatasheets ? (wide ? Excel.XlPageOrientation.xlLandscape : Excel.XlPageOrientation.xlPortrait) : (this.Page.DATASHEET.PrintLandscape ? Excel.XlPageOrientation.xlLandscape : Excel.XlPageOrientation.xlPortrait);
             return worksheet;
         }
 
