@@ -573,26 +573,26 @@ namespace LorriNor
                 string strcheckNumber = enumerator.Value.ToString().Trim();
                 string templateid = enumerator.Key.ToString();
 
-                string zxtpath = string.Empty;
-                zxtpath = RequestDelegate.GetInstance().GetZTXTemplate(templateid, strcheckNumber);
+                string ztxPath = string.Empty;
+                ztxPath = RequestDelegate.GetInstance().GetZTXTemplate(templateid, strcheckNumber);
 
                 if (!m_filePaths.ContainsKey(templateid))
                 {
-                    m_filePaths.Add(templateid, zxtpath);
+                    m_filePaths.Add(templateid, ztxPath);
                 }
 
-                if (String.Compare(m_baseTemplateName, templateid, true) == 0 && zxtpath.Length != 0)
+                if (String.Compare(m_baseTemplateName, templateid, true) == 0 && ztxPath.Length != 0)
                 {
                     wbs.Application.EnableEvents = false;
 
                     if (baseOpened)
                     {
-                        m_workbook = wbs.Add(zxtpath);
+                        m_workbook = wbs.Add(ztxPath);
                     }
                     else
                     {
                         File.Delete(fullTitle);
-                        File.Copy(zxtpath, fullTitle);
+                        File.Copy(ztxPath, fullTitle);
                         FileKeeper.GetInstance().SetFileInfo(shortTitle, fullTitle);
 
                         ConvertToXlsmIfNeeded(wbs, fullTitle);
